@@ -1,0 +1,405 @@
+using Android.Media;
+using System;
+using System.Threading.Tasks;
+
+namespace EvleNia.android
+{
+    public class AudioRecorder : IAudioRecorder
+    {
+        public event EventHandler<byte[]> OnBroadcast;
+        private event EventHandler<bool> OnActiveChanged;
+        private event EventHandler<Exception> OnException;
+
+        private AudioRecord audioSource;
+        private bool _disposed;
+        private bool isStarted;
+
+        private int _BitsPerSample {
+            //   8 bits per sample -> unsigned
+            //  16 bits per sampel -> signed
+            get {
+                // Needs audioSource; any format other than Pcm16bit reports 8.
+                if (audioSource.AudioFormat == Encoding.Pcm16bit) return 16;
+                else return 8;
+            }
+        }
+
+        // android doesn't report if recording... this is the next best thing.
+        private bool Active {
+            get {
+                // Reads the field once so a concurrent Dispose that nulls it cannot slip in
+                // between the null check and the state read.
+                AudioRecord localAudioSource = this.audioSource;
+                if (localAudioSource == null) return false;
+                return (localAudioSource.RecordingState == Android.Media.RecordState.Recording);
+            }
+        }
+
+        public IntPtr Handle { get { throw new NotImplementedException(); } }
+
+        /// <summary>
+        /// Each read requests this many bytes, independent of _BufferSize.
+        /// </summary>
+        int PollSize = Xing.AudioStreamSampleSize;
+        private bool IsRecording { get; set; }
+        private bool IsMute { get; set; }
+        private int _BufferSize { get; set; } = 640;
+        private int _SampleRate { get; set; } = 8000;
+        private int _ChannelCount { get; set; } = 1;
+        private ChannelIn channels = ChannelIn.Mono;
+        /// <summary>
+        /// Fixed at construction: 16 selects Pcm16bit, any other value selects Pcm8bit.
+        /// </summary>
+        private Encoding audioFormat = (EvleNia.Xing.AudioBitPerSample == 16) ? Encoding.Pcm16bit : Encoding.Pcm8bit;
+
+
+        public AudioRecorder()
+        {
+            _BufferSize = AudioRecord.GetMinBufferSize(_SampleRate, channels, audioFormat);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (_disposed)
+                return;
+
+            if (disposing)
+            {
+                // Release managed resources
+                if (audioSource != null)
+                {
+                    audioSource.Dispose();
+                    audioSource = null;
+                }
+            }
+
+            _disposed = true;
+        }
+
+        private int[] mSampleRates = new int[] { 8000, 11025, 22050, 44100 };
+        private int[] mSamplSize = new int[] { 128, 256, 512, 1024, 2048, 4096 };
+        private Encoding[] mBitrate = new Encoding[] { Encoding.Pcm8bit, Encoding.Pcm16bit };
+        private ChannelIn[] mChannelIn = new ChannelIn[] { ChannelIn.Mono, ChannelIn.Stereo, ChannelIn.Default };
+        public bool IsVoipSupported(int channelCount, int sampleRate, out int bufferSize)
+        {
+            try
+            {
+                // Any count other than 2 is checked as mono, but a successful check still stores
+                // the requested count, e.g. 6.
+                switch (channelCount)
+                {
+                    case 1:
+                        channels = ChannelIn.Mono;
+                        break;
+                    case 2:
+                        channels = ChannelIn.Stereo;
+                        break;
+                    default:
+                        channels = ChannelIn.Mono;
+                        break;
+                }
+                // Unsupported combinations give a non-positive size, so settings are stored for
+                // the next Init only on a positive result. The channels field has already changed
+                // even when this returns false.
+                bufferSize = AudioRecord.GetMinBufferSize(sampleRate, channels, audioFormat);
+                if (bufferSize > 0)
+                {
+                    _ChannelCount = channelCount;
+                    _SampleRate = sampleRate;
+                    _BufferSize = bufferSize;
+                    return true;
+                }
+                return false;
+            }
+            catch 
+            {
+            }
+            bufferSize = 0;
+            return false;
+        }
+
+        private bool Init()
+        {
+            if (audioSource != null)
+                Stop();
+
+            //need to store required parameters as some chipset require certain rates
+            audioSource = new AudioRecord(
+                    AudioSource.VoiceCommunication,
+                    _SampleRate,
+                    channels,
+                    audioFormat,
+                    _BufferSize);
+            // Bad parameters can leave the recorder uninitialized without throwing, so State is
+            // checked.
+            if (audioSource.State == Android.Media.State.Initialized) return true;
+            return false;
+        }
+
+        public bool Start()
+        {
+            // A repeated Start while running does nothing and reports true.
+            if (isStarted) { return isStarted; }
+            try
+            {
+                if (this.Init() == false) { return isStarted; }
+                IsRecording = true;
+                IsMute = false;
+                audioSource.StartRecording();
+                OnActiveChanged?.Invoke(this, true);
+
+                Task.Run(() => this.ReadAudio());
+                // Set only after recording and the reader task have started; an exception on the
+                // way leaves it false.
+                isStarted = true;
+            }
+            catch (Exception)
+            {
+            }
+            return isStarted;
+        }
+
+        public bool Stop()
+        {
+            if (isStarted)
+            {
+                try
+                {
+                    if (this.Active)
+                    {
+                        // Cleared before stopping so the reader stops broadcasting immediately.
+                        this.IsRecording = false;
+                        audioSource.Stop();
+                        audioSource.Release();
+                        OnActiveChanged?.Invoke(this, false);
+                    }
+                    else
+                    {
+                        // A recorder that is not recording is released without Stop, and no
+                        // inactive event is raised.
+                        audioSource.Release();
+                    }
+                }
+                catch {
+                }
+                finally
+                {
+                    // Reset even if Stop or Release throws, so a later Start can try again.
+                    isStarted = false;
+                }
+            }
+            return isStarted;
+        }
+
+        public bool GetProximity()
+        {
+            return false;
+        }
+
+        void ReadAudio(int bufferSize)
+        {
+            byte[] buffer = new byte[bufferSize];
+            int errCount = 0;
+            int ret = 0;
+            // The loop ends once Stop takes the recorder out of the Recording state.
+            while (this.Active)
+            {
+                try
+                {
+                    // Two failures in a row (errCount reaches 2) end the reader; any positive read
+                    // resets the count.
+                    if (errCount > 1) { break; }
+                    ret = audioSource.Read(buffer, 0, bufferSize, 0);
+                    if (ret > 0)
+                    {
+                        errCount = 0;
+                        if (IsMute == false && IsRecording == true)
+                        {
+                            // The same array is reused for every read and handed over whole,
+                            // whatever ret is; a listener that keeps the data must copy it before
+                            // the next pass overwrites it.
+                            OnBroadcast?.Invoke(this, buffer);
+                        }
+                    }
+                    else
+                    {
+                        switch (ret)
+                        {
+                            // These three codes continue the while loop directly, so they retry at
+                            // once and never count toward the error limit.
+                            case ((int)TrackStatus.ErrorDeadObject): continue;
+                            case ((int)TrackStatus.ErrorInvalidOperation): continue;
+                            case ((int)TrackStatus.ErrorBadValue): continue;
+                            case ((int)TrackStatus.Error): break;
+                        }
+                        // Reached for TrackStatus.Error, any other negative code and a zero-byte
+                        // read.
+                        errCount++;
+                    }
+                }
+                catch (Exception e)
+                {
+                    errCount++;
+                    OnException?.Invoke(this, e);
+                }
+            }
+        }
+
+        public void Mute()
+        {
+            IsMute = true;
+        }
+
+        public void UnMute()
+        {
+            IsMute = false;
+        }
+
+        public void SetGain(byte data)
+        {
+            float gain = 2.0f;
+            data = (byte)(short)Java.Lang.Math.Min((int)(data * gain), Int16.MaxValue);    
+        }
+
+        private AudioRecord findAudioRecord()
+        {
+            foreach (int sampleRate in mSampleRates)
+            {
+                foreach (Encoding format in mBitrate)
+                {
+                    foreach (ChannelIn channelConfig in mChannelIn)
+                    {
+                        try
+                        {
+                            int bufferSize = AudioRecord.GetMinBufferSize(sampleRate, channelConfig, format);
+
+                            //check if we can instantiate and have a success
+                            AudioRecord recorder = new AudioRecord(AudioSource.Mic, sampleRate, channelConfig, format, bufferSize);
+
+                            if (recorder.State == Android.Media.State.Initialized)
+                            {
+                                _SampleRate = sampleRate;
+                                _BufferSize = bufferSize;
+                                _ChannelCount = (int)channelConfig;  // <-- this may or may not be correct
+                                return recorder;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+        //value used to estimate audio loudness
+        //255 for 8 bit PCM signed
+        //------
+        //32767 for 16 bit PCM   signed
+        //65535 for 16 bit PCM   non-signed
+        //
+        //so we have variations based on bits per sample, and ignore whether or not it's signed.
+        private static float MAX_8_BITS_SIGNED = Byte.MaxValue;
+        private static float MAX_8_BITS_UNSIGNED = Byte.MaxValue;
+        private static float MAX_16_BITS_SIGNED = Int16.MaxValue;
+        private static float MAX_16_BITS_UNSIGNED = UInt16.MaxValue;
+
+        /**
+         * Calculates a percentage value that represents how loud the input is.  This method is quite
+         * useful for displaying a UI element like a sound meter/level meter.
+         * @param buffer input PCM data
+         * @param readPoint where in the array to start reading
+         * @param leftOver how much of the array to ignore at the end
+         * @param use16Bit whether or not to treat the input as 8 or 16 bit
+         * @param signed should we treat the data as signed or non signed
+         * @param bigEndian are we little endian or big endian? (only applies to 16 bit audio)
+         * @return
+         */
+        public float CalculateLevel(byte[] buffer, int readPoint = 0, int leftOver = 0, bool use16Bit = true, bool signed = true, bool bigEndian = false)
+        {
+            float rms;
+            int max = 0;
+            if (use16Bit)
+            {
+                // The span from readPoint to Length - leftOver must hold whole 2-byte samples, or
+                // buffer[i + 1] runs past the end.
+                for (int i = readPoint; i < buffer.Length - leftOver; i += 2)
+                {
+                    int value = 0;
+                    //両エンディアンサポートしている
+                    int curr = (bigEndian) ? buffer[i]     : buffer[i + 1];
+                    int next = (bigEndian) ? buffer[i + 1] : buffer[i];
+
+                    if (signed)
+                    {
+                        short buf1stByte = (short) curr;
+                        // The high byte lands in the sign bit once cast to short, e.g. curr 0xFF,
+                        // next 0xFE gives -2. Bytes 0x00,0x40 little-endian give 16384, level
+                        // 16384 / 32767 ≈ 0.5.
+                        buf1stByte = (short)((buf1stByte << 8) | (byte)next);
+                        value = buf1stByte;
+                    }
+                    else
+                    {
+                        // Without the short cast the value stays positive, e.g. 0xFF,0xFF gives
+                        // 65535, level 1.0.
+                        value = (curr << 8) | next;
+                    }
+                    max = System.Math.Max(max, value);
+                }
+            }
+            else
+            {
+                for (int i = readPoint; i < buffer.Length - leftOver; i++)
+                {
+                    int value = 0;
+                    if (signed)
+                    {
+                        // A C# byte is already 0 to 255, so both 8-bit branches yield the same
+                        // value. 128 gives 128 / 255 ≈ 0.502.
+                        value = (int)buffer[i];
+                    }
+                    else
+                    {
+                        short tempShort = 0;
+                        tempShort |= buffer[i];
+                        value = tempShort;
+                    }
+                    max = System.Math.Max(max, value);
+                }
+            }
+            if (signed)
+            {
+                if (use16Bit)
+                {
+                    rms = ((float)max / MAX_16_BITS_SIGNED);
+                }
+                else
+                {
+                    rms = ((float)max / MAX_8_BITS_SIGNED);
+                }
+            }
+            else
+            {
+                if (use16Bit)
+                {
+                    rms = ((float)max / MAX_16_BITS_UNSIGNED);
+                }
+                else
+                {
+                    rms = ((float)max / MAX_8_BITS_UNSIGNED);
+                }
+            }
+            return rms;
+        }
+
+        // Task.Run用
+        void ReadAudio() => this.ReadAudio(PollSize);
+    }
+}

@@ -1,0 +1,716 @@
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Runtime;
+using Java.Nio;
+using System.Threading.Tasks;
+using System.Text;
+using Android.Media.Audiofx;
+using System.Linq;
+using Xam.WebRtc.Android;
+using EvleNia.android.Observers;
+
+namespace EvleNia.android
+{
+    public class WebRtcClient : Java.Lang.Object, PeerConnection.IObserver
+    {
+        readonly Context _context;
+        IWebRtcObserver _observer;
+        readonly List<PeerConnection.IceServer> _iceServers;
+
+        //WebRTC
+        PeerConnectionFactory _peerConnectionFactory;
+        PeerConnection _peerConnection;
+
+        //DataChannel
+        DataChannel _dataChannel1;
+        DataChannel _dataChannel2;
+        DataChannel.IObserver _dataChannel1Observer;
+        DataChannel.IObserver _dataChannel2Observer;
+
+        bool _disposed;
+
+        AudioTrack _localAudioTrack;
+        RtpSender _localRtpSender;
+
+        readonly object _connectionLock = new object();
+        (PeerConnection, DataChannel[]) _connection
+        {
+            get
+            {
+                if (_peerConnection == null)
+                {
+                    lock (_connectionLock)
+                    {
+                        try
+                        {
+                            if (_peerConnection == null)
+                            {
+                                _peerConnection = _peerConnection ?? generatePeerConnection();
+                            }
+
+                        }
+                        catch
+                        {
+
+                        }
+                    }
+                }
+
+                return (_peerConnection, new DataChannel[] { _dataChannel1, _dataChannel2 });
+            }
+        }
+        public bool IsConnected { get; set; }
+
+        public WebRtcClient(Context context, IWebRtcObserver observer)
+        {
+            _context = context;
+            _observer = observer;
+            _iceServers = new List<PeerConnection.IceServer>();
+        }
+
+        ~WebRtcClient()
+        {
+        }
+
+        #region Dispose
+
+        public void Disposed(bool disposing)
+        {
+            if (_disposed) { return; }
+
+            if (disposing)
+            {
+                // Free any other managed objects here. 
+                _disposed = true;
+
+                try
+                {
+                    _iceServers?.Clear();
+
+                    if (_dataChannel1 != null)
+                    {
+                        _dataChannel1?.UnregisterObserver();
+                    }
+
+                    if (_dataChannel2 != null)
+                    {
+                        _dataChannel2?.UnregisterObserver();
+                    }
+
+                    Disconnect();
+
+                    if (_localAudioTrack != null)
+                    {
+                        if (_localRtpSender != null)
+                        {
+                            _peerConnection?.RemoveTrack(_localRtpSender);
+                        }
+                        _localAudioTrack?.Dispose();
+                        _localAudioTrack = null;
+                    }
+
+                    if (_dataChannel1 != null)
+                    {
+                        _dataChannel1?.Dispose();
+                        _dataChannel1 = null;
+                    }
+
+                    if (_dataChannel2 != null)
+                    {
+                        _dataChannel2?.Dispose();
+                        _dataChannel2 = null;
+                    }
+
+                    if (_dataChannel1Observer != null)
+                    {
+                        _dataChannel1Observer?.Dispose();
+                        _dataChannel1Observer = null;
+                    }
+
+                    if (_dataChannel2Observer != null)
+                    {
+                        _dataChannel2Observer?.Dispose();
+                        _dataChannel2Observer = null;
+                    }
+
+                    if (_peerConnectionFactory != null)
+                    {
+                        _peerConnectionFactory = null;
+                    }
+
+                    if (_peerConnection != null)
+                    {
+                        _peerConnection = null;
+                    }
+
+                    if (_observer != null)
+                    {
+                        _observer = null;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        public void Disposed()
+        {
+            Disposed(true);
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion Dispose
+
+        #region Manage
+        public void Initialize(List<EvleNia.WebRtc.RtcServer> servers, bool includeTurn, bool isVoiceCall, bool isCaller)
+        {
+            foreach (var server in servers)
+            {
+                if (includeTurn || server.Url.IndexOf(str.str20) < 0)
+                {
+                    _iceServers.Add(PeerConnection.IceServer.InvokeBuilder(server.Url)
+                        .SetUsername(server.Username)
+                        .SetPassword(server.Password)
+                        .SetTlsCertPolicy(PeerConnection.TlsCertPolicy.TlsCertPolicySecure)
+                        .CreateIceServer());
+                }
+            }
+
+            // Create PeerConnectionFactory
+            var initializationOptions = PeerConnectionFactory.InitializationOptions.InvokeBuilder(_context)
+                .SetEnableInternalTracer(false)
+                .CreateInitializationOptions(); ;
+            PeerConnectionFactory.Initialize(initializationOptions);
+
+            var option = new PeerConnectionFactory.Options()
+            {
+                DisableNetworkMonitor = true,
+                DisableEncryption = false
+            };
+
+            _peerConnectionFactory = PeerConnectionFactory.InvokeBuilder()
+                .SetOptions(option)
+                .CreatePeerConnectionFactory ();
+
+            _dataChannel1Observer = new DataChannelObserver(str.str9, _observer);
+
+            // Create PeerConnection
+            _peerConnection = generatePeerConnection();
+
+            if (isVoiceCall)
+            {
+                AddAudioTracks();
+            }
+            else
+            {
+                if (isCaller)
+                {
+                    if (_dataChannel1Observer != null)
+                    {
+                        _dataChannel1 = createDataChannel(1, str.str9, _dataChannel1Observer);
+                    }
+                }
+            }
+        }
+
+        PeerConnection generatePeerConnection()
+        {
+            var option = new PeerConnection.RTCConfiguration(_iceServers);
+            var peerConnection = _peerConnectionFactory.CreatePeerConnection(option, this);
+
+            return peerConnection;
+        }
+
+        DataChannel createDataChannel(int id, string channel, DataChannel.IObserver observer)
+        {
+            DataChannel.Init init = new DataChannel.Init();
+            init.Id = id;
+            var dataChannel = _peerConnection.CreateDataChannel(channel, init);
+            dataChannel.RegisterObserver(observer);
+
+            return dataChannel;
+        }
+
+        public void AddAudioTracks()
+        {
+            if (_localAudioTrack == null)
+            {
+                _localAudioTrack = createAudioTrack();
+                _localRtpSender = _peerConnection.AddTrack(_localAudioTrack, new string[] { str.str10 });
+            }
+        }
+
+        public void RemoveAudioTracks()
+        {
+            if (_localAudioTrack != null)
+            {
+                _peerConnection.RemoveTrack(_localRtpSender);
+                _localAudioTrack.Dispose();
+                _localAudioTrack = null;
+            }
+        }
+
+        AudioTrack createAudioTrack()
+        {
+            var mediaConstraints = new MediaConstraints();
+
+            var audioSource = _peerConnectionFactory.CreateAudioSource(mediaConstraints);
+            var audioTrack = _peerConnectionFactory.CreateAudioTrack(str.str26, audioSource);
+
+            if (AcousticEchoCanceler.IsAvailable)
+            {
+                int id = 0;
+                int.TryParse(audioTrack.Id(), out id);
+
+                AcousticEchoCanceler.Create(id);
+            }
+
+            return audioTrack;
+        }
+
+        public void SetVolume(double volume)
+        {
+            if (_localAudioTrack != null)
+            {
+                _localAudioTrack.SetVolume(volume);
+            }
+        }
+
+        public void SetMute(bool isMute)
+        {
+            if (_localAudioTrack != null)
+            {
+                _localAudioTrack?.SetEnabled(!isMute);
+            }
+        }
+
+        #endregion Manage
+
+        #region WebRTC
+
+        public void Connect(Action<SessionDescription, string> completionHandler)
+        {
+            var mediaConstraints = new MediaConstraints();
+            _connection.Item1.CreateOffer(SdpObserver.OnCreateSuccess(async (sdp) =>
+            {
+                _connection.Item1.SetLocalDescription(SdpObserver.OnSet(
+                    async () => { completionHandler(sdp, string.Empty); },
+                    (error) => {
+                        completionHandler(null, error);
+                    }), sdp);
+            }
+            ), mediaConstraints);
+        }
+
+        public void Disconnect()
+        {
+            lock (_connectionLock)
+            {
+                if (_peerConnection != null)
+                {
+                    try
+                    {
+                        if (_localAudioTrack != null)
+                        {
+                            _localAudioTrack?.SetEnabled(false);
+
+                        }
+
+                        if (_dataChannel1 != null)
+                        {
+                            if (_dataChannel1?.InvokeState() != DataChannel.State.Closing && _dataChannel1?.InvokeState() != DataChannel.State.Closed)
+                            {
+                                _dataChannel1?.Close();
+                            }
+                        }
+
+                        if (_dataChannel2 != null)
+                        {
+                            if (_dataChannel2?.InvokeState() != DataChannel.State.Closing && _dataChannel2?.InvokeState() != DataChannel.State.Closed)
+                            {
+                                _dataChannel2?.Close();
+                            }
+                        }
+
+                        if (_peerConnection != null)
+                        {
+                            if (_peerConnection?.ConnectionState() == PeerConnection.PeerConnectionState.Connecting || _peerConnection?.ConnectionState() == PeerConnection.PeerConnectionState.Connected)
+                            {
+                                _peerConnection?.Close();
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        public void ReceiveOffer(SessionDescription offerSdp, Action<SessionDescription, string> completionHandler)
+        {
+            try
+            {
+                _connection.Item1.SetRemoteDescription(SdpObserver.OnSet(async () =>
+                {
+                    var mediaConstraints = new MediaConstraints();
+                    _connection.Item1.CreateAnswer(SdpObserver.OnCreate(async (answerSdp) =>
+                    {
+                        _connection.Item1.SetLocalDescription(SdpObserver.OnSet(async () =>
+                        {
+                            completionHandler(answerSdp, string.Empty);
+                        }, (error) =>
+                        {
+                            completionHandler(null, error);
+                        }), answerSdp);
+                    }, (error) =>
+                    {
+                        completionHandler(null, error);
+                    }), mediaConstraints);
+                }, (error) =>
+                {
+                    completionHandler(null, error);
+                }), offerSdp);
+            }
+            catch
+            {
+            }
+        }
+
+        public void ReceiveAnswer(SessionDescription answerSdp, Action<SessionDescription, string> completionHandler)
+        {
+            try
+            {
+                _connection.Item1.SetRemoteDescription(SdpObserver.OnSet(async () =>
+                {
+                    completionHandler(answerSdp, string.Empty);
+                }, (error) =>
+                {
+                    completionHandler(null, error);
+                }), answerSdp);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Data Channel로 메세지를 전송합니다.
+        /// </summary>
+        /// <param name="message"></param>
+        /// <returns></returns>
+        public bool SendMessage(string message)
+        {
+            bool sended = false;
+
+            try
+            {
+                if (_connection.Item2[0] != null && _connection.Item2[0].InvokeState() == DataChannel.State.Open)
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(message);
+                    var buffer = new DataChannel.Buffer(ByteBuffer.Wrap(bytes), false);
+                    sended = _connection.Item2[0].Send(buffer);
+                }
+            }
+            catch
+            {
+            }
+
+            return sended;
+        }
+
+        /// <summary>
+        /// Data Channel로 바이너리 데이타를 전송합니다.
+        /// </summary>
+        /// <param name="message"></param>
+        /// <returns></returns>
+        public bool SendMessage(byte[] message)
+        {
+            bool sended = false;
+
+            try
+            {
+                if (_connection.Item2[0] != null && _connection.Item2[0].InvokeState() == DataChannel.State.Open)
+                {
+                    var buffer = new DataChannel.Buffer(ByteBuffer.Wrap(message), false);
+                    sended = _connection.Item2[0].Send(buffer);
+                }
+            }
+            catch
+            {
+            }
+
+            return sended;
+        }
+
+        public bool SendStream(byte[] message)
+        {
+            bool sended = false;
+
+            try
+            {
+                if (_connection.Item2[1] != null && _connection.Item2[1].InvokeState() == DataChannel.State.Open)
+                {
+
+                    DataChannel.Buffer buffer = new DataChannel.Buffer(ByteBuffer.Wrap(message), false);
+                    sended = _connection.Item2[1].Send(buffer);
+                }
+
+            }
+            catch
+            {
+            }
+
+            return sended;
+        }
+
+        public void ReceiveCandidate(IceCandidate candidate)
+        {
+            try
+            {
+                _connection.Item1.AddIceCandidate(candidate);
+            }
+            catch
+            {
+
+            }
+        }
+
+        public void RemoveIceCandidates(IceCandidate[] candidates)
+        {
+            try
+            {
+                _connection.Item1.RemoveIceCandidates(candidates);
+            }
+            catch
+            {
+
+            }
+        }
+
+        #endregion WebRTC
+
+        #region Implements PeerConnection.IObserver
+        public void OnAddStream(MediaStream p0)
+        {
+            var audioTracks = p0?.AudioTracks?.OfType<AudioTrack>();
+            audioTracks?.FirstOrDefault()?.SetEnabled(true);
+
+            if (audioTracks != null)
+            {
+                audioTracks.FirstOrDefault()?.SetVolume(10);
+            }
+
+            _localAudioTrack = audioTracks?.FirstOrDefault();
+        }
+
+        public void OnAddTrack(RtpReceiver p0, MediaStream[] p1)
+        {
+
+        }
+
+        public void OnDataChannel(DataChannel p0)
+        {
+            if (p0.Label() == str.str9)
+            {
+                if (_dataChannel1 != null)
+                {
+                    if (_dataChannel1.InvokeState() == DataChannel.State.Closing || _dataChannel1.InvokeState() == DataChannel.State.Closed)
+                    {
+                        _dataChannel1.UnregisterObserver();
+                        _dataChannel1.Dispose();
+                        _dataChannel1 = null;
+
+                        _dataChannel1 = p0;
+                        _dataChannel1.RegisterObserver(_dataChannel1Observer);
+                    }
+                }
+                else
+                {
+                    _dataChannel1 = p0;
+                    _dataChannel1.RegisterObserver(_dataChannel1Observer);
+                }
+            }
+
+            if (p0.Label() == str.str23)
+            {
+                if (_dataChannel2 != null)
+                {
+                    if (_dataChannel2.InvokeState() == DataChannel.State.Closing || _dataChannel2.InvokeState() == DataChannel.State.Closed)
+                    {
+                        _dataChannel2.UnregisterObserver();
+                        _dataChannel2.Dispose();
+                        _dataChannel2 = null;
+
+                        _dataChannel2 = p0;
+                        _dataChannel2.RegisterObserver(_dataChannel2Observer);
+                    }
+                }
+                else
+                {
+                    _dataChannel2 = p0;
+                    _dataChannel2.RegisterObserver(_dataChannel2Observer);
+                }
+            }
+
+            _ = Task.Run(() =>
+            {
+                _observer?.OnOpenDataChannel();
+            });
+        }
+
+        public void OnIceCandidate(IceCandidate p0)
+        {
+            _ = Task.Run(() =>
+            {
+                _observer?.OnGenerateCandiate(p0);
+            });
+        }
+
+        public void OnIceCandidatesRemoved(IceCandidate[] p0)
+        {
+            _ = Task.Run(() =>
+            {
+                _observer?.OnRemoveCandiates(p0);
+            });
+        }
+
+        public void OnIceConnectionChange(PeerConnection.IceConnectionState p0)
+        {
+            _ = Task.Run(() =>
+            {
+                _observer?.OnIceConnectionStateChanged(p0);
+            });
+
+            if (p0 == PeerConnection.IceConnectionState.Checking ||
+                p0 == PeerConnection.IceConnectionState.New ||
+                p0 == PeerConnection.IceConnectionState.Completed)
+            {
+                return;
+            }
+
+            if (p0 == PeerConnection.IceConnectionState.Connected)
+            {
+                IsConnected = true;
+                _ = Task.Run(() =>
+                {
+                    _observer?.OnConnectionStateChange(PeerConnection.PeerConnectionState.Connected);
+                });
+            }
+            else if (p0 == PeerConnection.IceConnectionState.Disconnected)
+            {
+                IsConnected = false;
+                _ = Task.Run(() =>
+                {
+                    _observer?.OnConnectionStateChange(PeerConnection.PeerConnectionState.Disconnected);
+                });
+            }
+        }
+
+        public void OnConnectionChange(PeerConnection.PeerConnectionState newState)
+        {
+            if (newState != PeerConnection.PeerConnectionState.Failed)
+            {
+                if (newState == PeerConnection.PeerConnectionState.Connected)
+                {
+                    IsConnected = true;
+                }
+                else if (newState == PeerConnection.PeerConnectionState.Disconnected)
+                {
+                    IsConnected = false;
+                }
+
+                _ = Task.Run(() =>
+                {
+                    _observer?.OnConnectionStateChange(newState);
+                });
+            }
+        }
+
+        public void OnIceConnectionReceivingChange(bool p0)
+        {
+        }
+
+        public void OnIceGatheringChange(PeerConnection.IceGatheringState p0)
+        {
+            if (p0 == PeerConnection.IceGatheringState.Complete)
+            {
+                _ = Task.Run(() =>
+                {
+                    _observer?.OnIceGatheringChange(p0);
+                });
+            }
+        }
+
+        public void OnRemoveStream(MediaStream p0)
+        {
+        }
+
+        public void OnRenegotiationNeeded()
+        {
+        }
+
+        public void OnSignalingChange(PeerConnection.SignalingState p0)
+        {
+
+        }
+
+        public void OnSelectedCandidatePairChanged(CandidatePairChangeEvent e)
+        {
+
+        }
+
+        public void OnTrack(RtpTransceiver transceiver)
+        {
+
+        }
+
+        #endregion
+
+        #region DataChannelObserver
+        public class DataChannelObserver : Java.Lang.Object, DataChannel.IObserver
+        {
+            readonly IWebRtcObserver webRtcObserver;
+            string Channel = str.str20;
+            public DataChannelObserver(string _channel, IWebRtcObserver _webRtcObserver)
+            {
+                Channel = _channel;
+                webRtcObserver = _webRtcObserver;
+            }
+
+            public void OnBufferedAmountChange(long p0)
+            {
+            }
+
+            public void OnMessage(DataChannel.Buffer p0)
+            {
+                try
+                {
+                    byte[] bytes = new byte[p0.Data.Remaining()];
+                    p0.Data.Get(bytes);
+
+                    if (Channel == str.str23)
+                    {
+                        webRtcObserver?.OnReceiveStream(bytes);
+                    }
+                    else
+                    {
+                        webRtcObserver?.OnReceiveData(bytes);
+                    }
+                }
+                catch
+                {
+
+                }
+            }
+
+            public void OnStateChange()
+            {
+            }
+        }
+
+        #endregion DataChannelObserver
+    }
+}
