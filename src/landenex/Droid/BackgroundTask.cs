@@ -10,6 +10,8 @@ using EvleNia;
 
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(landenex.Droid.BackgroundTask))]
+
 namespace landenex.Droid
 {
     public class BackgroundTask : IBackgroundTask

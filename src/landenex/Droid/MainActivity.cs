@@ -33,7 +33,6 @@ namespace landenex.Droid
                                        | ConfigChanges.ScreenLayout
                                        | ConfigChanges.SmallestScreenSize
                                        | ConfigChanges.Keyboard
-                                       | ConfigChanges.SmallestScreenLayout
                                        | ConfigChanges.LayoutDirection
                                        | ConfigChanges.ScreenSize
                                        | ConfigChanges.KeyboardHidden

@@ -4,7 +4,6 @@ namespace landenex.Droid {
 	/// <summary>
 	/// マシン生成のリソース ID クラス。アプリケーションで使用するリソースの概要をまとめた読み取り専用のクラス。
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource {
 		static Resource()
 		{

@@ -1,0 +1,245 @@
+// StandIn.Device: the phone the app runs on, in place of Android. It launches an activity the
+// way Android does, runs the main thread, delivers what the user and the system do, holds the
+// device's state and shows what the app did.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.Hardware;
+using Android.Views;
+using AndroidX.Work;
+
+namespace StandIn
+{
+    public sealed class Device
+    {
+        readonly BlockingCollection<Action> mainQueue = new BlockingCollection<Action>();
+        readonly Thread mainThread;
+        readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
+        Activity activity;
+        bool resumed, stopped;
+
+        /// <summary>The device the app runs on: the one made last.</summary>
+        public static Device Current { get; private set; }
+
+        public Device()
+        {
+            StorageFolder = Environment.GetEnvironmentVariable("LANDENEX_DEVICE_DIR");
+            if (string.IsNullOrEmpty(StorageFolder))
+                StorageFolder = Path.Combine(Path.GetTempPath(), "landenex-device-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(StorageFolder);
+
+            string manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+            PackageName = File.Exists(manifest) ? (string)XDocument.Load(manifest).Root.Attribute("package") : "";
+
+            Application = new Application(new DeviceContext(this));
+            services[Context.SensorService] = new SensorManager(new[] { SensorType.Proximity });
+            services[Context.NotificationService] = new NotificationManager();
+            Notifications.Posted += (id, n) => NotificationPosted?.Invoke(id, n);
+
+            mainThread = new Thread(MainLoop) { IsBackground = true, Name = "main" };
+            mainThread.Start();
+            Current = this;
+        }
+
+        #region State
+
+        public string StorageFolder { get; }
+        public string PackageName { get; }
+        public int SdkInt { get; set; } = 33;
+        public int AndroidVersion { get; set; } = 13;
+        public Application Application { get; }
+        public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
+        public Activity Activity => activity;
+        internal WorkManager WorkManager { get; } = new WorkManager();
+
+        #endregion
+
+        #region What the app did
+
+        public List<Intent> StartedActivities { get; } = new List<Intent>();
+        public List<(string[] Permissions, int RequestCode)> RequestedPermissions { get; } = new List<(string[], int)>();
+        public NotificationManager Notifications => (NotificationManager)services[Context.NotificationService];
+        public event Action<int, Notification> NotificationPosted;
+        public WorkInfo[] Work => WorkManager.Work;
+
+        /// <summary>The touches that reached the activity's window.</summary>
+        public IReadOnlyList<MotionEvent> WindowTouches => activity.Window.DecorView.Touches;
+
+        public int SensorListeners(SensorType type) => ((SensorManager)services[Context.SensorService]).ListenerCount(type);
+
+        public int GlobalLayoutListeners => activity.Window.DecorView.ViewTreeObserver.GlobalLayoutListeners.Count;
+
+        internal void StartActivity(Intent intent)
+        {
+            lock (StartedActivities)
+                StartedActivities.Add(intent);
+        }
+
+        #endregion
+
+        #region Main thread
+
+        public bool IsMainThread => Thread.CurrentThread == mainThread;
+
+        /// <summary>Runs the action on the main thread after what is already queued.</summary>
+        public void Post(Action action) => mainQueue.Add(action);
+
+        void MainLoop()
+        {
+            foreach (var action in mainQueue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("main thread: " + e);
+                }
+            }
+        }
+
+        /// <summary>Runs the action on the main thread and waits for it; its exception reaches the caller.</summary>
+        public void Run(Action action)
+        {
+            if (IsMainThread)
+            {
+                action();
+                return;
+            }
+            var done = new TaskCompletionSource<bool>();
+            Post(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            done.Task.GetAwaiter().GetResult();
+        }
+
+        #endregion
+
+        #region What the user and the system do
+
+        /// <summary>Starts the activity as Android does: a new instance, created, started and resumed.</summary>
+        public T Launch<T>() where T : Activity, new()
+        {
+            var a = new T();
+            Run(() =>
+            {
+                activity = a;
+                a.PerformCreate(null);
+                a.PerformStart();
+                a.PerformResume();
+            });
+            resumed = true;
+            stopped = false;
+            return a;
+        }
+
+        public void Pause()
+        {
+            if (!resumed)
+                return;
+            Run(activity.PerformPause);
+            resumed = false;
+        }
+
+        public void Resume()
+        {
+            if (resumed)
+                return;
+            Run(() =>
+            {
+                if (stopped)
+                {
+                    activity.PerformRestart();
+                    activity.PerformStart();
+                }
+                activity.PerformResume();
+            });
+            resumed = true;
+            stopped = false;
+        }
+
+        public void Stop()
+        {
+            Pause();
+            if (stopped)
+                return;
+            Run(activity.PerformStop);
+            stopped = true;
+        }
+
+        public void Destroy()
+        {
+            Stop();
+            Run(activity.PerformDestroy);
+        }
+
+        /// <summary>The back button; an activity that finishes is paused, stopped and destroyed.</summary>
+        public void Back()
+        {
+            Run(activity.OnBackPressed);
+            if (activity.IsFinishing)
+                Destroy();
+        }
+
+        public bool Touch(MotionEventActions action, float x, float y)
+        {
+            bool handled = false;
+            Run(() => handled = activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, x, y, MetaKeyStates.None)));
+            return handled;
+        }
+
+        /// <summary>A reading of the proximity sensor, in centimetres.</summary>
+        public void Proximity(float centimetres)
+            => Run(() => ((SensorManager)services[Context.SensorService]).Deliver(SensorType.Proximity, centimetres));
+
+        /// <summary>The result of an activity the app started for a result.</summary>
+        public void ActivityResult(int requestCode, Result resultCode, Intent data = null)
+            => Run(() => activity.PerformActivityResult(requestCode, resultCode, data));
+
+        #endregion
+
+        /// <summary>The context every component of the app is attached to in the end.</summary>
+        sealed class DeviceContext : Context
+        {
+            readonly Device device;
+            readonly AssetManager assets = new AssetManager();
+            readonly Resources resources = new Resources();
+
+            public DeviceContext(Device device) { this.device = device; }
+
+            public override Context ApplicationContext => device.Application;
+            public override string PackageName => device.PackageName;
+            public override AssetManager Assets => assets;
+            public override Resources Resources => resources;
+
+            public override Java.Lang.Object GetSystemService(string name)
+                => name != null && device.services.TryGetValue(name, out var s) ? s : null;
+
+            public override void StartActivity(Intent intent) => device.StartActivity(intent);
+
+            public override Permission CheckSelfPermission(string permission)
+            {
+                lock (device.GrantedPermissions)
+                    return device.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
+            }
+        }
+    }
+}
