@@ -2,7 +2,9 @@
 // prints each message the app sends and each notification it posts. Host events come from
 // standard input, one a line.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Android.App;
 using Android.Views;
 using landenex.Droid;
@@ -19,6 +21,8 @@ static class Program
             MessagingCenter.Subscribe<Messenger>(listener, type.ToString(), m => Console.WriteLine($"message {m.Type} {m.From} {m.Key} {m.Value}"));
         device.NotificationPosted += (id, n) => Console.WriteLine(
             $"notification {id} {n.Extras.GetString(Notification.ExtraTitle)}: {n.Extras.GetString(Notification.ExtraText)}");
+
+        EvleNia.Asp.NotificationPacketReceived += (type, packet) => Console.WriteLine($"packet {type} {packet}");
 
         device.Launch<MainActivity>();
         Console.WriteLine($"launched {device.PackageName} on {device.StorageFolder}");
@@ -52,6 +56,15 @@ static class Program
                     case "resume": device.Resume(); break;
                     case "stop": device.Stop(); break;
                     case "destroy": device.Destroy(); break;
+                    case "push" when w.Length > 1 && w[1] == "notification":
+                        device.PushNotification(w.ElementAtOrDefault(2), string.Join(" ", w.Skip(3)));
+                        break;
+                    case "push" when w.Length > 1 && w[1] == "data":
+                        device.PushData(w.Skip(2).Select(kv => kv.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.ElementAtOrDefault(1)));
+                        break;
+                    case "token":
+                        device.NewToken(w.ElementAtOrDefault(1));
+                        break;
                     case "quit": return;
                     default:
                         Console.WriteLine("unknown event: " + line);

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+
 namespace EvleNia
 {
     public interface IBackgroundTask
@@ -9,6 +11,19 @@ namespace EvleNia
         void CancellAllWorker();
         void StartSyncronizeService();
         void StopSyncronizeService();
+    }
+
+    public interface IPushNotification
+    {
+        bool IsNotificationServicesAvailable { get; }
+        Task<string> GetToken();
+        void RegisterNotification();
+        Task<bool> Subscribe(string group);
+        void CreateNotification(string title, string desc, int count, string soundFile);
+        void SetBadgeNumber(int number);
+        void ClearBadgeNumber();
+        void ShowLongToast(string message);
+        void ShowShortTost(string message);
     }
 
     public interface IMediaPlayers

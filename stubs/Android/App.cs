@@ -54,6 +54,23 @@ namespace Android.App
         public bool AutoVerify { get; set; }
     }
 
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class UsesPermissionAttribute : Attribute
+    {
+        public UsesPermissionAttribute(string name) { Name = name; }
+
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class UsesFeatureAttribute : Attribute
+    {
+        public UsesFeatureAttribute(string name) { Name = name; }
+
+        public string Name { get; }
+        public bool Required { get; set; }
+    }
+
     public class Application : ContextWrapper
     {
         public Application() { }
@@ -85,6 +102,8 @@ namespace Android.App
         public virtual void SetTheme(int resid) { Theme = resid; }
 
         public virtual void Finish() { IsFinishing = true; }
+
+        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 
         public virtual void RequestPermissions(string[] permissions, int requestCode)
             => StandIn.Device.Current.RequestedPermissions.Add((permissions, requestCode));
@@ -215,6 +234,7 @@ namespace Android.App
         public string Category { get; private set; }
         public Bundle Extras { get; } = new Bundle();
         public PendingIntent ContentIntent;
+        public int Number;
         public string TickerText;
         public int Icon;
 
@@ -308,5 +328,29 @@ namespace Android.Service.Notification
 
         public int Id { get; }
         public Android.App.Notification Notification { get; }
+    }
+}
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
+            public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
+            public const string Internet = "android.permission.INTERNET";
+            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
+            public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
+            public const string Vibrate = "android.permission.VIBRATE";
+        }
+    }
+
+    public static class Resource
+    {
+        public static class Id
+        {
+            public const int Content = 0x01020002;
+        }
     }
 }

@@ -72,7 +72,14 @@ namespace Android.Media
         int nextStreamId = 1;
         bool released;
 
-        public SoundPool(int maxStreams, Stream streamType, int srcQuality) { this.maxStreams = maxStreams; }
+        public SoundPool(int maxStreams, Stream streamType, int srcQuality)
+        {
+            this.maxStreams = maxStreams;
+            StandIn.Device.Current.SoundPools.Add(this);
+        }
+
+        /// <summary>Every play, in order: the sample's file and the loop count.</summary>
+        internal List<(string Sound, int Loop)> Played { get; } = new List<(string, int)>();
 
         public sealed class Builder : Java.Lang.Object
         {
@@ -125,6 +132,7 @@ namespace Android.Media
                 }
                 int stream = nextStreamId++;
                 playing[stream] = (soundID, loop);
+                Played.Add((Path.GetFileName(samples[soundID - 1]), loop));
                 return stream;
             }
         }
@@ -149,17 +157,25 @@ namespace Android.Media
             }
         }
 
-        /// <summary>The sample id and loop count of a stream that is playing, or null.</summary>
-        internal (int SampleId, int Loop)? Playing(int streamID)
+        /// <summary>The files of the loaded samples, by sample id from 1.</summary>
+        internal string[] Samples
         {
-            lock (samples)
-                return playing.TryGetValue(streamID, out var p) ? p : null;
+            get { lock (samples) return samples.ConvertAll(Path.GetFileName).ToArray(); }
         }
 
-        internal string SampleFile(int sampleId)
+        /// <summary>What plays now: the sample's file and the loop count of each stream.</summary>
+        internal (string Sound, int Loop)[] Playing
         {
-            lock (samples)
-                return sampleId >= 1 && sampleId <= samples.Count ? samples[sampleId - 1] : null;
+            get
+            {
+                lock (samples)
+                {
+                    var now = new List<(string, int)>();
+                    foreach (var p in playing.Values)
+                        now.Add((Path.GetFileName(samples[p.SampleId - 1]), p.Loop));
+                    return now.ToArray();
+                }
+            }
         }
     }
 }

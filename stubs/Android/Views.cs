@@ -52,7 +52,11 @@ namespace Android.Views
 
     public class View : Java.Lang.Object
     {
+        public int Id { get; set; }
+
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+
+        public virtual T FindViewById<T>(int id) where T : View => Id == id ? this as T : null;
 
         /// <summary>The touches that reached this view.</summary>
         internal List<MotionEvent> Touches { get; } = new List<MotionEvent>();
@@ -61,6 +65,27 @@ namespace Android.Views
         {
             Touches.Add(e);
             return false;
+        }
+    }
+
+    public class ViewGroup : View
+    {
+        readonly List<View> children = new List<View>();
+
+        public int ChildCount => children.Count;
+
+        public void AddView(View child) => children.Add(child);
+
+        public View GetChildAt(int index) => children[index];
+
+        public override T FindViewById<T>(int id)
+        {
+            if (Id == id)
+                return this as T;
+            foreach (var child in children)
+                if (child.FindViewById<T>(id) is T found)
+                    return found;
+            return null;
         }
     }
 
@@ -89,7 +114,14 @@ namespace Android.Views
     {
         public WindowManagerFlags Flags { get; private set; }
 
-        public View DecorView { get; } = new View();
+        public View DecorView { get; } = DecorWithContent();
+
+        static View DecorWithContent()
+        {
+            var decor = new ViewGroup();
+            decor.AddView(new ViewGroup { Id = Android.Resource.Id.Content });
+            return decor;
+        }
 
         public bool RequestFeature(WindowFeatures featureId) => true;
 

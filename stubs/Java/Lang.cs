@@ -19,6 +19,15 @@ namespace Java.Lang
         }
     }
 
+    public sealed class String : Object
+    {
+        readonly string value;
+
+        public String(string value) { this.value = value; }
+
+        public override string ToString() => value;
+    }
+
     public class Throwable : System.Exception
     {
         public Throwable() { }

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -13,6 +15,9 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Hardware;
+using Android.Media;
+using Android.Widget;
+using Firebase.Messaging;
 using Android.Views;
 using AndroidX.Work;
 
@@ -58,7 +63,12 @@ namespace StandIn
         public Application Application { get; }
         public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
         public Activity Activity => activity;
+        public bool HasPlayServices { get; set; } = true;
         internal WorkManager WorkManager { get; } = new WorkManager();
+        internal Firebase.Messaging.FirebaseMessaging Messaging { get; } = new Firebase.Messaging.FirebaseMessaging();
+        internal List<SoundPool> SoundPools { get; } = new List<SoundPool>();
+
+        internal bool IsStopped(Activity a) => a != activity || stopped || a.IsFinishing;
 
         #endregion
 
@@ -69,6 +79,17 @@ namespace StandIn
         public NotificationManager Notifications => (NotificationManager)services[Context.NotificationService];
         public event Action<int, Notification> NotificationPosted;
         public WorkInfo[] Work => WorkManager.Work;
+        public List<(string Text, ToastLength Length)> Toasts { get; } = new List<(string, ToastLength)>();
+        public List<string> Snackbars { get; } = new List<string>();
+
+        /// <summary>The push token Firebase made for the app, null until it was asked for one.</summary>
+        public string PushToken => Messaging.Token;
+        public ICollection<string> PushTopics => Messaging.Topics;
+
+        /// <summary>The sound files the app's sound pools loaded, in sample-id order.</summary>
+        public string[] LoadedSounds => SoundPools.SelectMany(p => p.Samples).ToArray();
+        public (string Sound, int Loop)[] PlayedSounds => SoundPools.SelectMany(p => p.Played).ToArray();
+        public (string Sound, int Loop)[] PlayingSounds => SoundPools.SelectMany(p => p.Playing).ToArray();
 
         /// <summary>The touches that reached the activity's window.</summary>
         public IReadOnlyList<MotionEvent> WindowTouches => activity.Window.DecorView.Touches;
@@ -209,6 +230,27 @@ namespace StandIn
         /// <summary>A reading of the proximity sensor, in centimetres.</summary>
         public void Proximity(float centimetres)
             => Run(() => ((SensorManager)services[Context.SensorService]).Deliver(SensorType.Proximity, centimetres));
+
+        /// <summary>A push with a notification payload, handed to the app's messaging service.</summary>
+        public void PushNotification(string title, string body)
+            => MessagingService("com.google.firebase.MESSAGING_EVENT").OnMessageReceived(new RemoteMessage(new RemoteMessage.Notification(title, body), new Dictionary<string, string>()));
+
+        /// <summary>A data-only push, handed to the app's messaging service.</summary>
+        public void PushData(IDictionary<string, string> data)
+            => MessagingService("com.google.firebase.MESSAGING_EVENT").OnMessageReceived(new RemoteMessage(null, data));
+
+        /// <summary>A new push token, handed to the service the app declares for it.</summary>
+        public void NewToken(string token) => MessagingService("com.google.firebase.INSTANCE_ID_EVENT").OnNewToken(token);
+
+        /// <summary>A new instance of the app's service whose intent filter names the action.</summary>
+        FirebaseMessagingService MessagingService(string action)
+        {
+            foreach (var type in activity.GetType().Assembly.GetTypes())
+                if (type.GetCustomAttribute<ServiceAttribute>() != null
+                    && type.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)))
+                    return (FirebaseMessagingService)Activator.CreateInstance(type);
+            throw new InvalidOperationException("The app declares no service for " + action);
+        }
 
         /// <summary>The result of an activity the app started for a result.</summary>
         public void ActivityResult(int requestCode, Result resultCode, Intent data = null)

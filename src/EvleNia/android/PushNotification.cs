@@ -25,6 +25,8 @@ using Localization;
 [assembly: Android.App.UsesFeature("android.hardware.wifi", Required = false)]
 [assembly: UsesPermission(Android.Manifest.Permission.AccessWifiState)]
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvleNia.android.PushNotification))]
+
 namespace EvleNia.android
 {
     /// <summary>

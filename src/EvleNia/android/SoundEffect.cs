@@ -6,6 +6,8 @@ using Android.Provider;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvleNia.android.SoundEffect))]
+
 namespace EvleNia.android
 {
     public class SoundEffect : IMediaPlayers, IDisposable
