@@ -348,6 +348,11 @@ namespace Android
 
     public static class Resource
     {
+        public static class Color
+        {
+            public const int Transparent = 0x0106000d;
+        }
+
         public static class Id
         {
             public const int Content = 0x01020002;

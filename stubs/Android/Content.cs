@@ -176,6 +176,28 @@ namespace Android.Content.Res
 
         internal static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
+        /// <summary>The platform's id of the search view's close button (android:id/search_close_btn).</summary>
+        internal const int SearchCloseButtonId = 0x01020406;
+
+        /// <summary>The id of a resource named "[package:]type/name", or of name with its type and package given apart; 0 when unknown.</summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            string package = defPackage, type = defType;
+            int colon = name.IndexOf(':'), slash = name.IndexOf('/');
+            if (colon >= 0)
+                package = name.Substring(0, colon);
+            if (slash >= 0)
+            {
+                type = name.Substring(colon + 1, slash - colon - 1);
+                name = name.Substring(slash + 1);
+            }
+            if (type == null)
+                return 0;
+            if (package == "android")
+                return type == "id" && name == "search_close_btn" ? SearchCloseButtonId : 0;
+            return Android.Runtime.ResourceIdManager.IdOf(char.ToUpperInvariant(type[0]) + type.Substring(1), name);
+        }
+
         public string GetString(int id)
         {
             string name = Android.Runtime.ResourceIdManager.NameOf("String", id);

@@ -19,6 +19,7 @@ namespace Android.OS
         Lollipop = 21,
         M = 23,
         O = 26,
+        Q = 29,
         Tiramisu = 33,
     }
 

@@ -2,6 +2,9 @@
 // tree observer, and touch events.
 using System;
 using System.Collections.Generic;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
@@ -52,7 +55,69 @@ namespace Android.Views
 
     public class View : Java.Lang.Object
     {
+        internal View() { }
+
+        public View(Context context) { Context = context; }
+
+        public Context Context { get; }
+        public Android.Content.Res.Resources Resources => (Context ?? Android.App.Application.Context).Resources;
+
         public int Id { get; set; }
+        public Drawable Background { get; set; }
+        internal int BackgroundResource { get; private set; }
+        public float ScaleX { get; set; } = 1;
+        public float ScaleY { get; set; } = 1;
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public bool IsFocused { get; private set; }
+
+        public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
+
+        public void SetBackgroundResource(int resid)
+        {
+            BackgroundResource = resid;
+            Background = resid == 0 ? null : new Drawable();
+        }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+            PaddingLeft = left;
+            PaddingTop = top;
+            PaddingRight = right;
+            PaddingBottom = bottom;
+        }
+
+        public sealed class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
+
+            public bool HasFocus { get; }
+        }
+
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public bool RequestFocus()
+        {
+            if (!IsFocused)
+            {
+                IsFocused = true;
+                FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
+            }
+            return true;
+        }
+
+        public void ClearFocus()
+        {
+            if (IsFocused)
+            {
+                IsFocused = false;
+                FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
+            }
+        }
+
+        public View FindViewById(int id) => FindViewById<View>(id);
 
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
 
@@ -71,6 +136,10 @@ namespace Android.Views
     public class ViewGroup : View
     {
         readonly List<View> children = new List<View>();
+
+        internal ViewGroup() { }
+
+        public ViewGroup(Context context) : base(context) { }
 
         public int ChildCount => children.Count;
 

@@ -1,7 +1,14 @@
-// Stand-in for Mono.Android's Android.Widget and Xamarin.Google.Android.Material's Snackbar: toasts
-// and snackbars, kept by the device as shown.
+// Stand-in for Mono.Android's Android.Widget and Xamarin.Google.Android.Material's Snackbar: the
+// widgets the Forms renderers create, keeping what is set on them, and toasts and snackbars, kept
+// by the device as shown.
+using System;
 using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Text;
+using Android.Text.Method;
 using Android.Views;
+using Android.Views.InputMethods;
 
 namespace Android.Widget
 {
@@ -9,6 +16,128 @@ namespace Android.Widget
     {
         Short = 0,
         Long = 1,
+    }
+
+    public class TextView : View
+    {
+        InputTypes inputType = InputTypes.ClassText;
+
+        public TextView(Context context) : base(context) { }
+
+        public string Text { get; set; } = "";
+        public float TextSize { get; set; } = 14;
+        public Typeface Typeface { get; set; }
+        public bool IsAllCaps { get; private set; }
+        public int MinLines { get; private set; }
+        public int MaxLines { get; private set; } = int.MaxValue;
+        public IKeyListener KeyListener { get; set; }
+        public ImeAction ImeOptions { get; set; }
+
+        /// <summary>Setting the input type also sets the key listener that type accepts.</summary>
+        public InputTypes InputType
+        {
+            get => inputType;
+            set
+            {
+                inputType = value;
+                KeyListener = ((int)value & 0xf) == (int)InputTypes.ClassNumber
+                    ? DigitsKeyListener.GetInstance(value.HasFlag(InputTypes.NumberFlagDecimal) ? "0123456789." : "0123456789")
+                    : (IKeyListener)TextKeyListener.Instance;
+            }
+        }
+
+        public void SetAllCaps(bool allCaps) => IsAllCaps = allCaps;
+
+        public void SetLines(int lines)
+        {
+            MinLines = lines;
+            MaxLines = lines;
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { Background = new Drawable(); }
+
+        public int SelectionStart { get; private set; }
+
+        public void SetSelection(int index) => SelectionStart = index;
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context) { }
+    }
+
+    public class CompoundButton : Button
+    {
+        bool isChecked;
+
+        public CompoundButton(Context context) : base(context) { }
+
+        public sealed class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
+
+            public bool IsChecked { get; }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value)
+                    return;
+                isChecked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+
+        public void Toggle() => Checked = !Checked;
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+
+        public Drawable ThumbDrawable { get; set; } = new Drawable();
+        public Drawable TrackDrawable { get; set; } = new Drawable();
+    }
+
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context) { }
+
+        public ColorFilter ColorFilter { get; private set; }
+
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = new PorterDuffColorFilter(color, mode);
+    }
+
+    /// <summary>A search field with its close button.</summary>
+    public class SearchView : ViewGroup
+    {
+        public SearchView(Context context) : base(context)
+        {
+            AddView(new ImageView(context) { Id = Android.Content.Res.Resources.SearchCloseButtonId });
+        }
+    }
+
+    public class SeekBar : View
+    {
+        public SeekBar(Context context) : base(context) { }
+    }
+
+    public class ListView : ViewGroup
+    {
+        public ListView(Context context) : base(context) { }
+
+        public int Selector { get; private set; }
+        public Color CacheColorHint { get; set; }
+
+        public void SetSelector(int resID) => Selector = resID;
     }
 
     public sealed class Toast : Java.Lang.Object

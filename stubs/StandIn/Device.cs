@@ -60,6 +60,7 @@ namespace StandIn
         public string PackageName { get; }
         public int SdkInt { get; set; } = 33;
         public int AndroidVersion { get; set; } = 13;
+        public double Density { get; set; } = 2;
         public Application Application { get; }
         public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
         public Activity Activity => activity;

@@ -26,6 +26,7 @@ namespace Xamarin.Forms
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
+            Platform.Android.Platform.RegisterDefaults();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
             IsInitialized = true;
         }

@@ -498,11 +498,12 @@ namespace EvleNia.android
                     Control.Background = GetBorderBackground(Xamarin.Forms.Color.Transparent, Xamarin.Forms.Color.Transparent, 1, 0);
                 }
 
-                // set the keyboard to not allow to select from top row - for keypads
-                Control.KeyListener = DigitsKeyListener.GetInstance("01234567890.");
-                
                 // integer / decimal numeric input type
                 Control.InputType = InputTypes.TextFlagNoSuggestions | InputTypes.NumberFlagDecimal;
+
+                // set the keyboard to not allow to select from top row - for keypads
+                // Setting InputType replaces the key listener, so this comes after it.
+                Control.KeyListener = DigitsKeyListener.GetInstance("01234567890.");
                 
                 // alter the beginning return key to display text "next" and create an event anchor to link to
                 Control.ImeOptions = ImeAction.Next;

@@ -9,6 +9,9 @@ namespace landenex.Droid
     {
         public partial class Drawable
         {
+            // aapt resource value: 0x7f080001
+            public const int FrameRounded = 2131230721;
+
             // aapt resource value: 0x7f080000
             public const int ic_stat_ic_notification = 2131230720;
         }
