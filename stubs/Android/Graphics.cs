@@ -7,6 +7,8 @@ namespace Android.Graphics
 
         public Color(int argb) { this.argb = argb; }
 
+        public Color(byte r, byte g, byte b, byte a) { argb = a << 24 | r << 16 | g << 8 | b; }
+
         public int ToArgb() => argb;
 
         public byte A => (byte)(argb >> 24);

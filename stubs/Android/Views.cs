@@ -1,7 +1,10 @@
-// Stand-in for Mono.Android's Android.Views: the activity's window with its decor view and view
-// tree observer, and touch events.
+// Stand-in for Mono.Android's Android.Views: the activity's window with its decor view (measured
+// to the display, drawing the window background) and view tree observer, views that measure and
+// draw, and touch events.
 using System;
 using System.Collections.Generic;
+using Android.Graphics;
+using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
@@ -50,9 +53,57 @@ namespace Android.Views
         None = 0,
     }
 
+    public enum MeasureSpecMode
+    {
+        Unspecified = 0,
+        Exactly = 0x40000000,
+        AtMost = unchecked((int)0x80000000),
+    }
+
     public class View : Java.Lang.Object
     {
+        internal View() { }
+
+        public View(Android.Content.Context context) { }
+
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+
+        public Drawable Background { get; set; }
+        public int MeasuredWidth { get; private set; }
+        public int MeasuredHeight { get; private set; }
+
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
+            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xC0000000));
+            public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
+        }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+
+        /// <summary>By default a view takes the size the spec gives, 0 when unspecified.</summary>
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+            => SetMeasuredDimension(GetDefaultSize(0, widthMeasureSpec), GetDefaultSize(0, heightMeasureSpec));
+
+        public static int GetDefaultSize(int size, int measureSpec)
+            => MeasureSpec.GetMode(measureSpec) == MeasureSpecMode.Unspecified ? size : MeasureSpec.GetSize(measureSpec);
+
+        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)
+        {
+            MeasuredWidth = measuredWidth;
+            MeasuredHeight = measuredHeight;
+            // Laid out at the measured size: the background covers the view.
+            Background?.SetBounds(0, 0, measuredWidth, measuredHeight);
+        }
+
+        /// <summary>Draws the background, then the view's content.</summary>
+        public void Draw(Canvas canvas)
+        {
+            Background?.Draw(canvas);
+            OnDraw(canvas);
+        }
+
+        protected virtual void OnDraw(Canvas canvas) { }
 
         /// <summary>The touches that reached this view.</summary>
         internal List<MotionEvent> Touches { get; } = new List<MotionEvent>();
@@ -89,7 +140,8 @@ namespace Android.Views
     {
         public WindowManagerFlags Flags { get; private set; }
 
-        public View DecorView { get; } = new View();
+        /// <summary>The window's top view, with the theme's white window background.</summary>
+        public View DecorView { get; } = new View { Background = new ColorDrawable(new Color(unchecked((int)0xFFFFFFFF))) };
 
         public bool RequestFeature(WindowFeatures featureId) => true;
 

@@ -40,6 +40,11 @@ namespace Java.Lang
     {
         public IllegalStateException(string message) : base(message) { }
     }
+
+    public class IllegalArgumentException : RuntimeException
+    {
+        public IllegalArgumentException(string message) : base(message) { }
+    }
 }
 
 namespace Java.IO

@@ -38,6 +38,11 @@ namespace StandIn
 
             string manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
             PackageName = File.Exists(manifest) ? (string)XDocument.Load(manifest).Root.Attribute("package") : "";
+            Directory.CreateDirectory(FilesFolder);
+            Directory.CreateDirectory(CacheFolder);
+            // As on Xamarin.Android, Environment.SpecialFolder.Personal is the app's files folder
+            // (.NET on Linux reads that folder from XDG_DOCUMENTS_DIR).
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FilesFolder);
 
             Application = new Application(new DeviceContext(this));
             services[Context.SensorService] = new SensorManager(new[] { SensorType.Proximity });
@@ -53,6 +58,11 @@ namespace StandIn
 
         public string StorageFolder { get; }
         public string PackageName { get; }
+        /// <summary>The app's private files and cache folders, as Android keeps them.</summary>
+        public string FilesFolder => Path.Combine(StorageFolder, "data", "data", PackageName, "files");
+        public string CacheFolder => Path.Combine(StorageFolder, "data", "data", PackageName, "cache");
+        public int DisplayWidth { get; set; } = 720;
+        public int DisplayHeight { get; set; } = 1280;
         public int SdkInt { get; set; } = 33;
         public int AndroidVersion { get; set; } = 13;
         public Application Application { get; }
@@ -145,6 +155,9 @@ namespace StandIn
                 a.PerformCreate(null);
                 a.PerformStart();
                 a.PerformResume();
+                // The window is laid out to the display once the activity shows.
+                a.Window.DecorView.Measure(View.MeasureSpec.MakeMeasureSpec(DisplayWidth, MeasureSpecMode.Exactly),
+                                           View.MeasureSpec.MakeMeasureSpec(DisplayHeight, MeasureSpecMode.Exactly));
             });
             resumed = true;
             stopped = false;

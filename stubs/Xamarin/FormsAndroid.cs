@@ -114,7 +114,7 @@ namespace Xamarin.Forms.Platform.Android
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
             => Task.FromException<Stream>(new IOException("The stand-in device has no network."));
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("The stand-in device has no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStore();
 
         public void OpenUriAction(Uri uri) => StandIn.Device.Current.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())));
 

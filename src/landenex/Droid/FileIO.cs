@@ -460,9 +460,9 @@ namespace landenex.Droid
 
                 using (var stream = new System.IO.FileStream(filepath, FileMode.OpenOrCreate))
                 {
-                    var handler = new StreamImagesourceHandler();
-                    // This always uses the stream handler, whatever the kind of source. Other
-                    // methods choose the handler through GetHandler.
+                    // The stream handler alone gave no bitmap for a file source and left a 0-byte
+                    // file: the handler is chosen through GetHandler, as in the other methods.
+                    var handler = GetHandler(source);
                     var bitmap = await handler.LoadImageAsync(source, _Context);
                     await bitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
                 }
@@ -829,7 +829,9 @@ namespace landenex.Droid
                         // bytes, and ZXing gets a byte array four times width by height.
                         var pixels = new byte[pixelArr.Length * 4];
                         System.Buffer.BlockCopy(pixelArr, 0, pixels, 0, pixels.Length);
-                        var source = new RGBLuminanceSource(pixels, width, height);
+                        // The 3-argument source reads RGB24, so a barcode was not found: the bytes
+                        // of little-endian ARGB ints are B, G, R, A.
+                        var source = new RGBLuminanceSource(pixels, width, height, RGBLuminanceSource.BitmapFormat.BGRA32);
                         var binarizer = new HybridBinarizer(source);
                         return new BinaryBitmap(binarizer);
                     }
