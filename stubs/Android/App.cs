@@ -333,19 +333,6 @@ namespace Android.Service.Notification
 
 namespace Android
 {
-    public static class Manifest
-    {
-        public static class Permission
-        {
-            public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
-            public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
-            public const string Internet = "android.permission.INTERNET";
-            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
-            public const string Vibrate = "android.permission.VIBRATE";
-        }
-    }
-
     public static class Resource
     {
         public static class Color

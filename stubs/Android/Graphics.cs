@@ -1,8 +1,5 @@
 // Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colours, colour
-// filters, typefaces read from assets, and drawables that keep their tint, filter and shape.
-using System;
-using System.IO;
-using Android.Content.Res;
+// filters, and the shape and state drawables, keeping their colour and shape.
 
 namespace Android.Graphics
 {
@@ -77,49 +74,10 @@ namespace Android.Graphics
         public Color Color { get; }
         public PorterDuff.Mode Mode { get; }
     }
-
-    public class Typeface : Java.Lang.Object
-    {
-        internal Typeface(string source) { Source = source; }
-
-        /// <summary>Where the typeface was read from.</summary>
-        internal string Source { get; }
-
-        /// <summary>Reads the font asset; a missing asset fails as on Android.</summary>
-        public static Typeface CreateFromAsset(AssetManager mgr, string path)
-        {
-            string file = System.IO.Path.Combine(AssetManager.Folder, path);
-            if (!File.Exists(file))
-                throw new Java.Lang.RuntimeException("Font asset not found " + path);
-            return new Typeface(file);
-        }
-    }
 }
 
 namespace Android.Graphics.Drawables
 {
-    public class Drawable : Java.Lang.Object
-    {
-        public ColorFilter ColorFilter { get; private set; }
-
-        /// <summary>The tint colour set, null when none was.</summary>
-        public int? Tint { get; private set; }
-
-        public void SetColorFilter(ColorFilter colorFilter) => ColorFilter = colorFilter;
-
-        [Obsolete("deprecated")]
-        public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = new PorterDuffColorFilter(color, mode);
-
-        public void SetTint(int tintColor) => Tint = tintColor;
-    }
-
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color) { Color = color; }
-
-        public Color Color { get; }
-    }
-
     public class GradientDrawable : Drawable
     {
         public int Color { get; private set; }
@@ -131,5 +89,18 @@ namespace Android.Graphics.Drawables
         public void SetCornerRadius(float radius) => CornerRadius = radius;
 
         public void SetStroke(int width, Android.Graphics.Color color) => StrokeWidth = width;
+
+        /// <summary>Fills its bounds with its colour.</summary>
+        public override void Draw(Canvas canvas)
+        {
+            if (Bounds.Width() > 0 && Bounds.Height() > 0)
+                canvas.DrawRect(Bounds.Left, Bounds.Top, Bounds.Right, Bounds.Bottom, new Paint { Color = new Android.Graphics.Color(Color) });
+        }
+    }
+
+    /// <summary>A drawable that changes with the view's state; the stand-in draws nothing.</summary>
+    public class StateListDrawable : Drawable
+    {
+        public override void Draw(Canvas canvas) { }
     }
 }

@@ -57,7 +57,7 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { Background = new Drawable(); }
+        public EditText(Context context) : base(context) { Background = new StateListDrawable(); }
 
         public int SelectionStart { get; private set; }
 
@@ -103,8 +103,8 @@ namespace Android.Widget
     {
         public Switch(Context context) : base(context) { }
 
-        public Drawable ThumbDrawable { get; set; } = new Drawable();
-        public Drawable TrackDrawable { get; set; } = new Drawable();
+        public Drawable ThumbDrawable { get; set; } = new StateListDrawable();
+        public Drawable TrackDrawable { get; set; } = new StateListDrawable();
     }
 
     public class ImageView : View

@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
-using AColor = Android.Graphics.Color;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -244,12 +243,6 @@ namespace Xamarin.Forms.Platform.Android
             return view == null ? base.GetCellCore(item, convertView, parent, context)
                                 : Platform.CreateRendererWithContext(view, context).View;
         }
-    }
-
-    public static class ColorExtensions
-    {
-        public static AColor ToAndroid(this Color self)
-            => new AColor((byte)(self.R * 255), (byte)(self.G * 255), (byte)(self.B * 255), (byte)(self.A * 255));
     }
 
     public static class ContextExtensions
