@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Widget and Xamarin.Google.Android.Material's Snackbar: the
-// widgets the Forms renderers create, keeping what is set on them, and toasts and snackbars, kept
-// by the device as shown.
+// widgets the Forms renderers create, keeping what is set on them, a text view measuring its text
+// through SkiaSharp, and toasts and snackbars, kept by the device as shown.
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -43,6 +43,55 @@ namespace Android.Widget
                 KeyListener = ((int)value & 0xf) == (int)InputTypes.ClassNumber
                     ? DigitsKeyListener.GetInstance(value.HasFlag(InputTypes.NumberFlagDecimal) ? "0123456789." : "0123456789")
                     : (IKeyListener)TextKeyListener.Instance;
+            }
+        }
+
+        public enum BufferType
+        {
+            Normal = 0,
+            Spannable = 1,
+            Editable = 2,
+        }
+
+        public void SetText(string text, BufferType type) => Text = text;
+
+        /// <summary>Pixels as given; dp and sp at the device's density.</summary>
+        public void SetTextSize(Android.Util.ComplexUnitType unit, float size)
+            => TextSize = unit == Android.Util.ComplexUnitType.Px ? size : (float)(size * StandIn.Device.Current.Density);
+
+        /// <summary>Wraps the text at spaces to the width it may take (a longer word keeps a line of its
+        /// own); the height is the number of lines times the font's line height.</summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            using (var font = new SkiaSharp.SKFont((Typeface ?? Typeface.Default).Sk, TextSize))
+            {
+                var widthMode = MeasureSpec.GetMode(widthMeasureSpec);
+                float max = widthMode == MeasureSpecMode.Unspecified ? float.MaxValue : MeasureSpec.GetSize(widthMeasureSpec);
+                int lines = 0;
+                float widest = 0;
+                foreach (var paragraph in (Text ?? "").Split('\n'))
+                {
+                    string line = null;
+                    foreach (var word in paragraph.Split(' '))
+                    {
+                        string longer = line == null ? word : line + " " + word;
+                        if (line != null && font.MeasureText(longer) > max)
+                        {
+                            widest = Math.Max(widest, font.MeasureText(line));
+                            lines++;
+                            longer = word;
+                        }
+                        line = longer;
+                    }
+                    widest = Math.Max(widest, font.MeasureText(line));
+                    lines++;
+                }
+                int width = widthMode == MeasureSpecMode.Exactly ? (int)max : (int)Math.Min(Math.Ceiling(widest), max);
+                int height = lines * (int)Math.Ceiling(font.Spacing);
+                var heightMode = MeasureSpec.GetMode(heightMeasureSpec);
+                if (heightMode != MeasureSpecMode.Unspecified)
+                    height = heightMode == MeasureSpecMode.Exactly ? MeasureSpec.GetSize(heightMeasureSpec) : Math.Min(height, MeasureSpec.GetSize(heightMeasureSpec));
+                SetMeasuredDimension(width, height);
             }
         }
 

@@ -54,6 +54,11 @@ namespace Java.Lang
     {
         public IllegalArgumentException(string message) : base(message) { }
     }
+
+    public static class Math
+    {
+        public static int Min(int a, int b) => System.Math.Min(a, b);
+    }
 }
 
 namespace Java.IO

@@ -52,6 +52,7 @@ namespace StandIn
             Application = new Application(new DeviceContext(this));
             services[Context.SensorService] = new SensorManager(new[] { SensorType.Proximity });
             services[Context.NotificationService] = new NotificationManager();
+            services[Context.AudioService] = new Android.Media.AudioManager();
             Notifications.Posted += (id, n) => NotificationPosted?.Invoke(id, n);
 
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "main" };
@@ -73,6 +74,8 @@ namespace StandIn
         public double Density { get; set; } = 2;
         public Application Application { get; }
         public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
+        /// <summary>What the microphone hears: a WAV or raw PCM file, null for silence.</summary>
+        public string MicrophoneInput { get; set; }
         public Activity Activity => activity;
         public bool HasPlayServices { get; set; } = true;
         internal WorkManager WorkManager { get; } = new WorkManager();

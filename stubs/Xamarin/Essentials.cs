@@ -49,6 +49,11 @@ namespace Xamarin.Essentials
         }
     }
 
+    /// <summary>Runtime permissions; WebRtc.cs imports the class and uses none of its members yet.</summary>
+    public static class Permissions
+    {
+    }
+
     public static class DeviceInfo
     {
         public static Version Version => new Version(StandIn.Device.Current.AndroidVersion, 0);

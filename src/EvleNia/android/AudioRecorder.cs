@@ -2,6 +2,8 @@ using Android.Media;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvleNia.android.AudioRecorder))]
+
 namespace EvleNia.android
 {
     public class AudioRecorder : IAudioRecorder

@@ -8,6 +8,8 @@ using EvleNia.android;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvleNia.android.FontConvertor))]
+
 namespace EvleNia.android
 {
     public class FontConvertor : IFontConvertor

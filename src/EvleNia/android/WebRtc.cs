@@ -10,6 +10,8 @@ using EvleNia.WebRtc;
 using Xam.WebRtc.Android;
 using static Xamarin.Essentials.Permissions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvleNia.android.WebRtc))]
+
 namespace EvleNia.android
 {
     public class WebRtc : IWebRtc, IDisposable
