@@ -1,7 +1,7 @@
 namespace EvleNia
 {
     /// <summary>The framework's shared values.</summary>
-    public class Xing
+    public class Xing : XingXing
     {
         /// <summary>Id and request code of the notifications the push service shows itself.</summary>
         public const int NOTIFICATION_ID = 1001;

@@ -23,6 +23,14 @@ namespace Android.Content
         public abstract Java.Lang.Object GetSystemService(string name);
         public abstract void StartActivity(Intent intent);
         public abstract Permission CheckSelfPermission(string permission);
+
+        // No broadcast reaches a registered receiver, and the device has no service of the app to bind.
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => null;
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) { }
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
+        public virtual bool StopService(Intent service) => false;
+        public virtual void UnbindService(IServiceConnection conn) { }
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
     }
 
     public class ContextWrapper : Context
@@ -85,6 +93,15 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
 
         public string GetStringExtra(string name) => Extras.GetString(name);
+
+        public Intent SetAction(string action) { Action = action; return this; }
+
+        // Extras other than strings are never put by the code: a missing extra gives the default.
+        public int GetIntExtra(string name, int defaultValue) => defaultValue;
+        public Java.Lang.Object GetParcelableExtra(string name) => null;
+        public Java.Lang.Object GetParcelableExtra(string name, Java.Lang.Class clazz) => null;
+        public Android.OS.IParcelable[] GetParcelableArrayExtra(string name) => null;
+        public Java.Lang.Object[] GetParcelableArrayExtra(string name, Java.Lang.Class clazz) => null;
     }
 }
 

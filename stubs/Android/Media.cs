@@ -193,6 +193,8 @@ namespace Android.Net
         public static Uri WithAppendedPath(Uri baseUri, string pathSegment)
             => new Uri(baseUri.text.TrimEnd('/') + "/" + System.Uri.EscapeDataString(pathSegment));
 
+        public string Path => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u.AbsolutePath : text;
+
         public override string ToString() => text;
     }
 }

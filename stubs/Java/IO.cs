@@ -6,10 +6,13 @@ namespace Java.IO
     {
         public File(string pathname) { Path = pathname; }
 
+        public File(Java.Net.URI uri) { Path = uri.Path; }
+
         public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
+        public string CanonicalPath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
 
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);

@@ -8,6 +8,8 @@ namespace Java.Lang
     {
         public IntPtr Handle => IntPtr.Zero;
 
+        public Class Class => Class.FromType(GetType());
+
         public void Dispose()
         {
             Dispose(true);

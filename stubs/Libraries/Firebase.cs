@@ -80,7 +80,7 @@ namespace Firebase.Messaging
 namespace Android.Gms.Tasks
 {
     /// <summary>A task whose result is handed to its listeners on the main thread.</summary>
-    public class Task : Java.Lang.Object
+    public partial class Task : Java.Lang.Object
     {
         readonly Java.Lang.Object result;
 

@@ -399,7 +399,7 @@ namespace EvleNia.android
                                                 trackingnumber);
 
                                             // check if exceeded the total transfers allowed
-                                            if (A(remoteAddress) > SYNCFILE_NB.TotalTransferPerSocket)
+                                            if (TransferCount(remoteAddress) > SYNCFILE_NB.TotalTransferPerSocket)
                                             {
                                                 A(Xing.ARLFR + remoteAddress);
 
@@ -407,7 +407,7 @@ namespace EvleNia.android
                                                 {
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, null));
+                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
                                                     });
                                                 }
                                                 continue;
@@ -476,7 +476,7 @@ namespace EvleNia.android
 
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, null));
+                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
                                                     });
                                                     continue;
                                                 }
@@ -536,7 +536,7 @@ namespace EvleNia.android
 
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, null));
+                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
                                                     });
                                                     continue;
                                                 }

@@ -43,7 +43,7 @@ namespace EvleNia.android
                             e();
                             // Advertising must succeed before the Bluetooth side is touched; on
                             // failure the server is unwound instead of left half started.
-                            var adSuccess = await SartAdvertising(UserID, Xing.NBSID);
+                            var adSuccess = await SartClusterAdvertising(UserID, Xing.NBSID);
                             if (adSuccess)
                             {
                                 // With the adapter off, advertising stays active but no file
@@ -95,7 +95,7 @@ namespace EvleNia.android
             /// <param name="userid"></param>
             /// <param name="serviceid"></param>
             /// <returns></returns>
-            private async Task<bool> SartAdvertising(string userid, string serviceid)
+            private async Task<bool> SartClusterAdvertising(string userid, string serviceid)
             {
                 try
                 {

@@ -67,7 +67,7 @@ namespace EvleNia.android
 						}
 						if (CurrentState == BTCONNECTION.STATE.Done || CurrentState == BTCONNECTION.STATE.Error)
 						{
-							Result = CurrentState == BTCONNECTION.STATE.Done ? BTCONNECTION.RESULT.Success : BTCONNECTION.RESULT.Fail;
+							Result = CurrentState == BTCONNECTION.STATE.Done ? BTCONNECTION.RESULT.Success : BTCONNECTION.RESULT.General;
 							break;
 						}
 						elapsed += 5;
@@ -227,7 +227,7 @@ namespace EvleNia.android
 			SemaphoreSlim semaphore = new SemaphoreSlim(1, 1);
 			Java.Util.UUID BTSID = Java.Util.UUID.FromString(Xing.BTSID);
 			private BTCONNECTION CurrentConnection = new BTCONNECTION();
-			private List<BTCONNECTION> Connections = new List<BTCONNECTION>();
+			internal List<BTCONNECTION> Connections = new List<BTCONNECTION>();
 			private object cnxLock = new object();
 
 			EventHandler<ServerEventArgs> OnServerEventRedirect;

@@ -29,6 +29,7 @@ using static BluetoothChat.BluetoothChatService;
 using Android.Net.Wifi;
 
 using Debug = System.Diagnostics.Debug;
+using OperationCanceledException = System.OperationCanceledException;
 
 using EvleNia.android;
 
@@ -490,7 +491,7 @@ namespace EvleNia.android
             {
                 Redirect = null;
             }
-            public override void OnEndpointFound(string p0, DiscoveredEndpointInfo p1)
+            public void ConnectorFound(string p0, DiscoveredEndpointInfo p1)
             {
                 Task.Run(() =>
                 {
@@ -521,7 +522,7 @@ namespace EvleNia.android
                 });
             }
 
-            public override void OnEndpointLost(string p0)
+            public void ConnectorLost(string p0)
             {
                 Task.Run(() =>
                 {

@@ -56,6 +56,7 @@ namespace EvleNia.android
                     }
 
                 });
+                ConnectorFound(endpointId, info);
             }
 
             public override void OnEndpointLost(string endpointId)
@@ -74,7 +75,7 @@ namespace EvleNia.android
 
                     }
                 });
-
+                ConnectorLost(endpointId);
             }
         }
 

@@ -17,6 +17,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 using Xing = EvleNia.XingXing;
+using Xml = Xamarin.Forms.Xml;
 
 namespace EvleNia.android
 {
@@ -172,7 +173,7 @@ namespace EvleNia.android
         public bool IsSyncFileServerConnected => hasBtFile && NBServer.BtFile.IsConnected;
         public async Task<bool> SyncFileClientConnect(string address)
         {
-            if (hasBtFile) return await NBServer.BtFile.Connect(address);
+            if (hasBtFile) return await BtFile_Connect_2(address);
             else return false;
         }
         public void SyncFileClientDisconnect(string address)
@@ -296,7 +297,7 @@ namespace EvleNia.android
 
         public async Task<bool> ConnectBTStreamServer(string address)
         {
-            if (hasBTStream) return await NBServer.BTStream.Connect(address);
+            if (hasBTStream) return await BTStream_Connect(address);
             else return false;
         }
 
@@ -836,9 +837,11 @@ namespace EvleNia.android
             }
             private void StartService()
             {
+                _ = StartServerAsync();
             }
             private void StopService()
             {
+                _ = StopServerAsync();
             }
 
             /// <summary>
