@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.GooglePlayServices.Nearby (Android.Gms.Nearby, .Connection) with the parts of
 // Play services it uses (Android.Gms.Common.Apis statuses, Android.Gms.Tasks tasks, the
 // Android.Gms.Extensions task bridge). Nearby Connections runs in-process: every client sits in
-// the air of the device (StandIn.Device), advertises and discovers by service id and strategy,
+// the air the phones share (StandIn.Device), advertises and discovers by service id and strategy,
 // requests, accepts and rejects connections and sends payloads to the other side's callbacks.
 // The callbacks run on the device's main thread, in order, as Play services delivers them.
 using System;
@@ -57,7 +57,7 @@ namespace Android.Gms.Nearby
 
     public static class NearbyClass
     {
-        /// <summary>A new client in the device's air, with an endpoint id of its own.</summary>
+        /// <summary>A new client in the air, with an endpoint id of its own; its callbacks run on the device's main thread.</summary>
         public static IConnectionsClient GetConnectionsClient(Context context) => new Client(StandIn.Device.Current);
 
         sealed class Pending
@@ -85,7 +85,7 @@ namespace Android.Gms.Nearby
             public Client(StandIn.Device device)
             {
                 this.device = device;
-                air = device.NearbyAir;
+                air = StandIn.Device.NearbyAir;
                 lock (air)
                 {
                     do

@@ -77,8 +77,8 @@ namespace StandIn
         public bool HasPlayServices { get; set; } = true;
         internal WorkManager WorkManager { get; } = new WorkManager();
 
-        /// <summary>The Nearby Connections clients of the apps on this device and the phones near it.</summary>
-        internal List<Android.Gms.Nearby.Connection.IConnectionsClient> NearbyAir { get; } = new List<Android.Gms.Nearby.Connection.IConnectionsClient>();
+        /// <summary>The air the phones share: the Nearby Connections clients of every app on them.</summary>
+        internal static List<Android.Gms.Nearby.Connection.IConnectionsClient> NearbyAir { get; } = new List<Android.Gms.Nearby.Connection.IConnectionsClient>();
         internal Firebase.Messaging.FirebaseMessaging Messaging { get; } = new Firebase.Messaging.FirebaseMessaging();
         internal List<SoundPool> SoundPools { get; } = new List<SoundPool>();
 
