@@ -108,6 +108,9 @@ namespace Android.App
         public virtual void RequestPermissions(string[] permissions, int requestCode)
             => StandIn.Device.Current.RequestedPermissions.Add((permissions, requestCode));
 
+        /// <summary>The device records the intent; no activity answers it, so no result comes back.</summary>
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
+
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnRestart() { }

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Bluetooth: the manager, adapter, devices and RFCOMM sockets.
-// Plain: the device offers no Bluetooth service, so the code reaches these only behind a service
-// name the host has; each keeps what it is given and gives it back.
+// Plain: the device's Bluetooth manager (under the real service name) has no adapter, and the code
+// asks for it under a hidden name; each keeps what it is given and gives it back.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;

@@ -15,6 +15,8 @@ namespace Android.Content
         public const string AudioService = "audio";
         public const string NotificationService = "notification";
         public const string SensorService = "sensor";
+        public const string WifiService = "wifi";
+        public const string BluetoothService = "bluetooth";
 
         public abstract Context ApplicationContext { get; }
         public abstract string PackageName { get; }
@@ -31,6 +33,8 @@ namespace Android.Content
         public virtual bool StopService(Intent service) => false;
         public virtual void UnbindService(IServiceConnection conn) { }
         public ContentResolver ContentResolver { get; } = new ContentResolver();
+        public virtual void SendBroadcast(Intent intent) { }
+        public PackageManager PackageManager { get; } = new PackageManager();
     }
 
     public class ContextWrapper : Context
@@ -95,6 +99,12 @@ namespace Android.Content
         public string GetStringExtra(string name) => Extras.GetString(name);
 
         public Intent SetAction(string action) { Action = action; return this; }
+
+        public ComponentName Component { get; private set; }
+
+        public Intent SetComponent(ComponentName component) { Component = component; return this; }
+
+        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 
         // Extras other than strings are never put by the code: a missing extra gives the default.
         public int GetIntExtra(string name, int defaultValue) => defaultValue;
@@ -192,6 +202,14 @@ namespace Android.Content.Res
         }
 
         internal static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        /// <summary>The display of the device the app runs on.</summary>
+        public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics
+        {
+            WidthPixels = StandIn.Device.Current.DisplayWidth,
+            HeightPixels = StandIn.Device.Current.DisplayHeight,
+            Density = (float)StandIn.Device.Current.Density,
+        };
 
         /// <summary>The platform's id of the search view's close button (android:id/search_close_btn).</summary>
         internal const int SearchCloseButtonId = 0x01020406;

@@ -1,6 +1,7 @@
-// Stand-in for Mono.Android's broadcast receivers, intent filters, service connections and the
-// content resolver (Android.Content), and parcelables (Android.OS). Plain: the device sends no
-// broadcast and binds no service; the content resolver opens files by their path.
+// Stand-in for Mono.Android's broadcast receivers, intent filters, service connections, component
+// names and the content resolver (Android.Content), the package manager (Android.Content.PM),
+// parcelables and OperationCanceledException (Android.OS). Plain: the device sends no broadcast,
+// binds no service and has no other app's activity; the content resolver opens files by path.
 using System.Collections.Generic;
 using System.IO;
 
@@ -51,5 +52,50 @@ namespace Android.OS
     public class OperationCanceledException : Java.Lang.RuntimeException
     {
         public OperationCanceledException(string message) : base(message) { }
+    }
+}
+
+namespace Android.Content
+{
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(string pkg, string cls)
+        {
+            PackageName = pkg;
+            ClassName = cls;
+        }
+
+        public string PackageName { get; }
+        public string ClassName { get; }
+    }
+}
+
+namespace Android.Content.PM
+{
+    [System.Flags]
+    public enum PackageInfoFlags : long
+    {
+        MatchDefaultOnly = 0x10000,
+    }
+
+    public sealed class ResolveInfo : Java.Lang.Object
+    {
+    }
+
+    /// <summary>The device's packages: no activity of another app is installed, and no system feature is known.</summary>
+    public class PackageManager : Java.Lang.Object
+    {
+        public sealed class ResolveInfoFlags : Java.Lang.Object
+        {
+            ResolveInfoFlags() { }
+
+            public static ResolveInfoFlags Of(long value) => new ResolveInfoFlags();
+        }
+
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, ResolveInfoFlags flags) => new List<ResolveInfo>();
+
+        public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+
+        public bool HasSystemFeature(string featureName) => false;
     }
 }

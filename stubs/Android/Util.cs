@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Util: the log.
+// Stand-in for Mono.Android's Android.Util: the log (written to standard output) and the display
+// metrics of the device.
 namespace Android.Util
 {
     public static class Log
@@ -8,5 +9,12 @@ namespace Android.Util
             System.Console.WriteLine(tag + ": " + msg);
             return 0;
         }
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
+        public float Density { get; set; }
     }
 }

@@ -21,6 +21,31 @@ namespace Android.Views
     {
         KeepScreenOn = 0x80,
         Fullscreen = 0x400,
+        ForceNotFullscreen = 0x800,
+    }
+
+    [Flags]
+    public enum SystemUiFlags
+    {
+        LowProfile = 0x1,
+        HideNavigation = 0x2,
+        Fullscreen = 0x4,
+        LayoutStable = 0x100,
+        LayoutHideNavigation = 0x200,
+        ImmersiveSticky = 0x1000,
+    }
+
+    [Flags]
+    public enum StatusBarVisibility
+    {
+        Visible = 0,
+    }
+
+    public class WindowManagerLayoutParams : Java.Lang.Object
+    {
+        public float ScreenBrightness { get; set; } = -1;
+
+        public void CopyFrom(WindowManagerLayoutParams o) => ScreenBrightness = o.ScreenBrightness;
     }
 
     public enum MotionEventActions
@@ -71,6 +96,7 @@ namespace Android.Views
         public Android.Content.Res.Resources Resources => (Context ?? Android.App.Application.Context).Resources;
 
         public int Id { get; set; }
+        public StatusBarVisibility SystemUiVisibility { get; set; }
         public Drawable Background { get; set; }
         internal int BackgroundResource { get; private set; }
         public float ScaleX { get; set; } = 1;
@@ -240,6 +266,8 @@ namespace Android.Views
         public bool RequestFeature(WindowFeatures featureId) => true;
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+
+        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
 
         public void SetStatusBarColor(Android.Graphics.Color color) { }
 

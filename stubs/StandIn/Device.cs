@@ -52,6 +52,8 @@ namespace StandIn
             Application = new Application(new DeviceContext(this));
             services[Context.SensorService] = new SensorManager(new[] { SensorType.Proximity });
             services[Context.NotificationService] = new NotificationManager();
+            services[Context.WifiService] = new Android.Net.Wifi.WifiManager();
+            services[Context.BluetoothService] = new Android.Bluetooth.BluetoothManager();
             Notifications.Posted += (id, n) => NotificationPosted?.Invoke(id, n);
 
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "main" };

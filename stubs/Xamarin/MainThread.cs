@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials' MainThread and Permissions: work is posted to the device's
+// Stand-in for Xamarin.Essentials' MainThread, Permissions and PermissionStatus: work is posted to the device's
 // main thread (StandIn.Device).
 using System;
 using System.Threading.Tasks;
@@ -43,5 +43,15 @@ namespace Xamarin.Essentials
 
     public static partial class Permissions
     {
+    }
+
+    public enum PermissionStatus
+    {
+        Unknown,
+        Denied,
+        Disabled,
+        Granted,
+        Restricted,
+        Limited,
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using EvleNia.Xing;
+using static EvleNia.Xing;
 using Localization;
 using Android;
 using Android.App;
