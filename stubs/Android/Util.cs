@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Util: the units of a dimension, and the log.
+// Stand-in for Mono.Android's Android.Util: the units of a dimension, the log (written to standard
+// output) and the display metrics of the device.
 namespace Android.Util
 {
     public enum ComplexUnitType
@@ -15,5 +16,12 @@ namespace Android.Util
             System.Console.WriteLine(tag + ": " + msg);
             return 0;
         }
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
+        public float Density { get; set; }
     }
 }

@@ -53,6 +53,8 @@ namespace StandIn
             services[Context.SensorService] = new SensorManager(new[] { SensorType.Proximity });
             services[Context.NotificationService] = new NotificationManager();
             services[Context.AudioService] = new Android.Media.AudioManager();
+            services[Context.WifiService] = new Android.Net.Wifi.WifiManager();
+            services[Context.BluetoothService] = new Android.Bluetooth.BluetoothManager();
             Notifications.Posted += (id, n) => NotificationPosted?.Invoke(id, n);
 
             mainThread = new Thread(MainLoop) { IsBackground = true, Name = "main" };
