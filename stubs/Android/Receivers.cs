@@ -82,7 +82,7 @@ namespace Android.Content.PM
     {
     }
 
-    /// <summary>The device's packages: no activity of another app is installed, and no system feature is known.</summary>
+    /// <summary>The device's packages: no activity of another app is installed; the system features are the device's.</summary>
     public class PackageManager : Java.Lang.Object
     {
         public sealed class ResolveInfoFlags : Java.Lang.Object
@@ -96,6 +96,6 @@ namespace Android.Content.PM
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
 
-        public bool HasSystemFeature(string featureName) => false;
+        public bool HasSystemFeature(string featureName) => StandIn.Device.Current.SystemFeatures.Contains(featureName);
     }
 }

@@ -76,6 +76,7 @@ namespace StandIn
         public double Density { get; set; } = 2;
         public Application Application { get; }
         public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
+        public ISet<string> SystemFeatures { get; } = new HashSet<string>();
         /// <summary>What the microphone hears: a WAV or raw PCM file, null for silence.</summary>
         public string MicrophoneInput { get; set; }
         public Activity Activity => activity;
