@@ -69,6 +69,18 @@ namespace Tests
         }
 
         [Fact]
+        public void RenderersLetGoOfTheirElement()
+        {
+            using var phone = new Phone();
+            foreach (var element in new VisualElement[] { new CustomPicker(), new CustomEditor(), new CustomNumericEditor() })
+            {
+                var renderer = Render(phone, element);
+                renderer.SetElement(null);
+                Assert.Null(renderer.Element);
+            }
+        }
+
+        [Fact]
         public void SwitchIsColouredForItsStateAndWritesTogglesBack()
         {
             using var phone = new Phone();

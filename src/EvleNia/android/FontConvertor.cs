@@ -22,6 +22,7 @@ namespace EvleNia.android
         Context _Context;
 
         Typeface textTypeface;
+        string textTypefaceName;
 
 
         public byte[] FontToByteArray(TrueType trueType, string fontIcon, Xamarin.Forms.Color color, int size = 32)//schriftart als bild int value
@@ -83,9 +84,10 @@ namespace EvleNia.android
             }
             else
             {
-                if (textTypeface == null)
+                if (textTypeface == null || textTypefaceName != fontName)
                 {
                     textTypeface = Typeface.Create(fontName, TypefaceStyle.Normal);
+                    textTypefaceName = fontName;
 
                 }
                 return textTypeface;

@@ -131,7 +131,7 @@ namespace EvleNia.android
         {
             base.OnElementChanged(e);
 
-            if (e.OldElement != null || e.NewElement != null)
+            if (e.NewElement != null)
             {
                 // TextSize is set in scaled pixels. The cast assumes this renderer is only used
                 // for CustomPicker, as the ExportRenderer attribute registers it.
@@ -163,7 +163,7 @@ namespace EvleNia.android
         /// These three fields are read once, when the renderer is constructed. A theme change later
         /// only affects switches whose renderers are created after it.
         /// </summary>
-        private int version = DeviceInfo.Version.Major;
+        private int version = (int)Build.VERSION.SdkInt;
         private Xamarin.Forms.Color offColor = UI.CurrentTheme == UI.UITheme.Itzme ? Theme.Itzme.Dull : Theme.EvleNia.SandDuneFaint;
         private Xamarin.Forms.Color onColor = UI.CurrentTheme == UI.UITheme.Itzme ? Theme.Itzme.Mist : Theme.EvleNia.SandDuneDarker;
 
@@ -176,7 +176,8 @@ namespace EvleNia.android
         {
             // The handler is detached before base.Dispose, while Control is still reachable, so
             // the native switch no longer calls back into a disposed renderer.
-            Control.CheckedChange -= OnControlCheckedChange;
+            if (Control != null)
+                Control.CheckedChange -= OnControlCheckedChange;
             base.Dispose(disposing);
         }
 
@@ -384,7 +385,7 @@ namespace EvleNia.android
         {
             base.OnElementChanged(e);
 
-            if (Control != null)
+            if (Control != null && e.NewElement != null)
             {
                 var element = e.NewElement as CustomEditor;
 
@@ -482,7 +483,7 @@ namespace EvleNia.android
         {
             base.OnElementChanged(e);
 
-            if (Control != null)
+            if (Control != null && e.NewElement != null)
             {
                 var element = e.NewElement as CustomNumericEditor;
 
