@@ -290,22 +290,28 @@ namespace EvleNia.android
                         {
                             BluetoothSocket currentsocket = ServerSocket.Accept();
                             // Connections are handed to a worker thread only while listening and
-                            // only from the expected address; any other accepted socket is not
-                            // processed further.
+                            // only from the expected address; any other accepted socket is closed.
                             if ((currentsocket != null) && (IsListening) && (ListenToAddress == currentsocket.RemoteDevice.Address))
                             {
                                 var thread = new Thread(new ParameterizedThreadStart(A));
                                 thread.Name = Xing.BFSLB + currentsocket.RemoteDevice.Address;
                                 thread.Start(currentsocket);
                             }
+                            else if (currentsocket != null)
+                            {
+                                NearBy.A(Xing.INCFS, currentsocket);
+                            }
                         }
-                        catch
+                        catch when (!KeepAlive)
                         { }
                     }
                     return;
                 }
                 catch (Exception)
                 {
+                    // Listening or Accept failed while the server runs (the adapter is off, or the
+                    // socket is gone): the accept loop ends and the caller is told, as Start tells it.
+                    if (KeepAlive) OnServerEventRedirect?.Invoke(this, new ServerEventArgs { EventSource = ServerEventSource.BTTransfer, EventType = ServerEventTypes.BTTransferError, Value = false });
                 }
                 finally
                 {
