@@ -343,6 +343,7 @@ namespace EvleNia.android
                     string fromapp = SYNCFILE_NB.ApplicationName;
                     bool canMessage = SYNCFILE_NB.MessageSupported;
                     double uploadProgress = 0.0;
+                    long sentBytes = 0;
                     System.Threading.Tasks.Task task = null;
                   
                     IDocumentFile packet = null;
@@ -409,7 +410,7 @@ namespace EvleNia.android
                                             {
                                                 A(Xing.ARLFR + remoteAddress);
 
-                                                if (syncPacket == null)
+                                                if (syncPacket != null)
                                                 {
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
@@ -562,6 +563,11 @@ namespace EvleNia.android
                                 }
 
                                 #endregion
+                                // Until a request has opened the media stream, wait for the next request.
+                                if (mediaStream == null)
+                                {
+                                    continue;
+                                }
                                 // Begin Sync File
                                 try
                                 {
@@ -578,11 +584,12 @@ namespace EvleNia.android
                                                 Action = ActionTypes.TransferToOtherApp,
                                                 MediaObject = SYNCFILE_NB.MediaContent,
                                                 MessageSupported = canMessage,
-                                                TransferringFile = new Java.IO.File(new Java.Net.URI(packet.Uri.Path))
+                                                TransferringFile = new Java.IO.File(packet.Uri.Path)
                                             };
 
                                             // Appenf stream
-                                            syncPacket.Value = buffer;
+                                            syncPacket.Value = buffer.Take(rd).ToArray();
+                                            syncPacket.TransferredBytes = sentBytes += rd;
 
                                             {
                                                 // Progress is a percentage of the total length, for
@@ -641,7 +648,7 @@ namespace EvleNia.android
                                         else
                                         {
                                             A(Xing.NSHDT + rd);
-                                            continue;
+                                            break;
                                         }
                                     }
                                     A(Xing.FSTRN);
