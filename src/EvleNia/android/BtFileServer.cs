@@ -290,22 +290,28 @@ namespace EvleNia.android
                         {
                             BluetoothSocket currentsocket = ServerSocket.Accept();
                             // Connections are handed to a worker thread only while listening and
-                            // only from the expected address; any other accepted socket is not
-                            // processed further.
+                            // only from the expected address; any other accepted socket is closed.
                             if ((currentsocket != null) && (IsListening) && (ListenToAddress == currentsocket.RemoteDevice.Address))
                             {
                                 var thread = new Thread(new ParameterizedThreadStart(A));
                                 thread.Name = Xing.BFSLB + currentsocket.RemoteDevice.Address;
                                 thread.Start(currentsocket);
                             }
+                            else if (currentsocket != null)
+                            {
+                                NearBy.A(Xing.INCFS, currentsocket);
+                            }
                         }
-                        catch
+                        catch when (!KeepAlive)
                         { }
                     }
                     return;
                 }
                 catch (Exception)
                 {
+                    // Listening or Accept failed while the server runs (the adapter is off, or the
+                    // socket is gone): the accept loop ends and the caller is told, as Start tells it.
+                    if (KeepAlive) OnServerEventRedirect?.Invoke(this, new ServerEventArgs { EventSource = ServerEventSource.BTTransfer, EventType = ServerEventTypes.BTTransferError, Value = false });
                 }
                 finally
                 {
@@ -337,6 +343,7 @@ namespace EvleNia.android
                     string fromapp = SYNCFILE_NB.ApplicationName;
                     bool canMessage = SYNCFILE_NB.MessageSupported;
                     double uploadProgress = 0.0;
+                    long sentBytes = 0;
                     System.Threading.Tasks.Task task = null;
                   
                     IDocumentFile packet = null;
@@ -403,7 +410,7 @@ namespace EvleNia.android
                                             {
                                                 A(Xing.ARLFR + remoteAddress);
 
-                                                if (syncPacket == null)
+                                                if (syncPacket != null)
                                                 {
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
@@ -556,6 +563,11 @@ namespace EvleNia.android
                                 }
 
                                 #endregion
+                                // Until a request has opened the media stream, wait for the next request.
+                                if (mediaStream == null)
+                                {
+                                    continue;
+                                }
                                 // Begin Sync File
                                 try
                                 {
@@ -572,11 +584,12 @@ namespace EvleNia.android
                                                 Action = ActionTypes.TransferToOtherApp,
                                                 MediaObject = SYNCFILE_NB.MediaContent,
                                                 MessageSupported = canMessage,
-                                                TransferringFile = new Java.IO.File(new Java.Net.URI(packet.Uri.Path))
+                                                TransferringFile = new Java.IO.File(packet.Uri.Path)
                                             };
 
                                             // Appenf stream
-                                            syncPacket.Value = buffer;
+                                            syncPacket.Value = buffer.Take(rd).ToArray();
+                                            syncPacket.TransferredBytes = sentBytes += rd;
 
                                             {
                                                 // Progress is a percentage of the total length, for
@@ -635,7 +648,7 @@ namespace EvleNia.android
                                         else
                                         {
                                             A(Xing.NSHDT + rd);
-                                            continue;
+                                            break;
                                         }
                                     }
                                     A(Xing.FSTRN);
