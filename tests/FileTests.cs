@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ReadAndDeleteTakeDownloadsForEveryFolderButExternal()
+        public async Task ReadAndDeleteTakeTheFolderTheFileWasSavedIn()
         {
             using var phone = new Phone();
             var files = Files;
@@ -69,12 +69,15 @@ namespace Tests
             await files.SaveFile(FILE_FOLDER.FILE_INTERNAL, "i.txt", new byte[] { 9 });
 
             Assert.True(File.Exists(Path.Combine(Downloads(phone), "d.txt")));
-            Assert.Equal("c.txt", Assert.Single(await files.GetFilesInfo(FILE_FOLDER.FILE_CACHE)).FileName);
-            Assert.Equal(new byte[] { 7 }, await files.ReadFile(FILE_FOLDER.FILE_INTERNAL, "d.txt"));
-            Assert.Equal(new byte[] { 7 }, await files.ReadFile(FILE_FOLDER.FILE_CACHE, "d.txt"));
+            Assert.Equal(new byte[] { 7 }, await files.ReadFile(FILE_FOLDER.FILE_DOWNLOAD, "d.txt"));
+            Assert.Equal(new byte[] { 8 }, await files.ReadFile(FILE_FOLDER.FILE_CACHE, "c.txt"));
+            Assert.Equal(new byte[] { 9 }, await files.ReadFile(FILE_FOLDER.FILE_INTERNAL, "i.txt"));
+            Assert.Null(await files.ReadFile(FILE_FOLDER.FILE_INTERNAL, "d.txt"));
+            Assert.True(await files.DeleteFile(FILE_FOLDER.FILE_CACHE, "c.txt"));
+            Assert.True(await files.DeleteFile(FILE_FOLDER.FILE_INTERNAL, "i.txt"));
+            Assert.Empty(await files.GetFilesInfo(FILE_FOLDER.FILE_CACHE));
             Assert.Null(await files.ReadFile(FILE_FOLDER.FILE_INTERNAL, "i.txt"));
-            Assert.Null(await files.ReadFile(FILE_FOLDER.FILE_CACHE, "c.txt"));
-            Assert.True(await files.DeleteFile(FILE_FOLDER.FILE_INTERNAL, "d.txt"));
+            Assert.True(await files.DeleteFile(FILE_FOLDER.FILE_DOWNLOAD, "d.txt"));
             Assert.False(File.Exists(Path.Combine(Downloads(phone), "d.txt")));
         }
 
@@ -133,11 +136,12 @@ namespace Tests
             AssertNear(SKColors.Green, Decode(File.ReadAllBytes(files.GetPictureFromDisk("moved"))).GetPixel(20, 15));
             files.DeletePictureFromDisk("pic");
             Assert.Null(files.GetPictureFromDisk("pic"));
-            Assert.False(await files.SavePictureToDisk(ImageSource.FromFile(Path.Combine(phone.Device.StorageFolder, "none.png")), "none"));
+            Assert.False(await files.SavePictureToDisk(ImageSource.FromFile(Path.Combine(phone.Device.StorageFolder, "none.png")), "moved"));
+            AssertNear(SKColors.Green, Decode(File.ReadAllBytes(files.GetPictureFromDisk("moved"))).GetPixel(20, 15));
         }
 
         [Fact]
-        public async Task RenamingOntoAnExistingPictureKeepsItAndDropsTheSource()
+        public async Task RenamingOntoAnExistingPictureKeepsBothPictures()
         {
             using var phone = new Phone();
             var files = Files;
@@ -146,7 +150,7 @@ namespace Tests
 
             files.RenamePictureFile("a.jpg", "b.jpg");
 
-            Assert.Null(files.GetPictureFromDisk("a.jpg"));
+            Assert.Equal(4, Decode(File.ReadAllBytes(files.GetPictureFromDisk("a.jpg"))).Width);
             Assert.Equal(8, Decode(File.ReadAllBytes(files.GetPictureFromDisk("b.jpg"))).Width);
         }
 

@@ -38,6 +38,9 @@ namespace Android.Graphics
         public int Width => Sk.Width;
         public int Height => Sk.Height;
 
+        /// <summary>Frees the pixels.</summary>
+        public void Recycle() => Sk.Dispose();
+
         static void CheckSize(int width, int height)
         {
             if (width <= 0 || height <= 0)

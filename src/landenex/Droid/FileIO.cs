@@ -106,6 +106,15 @@ namespace landenex.Droid
              return GetInternalStorageDirectory();
         }
 
+        // The folder SaveFile and GetFilesInfo choose for each FILE_FOLDER value.
+        private string GetFolderDirectory(Xamarin.Forms.Xml.FILE_FOLDER folder)
+        {
+            return folder == FILE_FOLDER.FILE_DOWNLOAD ? GetDownloadsDirectory()
+                 : folder == FILE_FOLDER.FILE_EXTERNAL ? GetExternalStorageDirectory()
+                 : folder == FILE_FOLDER.FILE_INTERNAL ? GetInternalStorageDirectory()
+                 : GetCacheDirectory();
+        }
+
         /// <summary>
         /// The wildcard is applied to every subfolder because of SearchOption.AllDirectories. A
         /// missing folder or any error gives an empty list, never null.
@@ -257,11 +266,8 @@ namespace landenex.Droid
                 byte[] bytes = null;
                 try
                 {
-                    // Only FILE_EXTERNAL is treated specially here. FILE_INTERNAL reads from the
-                    // same folder as FILE_EXTERNAL, and every other value, including cache, reads
-                    // from Downloads. SaveFile routes the cache value to the cache directory
-                    // instead.
-                    string sDir = folder == FILE_FOLDER.FILE_EXTERNAL ? GetExternalStorageDirectory() : GetDownloadsDirectory();
+                    // Reads from the folder SaveFile wrote to for the same value.
+                    string sDir = GetFolderDirectory(folder);
                     //フォルダ選択
                     Java.IO.File destinationDir = new Java.IO.File(sDir);
                     //ファイル選択
@@ -283,9 +289,8 @@ namespace landenex.Droid
             return await Task.Run(() => {
                 try
                 {
-                    // Uses the same folder choice as ReadFile, so anything other than
-                    // FILE_EXTERNAL deletes from Downloads.
-                    string sDir = folder == FILE_FOLDER.FILE_EXTERNAL ? GetExternalStorageDirectory() : GetDownloadsDirectory();
+                    // Uses the same folder choice as SaveFile and ReadFile.
+                    string sDir = GetFolderDirectory(folder);
 
                     //フォルダ選択
                     Java.IO.File destinationDir = new Java.IO.File(sDir);
@@ -450,6 +455,13 @@ namespace landenex.Droid
                     imageName += Constants.cs_extension_jpeg;
                 }
                 var filepath = System.IO.Path.Combine(path, imageName);
+                // The stream handler alone gave no bitmap for a file source and left a 0-byte
+                // file: the handler is chosen through GetHandler, as in the other methods. The
+                // picture is loaded before the old file is touched, so a source that gives no
+                // bitmap leaves the old picture in place.
+                var handler = GetHandler(source);
+                var bitmap = await handler.LoadImageAsync(source, _Context);
+                if (bitmap == null) return false;
                 if (System.IO.File.Exists(filepath))
                 {
                     // The old file is deleted first because FileMode.OpenOrCreate does not
@@ -460,10 +472,6 @@ namespace landenex.Droid
 
                 using (var stream = new System.IO.FileStream(filepath, FileMode.OpenOrCreate))
                 {
-                    // The stream handler alone gave no bitmap for a file source and left a 0-byte
-                    // file: the handler is chosen through GetHandler, as in the other methods.
-                    var handler = GetHandler(source);
-                    var bitmap = await handler.LoadImageAsync(source, _Context);
                     await bitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
                 }
 
@@ -526,13 +534,13 @@ namespace landenex.Droid
                         dst += Constants.cs_extension_jpeg;
                     }
                     var filepathDst = System.IO.Path.Combine(path, dst);
-                    // If the destination already exists, it is kept unchanged and the copy is
-                    // skipped. The source is still deleted, so its content is lost.
+                    // If the destination already exists, both files are kept unchanged: the
+                    // source is deleted only once it has been copied.
                     if (!System.IO.File.Exists(filepathDst))
                     {
                         System.IO.File.Copy(filepath, filepathDst);
+                        System.IO.File.Delete(filepath);
                     }
-                    System.IO.File.Delete(filepath);
 
                 }
                 catch (Exception ex)
@@ -570,6 +578,8 @@ namespace landenex.Droid
                 await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
                 bytes_after = stream.ToArray();
             }
+            orgBitmap.Recycle();
+            result.Recycle();
             return new object[] { bytes_after, targetHeight };
         }
 
@@ -623,6 +633,8 @@ namespace landenex.Droid
                 using (var stream = new System.IO.MemoryStream())
                 {
                     await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
+                    orgBitmap.Recycle();
+                    result.Recycle();
                     var byte_after = stream.ToArray();
                     return byte_after;
                 }
