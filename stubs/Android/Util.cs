@@ -16,6 +16,8 @@ namespace Android.Util
             System.Console.WriteLine(tag + ": " + msg);
             return 0;
         }
+
+        public static int Error(string tag, string msg) => Debug(tag, msg);
     }
 
     public class DisplayMetrics : Java.Lang.Object

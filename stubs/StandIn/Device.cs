@@ -262,8 +262,8 @@ namespace StandIn
         public void PushData(IDictionary<string, string> data)
             => MessagingService("com.google.firebase.MESSAGING_EVENT").OnMessageReceived(new RemoteMessage(null, data));
 
-        /// <summary>A new push token, handed to the service the app declares for it.</summary>
-        public void NewToken(string token) => MessagingService("com.google.firebase.INSTANCE_ID_EVENT").OnNewToken(token);
+        /// <summary>A new push token, handed as Firebase does to the app's messaging service.</summary>
+        public void NewToken(string token) => MessagingService("com.google.firebase.MESSAGING_EVENT").OnNewToken(token);
 
         /// <summary>A new instance of the app's service whose intent filter names the action.</summary>
         FirebaseMessagingService MessagingService(string action)

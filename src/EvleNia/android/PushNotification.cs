@@ -123,7 +123,7 @@ namespace EvleNia.android
                 var requestCode = 0;
                 var intent = new Intent(_context, typeof(MainActivity));
 
-                var pendingIntentFlags = Xamarin.Essentials.DeviceInfo.Version.Major >= 2
+                var pendingIntentFlags = Xamarin.Essentials.DeviceInfo.Version.Major >= 12
                   ? PendingIntentFlags.Mutable
                   : PendingIntentFlags.UpdateCurrent;
                 var pendingIntent = PendingIntent.GetActivity(_context, requestCode, intent, pendingIntentFlags);

@@ -44,12 +44,18 @@ namespace landenex.Droid
 
         #endregion
 
+        // Firebase hands each new push token to the service registered for messaging events, this
+        // one, and not to MyFirebaseIIDService: the token is logged to the cloud here.
+        public override void OnNewToken(string s)
+        {
+            Messenger.SendMessage(MessageType.LogSavedInCloud, PublicConst.C_EMPTY, PublicConst.C_EMPTY, s);
+        }
+
         // Turns an incoming push into either a visible alert or an in-app packet, depending on
         // whether a notification payload is present.
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // Every failure in parsing or dispatch is swallowed, so a bad message is dropped
-            // without any trace.
+            // A failure in parsing or dispatch drops the message; the catch logs it.
             try 
             {
                 string title = PublicConst.C_EMPTY;
@@ -83,26 +89,26 @@ namespace landenex.Droid
                     if (!String.IsNullOrEmpty(title))
                     {
                         // Data-only messages never raise an alert here. The title must parse as an
-                        // int, and a non-numeric title throws, which the empty catch swallows, so
-                        // the packet is dropped.
+                        // int, and a non-numeric title throws, which the catch logs, so the packet
+                        // is dropped.
                         EvleNia.Asp.ProcessNotificationPacket(int.Parse(title), body);
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Android.Util.Log.Error(TAG, ex.ToString());
             }
         }
 
         // Builds and posts a system alert that opens MainActivity when tapped. Any failure is
-        // swallowed.
+        // logged.
         public void CreateNotification(string title, string body)
         {
             try
             {
                 // This relies on an activity being current. With no activity the dereference
-                // throws, and the catch drops the alert.
+                // throws, and the catch logs it and drops the alert.
                 Context context = Xamarin.Essentials.Platform.CurrentActivity.ApplicationContext;
                 Activity activityCurrent = Xamarin.Essentials.Platform.CurrentActivity;
 
@@ -112,9 +118,8 @@ namespace landenex.Droid
 
                 var intent = new Intent(context, typeof(MainActivity));
 
-                // Any real device reports a major version of at least 2, so in practice this
-                // always picks Mutable.
-                PendingIntentFlags flags = DeviceInfo.Version.Major >= 2 ? PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
+                // Android 12 and later require a mutability flag.
+                PendingIntentFlags flags = DeviceInfo.Version.Major >= 12 ? PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
 
                 var pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, flags);
 
@@ -187,8 +192,9 @@ namespace landenex.Droid
                     notificationManager.Notify(int.MinValue, notification);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Android.Util.Log.Error(TAG, ex.ToString());
             }
         }
 
@@ -231,7 +237,9 @@ namespace landenex.Droid
                 intent.PutExtra(key, data[key]);
             }
 
-            PendingIntent pendingintent = PendingIntent.GetActivity(this, Xing.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            // UpdateCurrent puts this message's extras into a pending intent still held from an
+            // earlier one.
+            PendingIntent pendingintent = PendingIntent.GetActivity(this, Xing.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             string cchanel_id = this.Resources.GetString(Resource.String.chanel_id);
 
