@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Android.App;
+using Android.Content;
+using Android.Content.PM;
 using Android.Hardware;
 using Android.Views;
 using AndroidX.Work;
@@ -26,6 +28,18 @@ namespace Tests
             Assert.Equal(1, phone.Device.SensorListeners(SensorType.Proximity));
             Assert.Equal(1, phone.Device.GlobalLayoutListeners);
             Assert.Equal(MessageType.EVENT_APP_RESUME, Assert.Single(phone.Take()).Type);
+        }
+
+        [Fact]
+        public void TheLauncherAndLinksToTheSiteOpenTheMainActivity()
+        {
+            using var phone = new Phone();
+            var packages = Android.App.Application.Context.PackageManager;
+            var launcher = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            var link = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://mobile.example/a")).AddCategory(Intent.CategoryBrowsable);
+
+            Assert.Equal(typeof(MainActivity).FullName, Assert.Single(packages.QueryIntentActivities(launcher, PackageManager.ResolveInfoFlags.Of(0))).ActivityInfo.Name);
+            Assert.Single(packages.QueryIntentActivities(link, PackageInfoFlags.MatchDefaultOnly));
         }
 
         [Fact]

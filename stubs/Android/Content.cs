@@ -106,6 +106,10 @@ namespace Android.Content
 
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 
+        public ICollection<string> Categories { get; } = new HashSet<string>();
+
+        public Intent AddCategory(string category) { Categories.Add(category); return this; }
+
         // Extras other than strings are never put by the code: a missing extra gives the default.
         public int GetIntExtra(string name, int defaultValue) => defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => null;

@@ -195,6 +195,10 @@ namespace Android.Net
 
         public string Path => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u.AbsolutePath : text;
 
+        public string Scheme => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u.Scheme : null;
+
+        public string Host => System.Uri.TryCreate(text, System.UriKind.Absolute, out var u) ? u.Host : null;
+
         public override string ToString() => text;
     }
 }

@@ -44,9 +44,12 @@ namespace landenex.Droid
                                        , LaunchMode = LaunchMode.SingleTask
                                        , HardwareAccelerated = true
                                        , Exported = true)]
+    // The launcher's intent carries no data, so it has a filter of its own: the link filter
+    // below asks for an https URI.
+    [IntentFilter(new[] { Intent.ActionMain }, Categories = new[] { Intent.CategoryLauncher })]
 #pragma warning disable CS0618 // Type or member is obsolete
-    [IntentFilter(new[] { Intent.ActionMain, Intent.ActionSend, Intent.ActionView }
-                  , Categories = new[] { Intent.CategoryLauncher, Intent.CategoryDefault, Intent.CategoryBrowsable }
+    [IntentFilter(new[] { Intent.ActionSend, Intent.ActionView }
+                  , Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }
                   , DataScheme = "https"
                   , DataHost = "mobile.example"
                   , AutoVerify = true)]
