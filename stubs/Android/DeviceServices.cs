@@ -34,6 +34,8 @@ namespace Android.OS
         {
             public bool IsHeld { get; private set; }
 
+            public void SetReferenceCounted(bool value) { }
+
             public void Acquire() => IsHeld = true;
 
             public void Release() => IsHeld = false;

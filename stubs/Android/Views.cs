@@ -267,6 +267,8 @@ namespace Android.Views
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
+
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
 
         public void SetStatusBarColor(Android.Graphics.Color color) { }

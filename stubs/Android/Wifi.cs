@@ -26,6 +26,8 @@ namespace Android.Net.Wifi
         {
             public bool IsHeld { get; private set; }
 
+            public void SetReferenceCounted(bool value) { }
+
             public void Acquire() => IsHeld = true;
 
             public void Release() => IsHeld = false;

@@ -1010,6 +1010,9 @@ namespace landenex.Droid
         {
             if (IsHide)
             {
+                // ForceNotFullscreen, left by an earlier call to show the bar, would override
+                // Fullscreen.
+                this.activity.Window.ClearFlags(WindowManagerFlags.ForceNotFullscreen);
                 this.activity.Window.AddFlags(WindowManagerFlags.Fullscreen);
             }
             else
@@ -1074,7 +1077,7 @@ namespace landenex.Droid
                         // UnDimScreen stay paired on every version.
                         if (CanDimScreen)
                         {
-                            LastBrightness = GetBrightness();
+                            LastBrightness = activity.Window.Attributes.ScreenBrightness;
                             SetBrightness(0);
                         }
                     }
@@ -1085,8 +1088,8 @@ namespace landenex.Droid
             }
         }
         /// <summary>
-        /// Runs only after a matching DimScreen and restores the value saved then. LastBrightness
-        /// starts at 10, the same fallback GetBrightness returns when reading the setting fails.
+        /// Runs only after a matching DimScreen and restores the window brightness saved then, on
+        /// the window's 0 to 1 scale (-1 follows the system setting again).
         /// </summary>
         public void UnDimScreen()
         {
@@ -1184,6 +1187,9 @@ namespace landenex.Droid
                     {
                         // A partial wake lock keeps the CPU running while the screen may turn off.
                         mPowerManagerWakeLock = mPowerManager.NewWakeLock(WakeLockFlags.Partial, StringTable.Text110());
+                        // Not reference counted, so several Acquire calls collapse into one hold,
+                        // and the single Release in UnLockPower frees it.
+                        mPowerManagerWakeLock.SetReferenceCounted(false);
 
                     }
                     if (null != mPowerManagerWakeLock)
@@ -1263,6 +1269,9 @@ namespace landenex.Droid
                         // The lock is created once and then reused. UnLockWifi releases it and
                         // clears it, so the next call creates a new one.
                         WifiLock = wifiManager.CreateWifiLock(WifiMode.FullHighPerf, StringTable.Text111());
+                        // Not reference counted, so several Acquire calls collapse into one hold,
+                        // and the single Release in UnLockWifi frees it.
+                        WifiLock.SetReferenceCounted(false);
                         WifiLock.Acquire();
                     }
                     else
