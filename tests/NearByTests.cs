@@ -52,6 +52,8 @@ namespace Tests
         public readonly IConnectionsClient Client = NearbyClass.GetConnectionsClient(new ContextWrapper(Android.App.Application.Context));
         public readonly Arrivals<string> Events = new Arrivals<string>();
         public readonly List<byte[]> Payloads = new List<byte[]>();
+        /// <summary>Drops every link when a payload arrives.</summary>
+        public bool DropOnPayload;
         readonly Lifecycle lifecycle;
 
         public OtherPhone() { lifecycle = new Lifecycle(this); }
@@ -98,6 +100,8 @@ namespace Tests
                 lock (phone.Payloads)
                     phone.Payloads.Add(p1.AsBytes());
                 phone.Events.Add($"payload {p0} {p1.AsBytes().Length}");
+                if (phone.DropOnPayload)
+                    phone.Client.StopAllEndpoints();
             }
 
             public override void OnPayloadTransferUpdate(string p0, PayloadTransferUpdate p1) { }
@@ -211,6 +215,38 @@ namespace Tests
             Assert.Equal(Framed(0, PT.JSON, message), other.Payloads.SelectMany(p => p));
             Assert.Contains(server.Where(e => e.EventType == ServerEventTypes.NEARBY_CONNECTED_RESULT), e => (bool)e.Value);
             nearBy.CancelDiscovery();
+        }
+
+        [Fact]
+        public async Task SendAsyncIsFalseWhenThePhoneDropsTheLinkBeforeTheLastPayload()
+        {
+            using var phone = new Phone();
+            using var other = new OtherPhone { DropOnPayload = true };
+            var nearBy = Start();
+            ClientDB.Add("bob", CLIENT_TYPE.DIRECT);
+            string endpoint = Discovered(nearBy, other, "bob");
+
+            Assert.False(await nearBy.SendAsync("me", endpoint, PT.JSON, new byte[20_000_000]));
+
+            other.Events.Wait(e => e.StartsWith("payload "));
+            Assert.InRange(other.Payloads.Count, 1, 666);
+            nearBy.CancelDiscovery();
+        }
+
+        [Fact]
+        public async Task AdvertisingThatFailedToStartStartsOnTheNextCall()
+        {
+            using var phone = new Phone();
+            var client = NearbyClass.GetConnectionsClient(new ContextWrapper(Android.App.Application.Context));
+            var server = new NearBy.Server(client, null, null, null, null);
+            var options = new AdvertisingOptions.Builder().SetStrategy(Strategy.P2pPointToPoint).Build();
+            client.StartAdvertising("me", Xing.NBSID, server, options);
+
+            Assert.False(await server.SartAdvertising("me", Xing.NBSID));
+            client.StopAdvertising();
+            Assert.True(await server.SartAdvertising("me", Xing.NBSID));
+            Assert.True(server.IsAdvertised);
+            client.StopAllEndpoints();
         }
 
         [Fact]

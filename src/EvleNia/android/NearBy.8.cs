@@ -70,8 +70,8 @@ namespace EvleNia.android
 
 						if (await NBClient.Write(dataToSend.Address, data))
 						{
-							// True once any chunk is written, so a later failure still returns
-							// true.
+							// True while every chunk so far is written; a later failure sets it
+							// back to false, so a truncated packet is not reported as sent.
 							sent = true;
 							length -= count;
 							start += count;
@@ -79,6 +79,7 @@ namespace EvleNia.android
 						}
 						else
 						{
+							sent = false;
 							break;
 						}
 

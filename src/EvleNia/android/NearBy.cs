@@ -771,8 +771,8 @@ namespace EvleNia.android
             }
             public bool IsAdvertised { get; set; }
             /// <summary>
-            /// IsAdvertised is set before the await, so if the start fails the flag stays true and
-            /// later calls return false without retrying.
+            /// IsAdvertised is set before the await, so a call made while a start is under way
+            /// returns false; a start that fails clears it again, so a later call can retry.
             /// </summary>
             public async Task<bool> SartAdvertising(string userid, string serviceid)
             {
@@ -788,7 +788,7 @@ namespace EvleNia.android
                         SERVERLOOP.Remove("StartAdvertisingAsync");
                         return true;
                     }
-                    catch (Exception e) { CatchCase(ca.dx.Bt() + e.Message); }
+                    catch (Exception e) { IsAdvertised = false; CatchCase(ca.dx.Bt() + e.Message); }
                 }
                 return false;
             }
