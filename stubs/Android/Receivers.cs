@@ -49,6 +49,11 @@ namespace Android.OS
     {
     }
 
+    /// <summary>A UUID as a Bluetooth broadcast carries it; no broadcast reaches the app here.</summary>
+    public sealed class ParcelUuid : Java.Lang.Object, IParcelable
+    {
+    }
+
     public class OperationCanceledException : Java.Lang.RuntimeException
     {
         public OperationCanceledException(string message) : base(message) { }

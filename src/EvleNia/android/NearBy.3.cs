@@ -44,6 +44,8 @@ namespace EvleNia.android
 							if (CurrentSocket != null && CurrentSocket.IsConnected) {
 								return BTCONNECTION.RESULT.Success;
 							} else {
+								// A socket left from a failed connect is closed and dropped, so the new one is kept in its place.
+								if (CurrentSocket != null) DisConnect(address);
 								CurrentState = BTCONNECTION.STATE.Error;
 								BluetoothDevice device = Adapter.GetRemoteDevice(address);
 								if (device != null) {
@@ -177,6 +179,12 @@ namespace EvleNia.android
 			byte[] header = new byte[17];
 			try {
 				read = await socket.InputStream.ReadAsync(header, 0, 17, new CancellationTokenSource(timeout).Token);
+				// A stream may hand the header over in pieces: read on to its end.
+				while (read > 0 && read < 17) {
+					size = await socket.InputStream.ReadAsync(header, read, 17 - read, new CancellationTokenSource(timeout).Token);
+					if (size <= 0) break;
+					read += size;
+				}
 				if (read <= 0 || read != 17) {
 					packet = null;
 				} else {
@@ -255,6 +263,7 @@ namespace EvleNia.android
 						IsStarted = true;
 						return true;
 					} catch (System.Exception) {
+						IsStarted = false;
 						if (KeepAlive) {
 							OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.EV_SOURCE_SERVER, EventType = ServerEventTypes.SET_CONNECTION_IS_WORKING, Value = false });
 						}
@@ -267,11 +276,13 @@ namespace EvleNia.android
 					IsStarted = false;
 					KeepAlive = false;
 					try {
-						foreach (var socket in Sockets) {
-							NearBy.DisConnect(Messages.s1135, socket);
+						lock (Sockets) {
+							foreach (var socket in Sockets) {
+								NearBy.DisConnect(Messages.s1135, socket);
 
+							}
+							Sockets.Clear();
 						}
-						Sockets.Clear();
 						NearBy.DisConnect(ServerSocket);
 					} catch (System.Exception) {
 
@@ -290,12 +301,16 @@ namespace EvleNia.android
 							var client = ServerSocket.Accept(); 
 
 							if (client != null) {
-								Sockets.Add(client);
+								lock (Sockets) Sockets.Add(client);
 								Thread thread = new Thread(new ParameterizedThreadStart(ThreadProc_1));
 								thread.Name = Messages.s1137 + client.RemoteDevice.Address;
 								thread.Start(client);
 							}
-						} catch { }
+						} catch {
+							// Accept fails for good once the server socket is closed or the adapter is off.
+							if (KeepAlive) OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.EV_SOURCE_SERVER, EventType = ServerEventTypes.SET_CONNECTION_IS_WORKING, Value = false });
+							break;
+						}
 					}
 				} catch (System.Exception) {
 				}

@@ -224,11 +224,16 @@ namespace EvleNia.android
                                     }
                                     catch
                                     {
-                                        utf8EncodedBytes = System.Convert.FromBase64String(userid.Substring(index + 9) + GC.dx.T("%3"));
-                                        string data = System.Text.Encoding.UTF8.GetString(utf8EncodedBytes, 0, utf8EncodedBytes.Length);
-                                        int pos = data.IndexOf(GC.dx.T("pi@!0./a"));
-                                        if (pos >= 0) 
-                                            uid = data.Substring(pos);
+                                        // A name neither path decodes keeps its own name.
+                                        try
+                                        {
+                                            utf8EncodedBytes = System.Convert.FromBase64String(userid.Substring(index + 9) + GC.dx.T("%3"));
+                                            string data = System.Text.Encoding.UTF8.GetString(utf8EncodedBytes, 0, utf8EncodedBytes.Length);
+                                            int pos = data.IndexOf(GC.dx.T("pi@!0./a"));
+                                            if (pos >= 0) 
+                                                uid = data.Substring(pos);
+                                        }
+                                        catch { }
                                     }
                                 }
                                 else if (Xing.IsValidNameLength(userid) == true && IsValidUserID(userid) != true)
@@ -259,6 +264,14 @@ namespace EvleNia.android
                             try
                             {
                                 buf_length = await Client.InputStream.ReadAsync(btPacketID, 0, 8, cts.Token).ConfigureAwait(false);
+                                // A stream may hand the header over in pieces: read on to its end.
+                                while (buf_length > 0 && buf_length < 8)
+                                {
+                                    var rest = await Client.InputStream.ReadAsync(btPacketID, buf_length, 8 - buf_length, cts.Token).ConfigureAwait(false);
+                                    if (rest <= 0)
+                                        throw new System.IO.EndOfStreamException();
+                                    buf_length += rest;
+                                }
                                 OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.BtClient, EventType = ServerEventTypes.BtDataReceived, BTID = Client.RemoteDevice.Address });
                                 if (buf_length == 8)
                                 {

@@ -247,8 +247,9 @@ namespace EvleNia.android
                     }
                     catch (Exception ex)
                     {
-                        // A start failure is reported as BTServerStarted with Value false. Success
-                        // sends no event from here.
+                        // A start failure is reported as BTServerStarted with Value false, and a
+                        // later Start may try again. Success sends no event from here.
+                        IsStarted = false;
                         if (KeepAlive)
                         {
                             OnServerEventRedirect?.Invoke(this, new ServerEventArgs()
@@ -305,8 +306,8 @@ namespace EvleNia.android
             }
             /// <summary>
             /// Each accepted socket gets its own thread, so a slow client cannot hold up Accept.
-            /// Exceptions from Accept are swallowed and the loop goes on while KeepAlive is set, so
-            /// it can spin once the server socket has been closed.
+            /// Accept fails for good once the server socket is closed or the adapter is off: that
+            /// ends the loop, reported as BTServerStarted false unless Stop closed the socket.
             /// </summary>
             private void ServerThreadProc()
             {
@@ -330,7 +331,11 @@ namespace EvleNia.android
                             }
                         }
                         catch(Exception ex)
-                        { }
+                        {
+                            if (KeepAlive)
+                                OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.DeviceServer, EventType = ServerEventTypes.BTServerStarted, Value = false });
+                            break;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -362,11 +367,9 @@ namespace EvleNia.android
                     CancellationTokenSource cancellation_tk = new CancellationTokenSource();
                     CancellationTokenRegistration keepAlive_registration = cancellation_tk.Token.Register(() => NearBy.SafeClose(Texts.CancelledSocketTag(), Client));
                     byte[] keepAlive = new byte[1];
-                    // This is a zero-length read, used only to wait until the stream fails or
-                    // closes. The loop ends through the exception that follows, which returns
-                    // without raising BTConnectionLost, though the finally still removes the
-                    // socket.
-                    while (cancellation_tk.IsCancellationRequested == false && await Client.InputStream.ReadAsync(keepAlive, 0, 0).ConfigureAwait(false) >= 0)
+                    // A one-byte read, whose byte is dropped, waits until the stream ends or fails;
+                    // either ends the loop, and BTConnectionLost is raised.
+                    while (cancellation_tk.IsCancellationRequested == false && await Client.InputStream.ReadAsync(keepAlive, 0, 1).ContinueWith(read => read.Exception == null ? read.Result : 0).ConfigureAwait(false) > 0)
                     {
                     }
                     cancellation_tk = null;
@@ -470,19 +473,21 @@ namespace EvleNia.android
             }
 
             /// <summary>
-            /// Uses the same 640-byte blocks as WriteJsonObject but takes no lock, so concurrent
-            /// calls can interleave. bytes must not be null.
+            /// Writes to the outgoing socket of address, in the same 640-byte blocks as
+            /// WriteJsonObject but with no lock, so concurrent calls can interleave. bytes must not
+            /// be null.
             /// </summary>
             public async Task WriteStream(string address, byte[] bytes)
             {
                 int length = bytes.Length;
                 int pos = 0;
+                var socket = GetOutgoingSocket(address);
 
                 while (length > 0)
                 {
                     int blockSize = length > 640 ? 640 : length;
 
-                    BTCONNECTION.RESULT result = await Write(bytes, pos, blockSize);
+                    BTCONNECTION.RESULT result = await Write(socket, bytes, pos, blockSize);
 
                     if (result == BTCONNECTION.RESULT.Success)
                     {
@@ -526,6 +531,9 @@ namespace EvleNia.android
                                 }
 
                                 // create connection
+                                // A socket left from a failed connect is closed and dropped, so the
+                                // new one is kept in its place.
+                                if (CurrentSocket != null) RemoveOutgoingSocket(address);
                                 state = BTCONNECTION.STATE.Error;
                                 BluetoothDevice Device = Adapter.GetRemoteDevice(address);
                                 if (Device != null)
@@ -533,8 +541,8 @@ namespace EvleNia.android
                                     CurrentSocket = Device.CreateInsecureRfcommSocketToServiceRecord(BTCID);
 
                                     // The new socket is registered before connecting. If the
-                                    // connect throws, it stays in the list until a broken-pipe
-                                    // error or a Disconnect removes it.
+                                    // connect throws, it stays in the list until the next connect
+                                    // to the address, a broken-pipe error or a Disconnect removes it.
                                     AddOutgoingSocket(CurrentSocket);
 
                                     if (CurrentSocket != null)

@@ -137,6 +137,7 @@ namespace EvleNia.android
                             done = true;
                             return done;
                         }
+                        endpoint.Connector.EndPointID = address;
                         return await endpoint.Connector.RequestConnectionAsync(userid, address);
                     }
                     else
@@ -333,6 +334,8 @@ namespace EvleNia.android
                                                 });
                                                 return false;
                                             }
+                                            // Any other failure asks again, after the same pause as a poll.
+                                            await Task.Delay(25);
                                         }
                                         break;
                                     case Status.Connecting:
@@ -613,11 +616,12 @@ namespace EvleNia.android
             {
                 try
                 {
-                    if (CurrentSocket != null && CurrentSocket.IsConnected)
+                    var socket = GetOutgoingSocket(address);
+                    if (socket != null && socket.IsConnected)
                     {
                         var cts_write = new System.Threading.CancellationTokenSource(500);
-                        await CurrentSocket.OutputStream.WriteAsync(bytes, 0, bytes.Length, cts_write.Token);
-                        await CurrentSocket.OutputStream.FlushAsync(cts_write.Token);
+                        await socket.OutputStream.WriteAsync(bytes, 0, bytes.Length, cts_write.Token);
+                        await socket.OutputStream.FlushAsync(cts_write.Token);
                     }
                 }
                 catch (Exception ex)

@@ -292,8 +292,8 @@ namespace EvleNia.android
                             if (ov >= 13)
                             {
                                 // Same release split as for the device extra, applied to the UUID
-                                // array.
-                                uuids = (IParcelable[])intent.GetParcelableArrayExtra(BluetoothDevice.ExtraUuid, Java.Lang.Class.FromType(typeof(IParcelable[])));
+                                // array: the typed call takes the class of an element.
+                                uuids = intent.GetParcelableArrayExtra(BluetoothDevice.ExtraUuid, Java.Lang.Class.FromType(typeof(ParcelUuid)))?.Cast<IParcelable>().ToArray();
                             }
                             else
                             {

@@ -126,12 +126,12 @@ namespace EvleNia.android
             void A(string address) => RemoveIncomingConnection(address);
             void B(string address) => RemoveOutgoingSocket(address);
 
-            async Task<BTCONNECTION.RESULT> Write(byte[] data, int index, int length)
+            async Task<BTCONNECTION.RESULT> Write(BluetoothSocket socket, byte[] data, int index, int length)
             {
                 try
                 {
-                    await CurrentSocket.OutputStream.WriteAsync(data, index, length);
-                    await CurrentSocket.OutputStream.FlushAsync();
+                    await socket.OutputStream.WriteAsync(data, index, length);
+                    await socket.OutputStream.FlushAsync();
                     return BTCONNECTION.RESULT.Success;
                 }
                 catch (Exception)

@@ -250,8 +250,8 @@ namespace EvleNia.android
                             // write and is removed once the flush has finished.
                             if (BTClient.Writing.ContainsKey(address)) BTClient.Writing[address] = "OP";
                             else BTClient.Writing.Add(address, "OP");
-                            // A write that throws leaves the Writing entry in place and lands in
-                            // the catch below, which returns false.
+                            // A write that throws lands in the catch below, which clears the
+                            // Writing entry and returns false.
                             await client.Socket.OutputStream.WriteAsync(buffer, 0, buffer.Length);
                             await client.Socket.OutputStream.FlushAsync();
                             if (BTClient.Writing.ContainsKey(address)) BTClient.Writing.Remove(address);
@@ -278,6 +278,7 @@ namespace EvleNia.android
             }
             catch (Exception e)
             {
+                if (address != null) NBServer?.BTSocket?.Writing.Remove(address);
                 return false;
             }
         }
@@ -346,8 +347,8 @@ namespace EvleNia.android
         #region DISCOVERY / CONNECTION
         public bool IsInDiscovery { get; private set; }
         /// <summary>
-        /// IsInDiscovery is set before the main-thread call runs, so a start that fails still
-        /// leaves the flag true until CancelDiscovery.
+        /// IsInDiscovery is set before the main-thread call runs, and cleared again if the start
+        /// fails.
         /// </summary>
         public void StartDiscovery()
         {
@@ -355,9 +356,8 @@ namespace EvleNia.android
             {
                 var serviceid = Xing.NBSID;
                 IsInDiscovery = true;
-                // Nearby discovery is started on the main thread, and StartDiscoveryAsync is not
-                // awaited, so its errors do not reach this catch.
-                MainThread.BeginInvokeOnMainThread(() =>
+                // Nearby discovery is started on the main thread; its errors reach the catch.
+                MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     try
                     {
@@ -365,9 +365,9 @@ namespace EvleNia.android
                         // advertising must use the same strategy to find each other.
                         DiscoveryOptions discoveryOptions = new DiscoveryOptions.Builder().SetStrategy(Strategy.P2pPointToPoint).Build();
                         var endpointDiscoveryCallback = new EndpointDiscoveryCallbacks(ServerEventRedirect, SocketEventRedirect);
-                        ApiClient.StartDiscoveryAsync(serviceid, endpointDiscoveryCallback, discoveryOptions);
+                        await ApiClient.StartDiscoveryAsync(serviceid, endpointDiscoveryCallback, discoveryOptions);
                     }
-                    catch (Exception e) { }
+                    catch (Exception e) { IsInDiscovery = false; }
                 });
             }
         }
@@ -543,6 +543,7 @@ namespace EvleNia.android
                     }
                     catch(Exception e) { }
                 }         
+                base.Dispose(disposing);
             }
 
             //SERVER INITIALIZING
@@ -613,12 +614,11 @@ namespace EvleNia.android
                         //BT
                         Context BTContext = Xamarin.Essentials.Platform.AppContext;
                         _PermissionRequest(BTContext);
-                        // Bluetooth members are read before the null check on the adapter, so a
-                        // device with no adapter throws on Name and ends in the catch, which skips
-                        // InitializeReceiver.
+                        // A device with no adapter has no adapter name, and still gets the
+                        // receiver below.
                         _BluetoothManager = (BluetoothManager)BTContext.GetSystemService(ca.dx.@as());
                         _BluetoothAdapter = _BluetoothManager.Adapter;
-                        _BluetoothAdapterName = _BluetoothAdapter.Name;
+                        _BluetoothAdapterName = _BluetoothAdapter?.Name;
 
                         // The socket, stream and file servers are created only when an adapter
                         // exists; otherwise they stay null and their Start and Stop calls do
