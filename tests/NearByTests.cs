@@ -226,10 +226,9 @@ namespace Tests
             ClientDB.Add("bob", CLIENT_TYPE.DIRECT);
             string endpoint = Discovered(nearBy, other, "bob");
 
-            Assert.False(await nearBy.SendAsync("me", endpoint, PT.JSON, new byte[20_000_000]));
+            Assert.False(await nearBy.SendAsync("me", endpoint, PT.JSON, new byte[70_000]));
 
-            other.Events.Wait(e => e.StartsWith("payload "));
-            Assert.InRange(other.Payloads.Count, 1, 666);
+            Assert.Equal(30_000, Assert.Single(other.Payloads).Length);
             nearBy.CancelDiscovery();
         }
 

@@ -45,9 +45,16 @@ namespace Android.Gms.Extensions
 {
     public static class TasksExtensions
     {
-        /// <summary>The task as a .NET task: it throws the task's exception when the task failed.</summary>
+        /// <summary>
+        /// The task as a .NET task: it completes on the device's main thread, where Play services
+        /// calls a task's listeners, and throws the task's exception when the task failed.
+        /// </summary>
         public static System.Threading.Tasks.Task AsAsync(this Android.Gms.Tasks.Task task)
-            => task.Failure != null ? System.Threading.Tasks.Task.FromException(task.Failure) : System.Threading.Tasks.Task.CompletedTask;
+        {
+            var done = new System.Threading.Tasks.TaskCompletionSource();
+            StandIn.Device.Current.Post(() => { if (task.Failure != null) done.SetException(task.Failure); else done.SetResult(); });
+            return done.Task;
+        }
     }
 }
 
@@ -58,7 +65,7 @@ namespace Android.Gms.Nearby
     public static class NearbyClass
     {
         /// <summary>A new client in the air, with an endpoint id of its own; its callbacks run on the device's main thread.</summary>
-        public static IConnectionsClient GetConnectionsClient(Context context) => new Client(StandIn.Device.Current);
+        public static IConnectionsClient GetConnectionsClient(Context context) => new Client();
 
         sealed class Pending
         {
@@ -72,7 +79,8 @@ namespace Android.Gms.Nearby
             const int StatusAlreadyAdvertising = 8001, StatusAlreadyDiscovering = 8002, StatusEndpointUnknown = 8011;
             static readonly Random random = new Random();
 
-            readonly StandIn.Device device;
+            // The phone the app runs on now: a client kept by a service outlives the phone it was made on.
+            static StandIn.Device device => StandIn.Device.Current;
             readonly List<IConnectionsClient> air;
             string name, advertisedService, discoveredService;
             Strategy advertisedStrategy, discoveredStrategy;
@@ -82,9 +90,8 @@ namespace Android.Gms.Nearby
             readonly Dictionary<string, Pending> pending = new Dictionary<string, Pending>();
             readonly Dictionary<string, Pending> connected = new Dictionary<string, Pending>();
 
-            public Client(StandIn.Device device)
+            public Client()
             {
-                this.device = device;
                 air = StandIn.Device.NearbyAir;
                 lock (air)
                 {
