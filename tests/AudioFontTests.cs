@@ -28,6 +28,18 @@ namespace Tests
             return path;
         }
 
+        static readonly short[] Ramp = Enumerable.Range(0, 4000).Select(i => (short)(i * 7 - 9000)).ToArray();
+
+        /// <summary>The buffers the recorder broadcasts, copied as they come.</summary>
+        static List<byte[]> Listen(IAudioRecorder recorder)
+        {
+            var buffers = new List<byte[]>();
+            recorder.OnBroadcast += (s, b) => { lock (buffers) buffers.Add((byte[])b.Clone()); };
+            return buffers;
+        }
+
+        static int Count(List<byte[]> buffers) { lock (buffers) return buffers.Count; }
+
         static void WaitUntil(Func<bool> condition)
         {
             var until = DateTime.UtcNow.AddSeconds(5);
@@ -40,13 +52,11 @@ namespace Tests
         {
             using var phone = new Phone();
             phone.Device.GrantedPermissions.Add(RecordAudio);
-            var samples = Enumerable.Range(0, 4000).Select(i => (short)(i * 7 - 9000)).ToArray();
-            phone.Device.MicrophoneInput = Wav(phone, samples);
-            var input = samples.SelectMany(BitConverter.GetBytes).ToArray();
+            phone.Device.MicrophoneInput = Wav(phone, Ramp);
+            var input = Ramp.SelectMany(BitConverter.GetBytes).ToArray();
             var recorder = DependencyService.Get<IAudioRecorder>(DependencyFetchTarget.NewInstance);
-            var buffers = new List<byte[]>();
-            recorder.OnBroadcast += (s, b) => { lock (buffers) buffers.Add((byte[])b.Clone()); };
-            int Count() { lock (buffers) return buffers.Count; }
+            var buffers = Listen(recorder);
+            int Count() => AudioFontTests.Count(buffers);
 
             Assert.True(recorder.IsVoipSupported(1, 8000, out int size));
             Assert.Equal(640, size);
@@ -71,12 +81,54 @@ namespace Tests
         }
 
         [Fact]
+        public void ARestartBroadcastsOnlyTheNewRecordingAndDisposeEndsIt()
+        {
+            using var phone = new Phone();
+            phone.Device.GrantedPermissions.Add(RecordAudio);
+            phone.Device.MicrophoneInput = Wav(phone, Ramp);
+            var recorder = DependencyService.Get<IAudioRecorder>(DependencyFetchTarget.NewInstance);
+            var buffers = Listen(recorder);
+
+            Assert.True(recorder.Start());
+            WaitUntil(() => Count(buffers) >= 2);
+            recorder.Stop();
+            lock (buffers) buffers.Clear();
+            Assert.True(recorder.Start());
+            WaitUntil(() => Count(buffers) >= 3);
+            recorder.Dispose();
+            Thread.Sleep(60);
+            int disposed = Count(buffers);
+            Thread.Sleep(150);
+
+            Assert.Equal(disposed, Count(buffers));
+            Assert.Equal(Ramp.Take(3 * 320).SelectMany(BitConverter.GetBytes), buffers.Take(3).SelectMany(b => b));
+        }
+
+        [Fact]
+        public void GainMultipliesTheBroadcastSamplesUpToTheirLimits()
+        {
+            using var phone = new Phone();
+            phone.Device.GrantedPermissions.Add(RecordAudio);
+            phone.Device.MicrophoneInput = Wav(phone, new short[] { 1000, -1000, 20000, -20000 });
+            var recorder = DependencyService.Get<IAudioRecorder>(DependencyFetchTarget.NewInstance);
+            var buffers = Listen(recorder);
+
+            recorder.SetGain(2);
+            Assert.True(recorder.Start());
+            WaitUntil(() => Count(buffers) >= 1);
+            recorder.Stop();
+
+            Assert.Equal(new short[] { 2000, -2000, 32767, -32768, 0 }, Enumerable.Range(0, 5).Select(i => BitConverter.ToInt16(buffers[0], 2 * i)));
+        }
+
+        [Fact]
         public void RecorderRefusesUnsupportedRatesAndStartsOnlyWithThePermission()
         {
             using var phone = new Phone();
             var recorder = DependencyService.Get<IAudioRecorder>(DependencyFetchTarget.NewInstance);
 
             Assert.False(recorder.IsVoipSupported(1, 1000, out _));
+            Assert.False(recorder.IsVoipSupported(2, 1000, out _));
             Assert.False(recorder.Start());
             phone.Device.GrantedPermissions.Add(RecordAudio);
             Assert.True(recorder.Start());
@@ -94,7 +146,21 @@ namespace Tests
             Assert.Equal(0.5f, recorder.CalculateLevel(new byte[] { 0x40, 0x00 }, bigEndian: true), 3);
             Assert.Equal(0f, recorder.CalculateLevel(new byte[] { 0xFE, 0xFF }));
             Assert.Equal(1f, recorder.CalculateLevel(new byte[] { 0xFF, 0xFF }, signed: false));
-            Assert.Equal(128 / 255f, recorder.CalculateLevel(new byte[] { 128, 3 }, use16Bit: false), 3);
+            Assert.Equal(64 / 127f, recorder.CalculateLevel(new byte[] { 128, 64, 192 }, use16Bit: false, signed: false), 3);
+        }
+
+        [Fact]
+        public void VolumeReachesTheSoundThatPlaysUntilStopped()
+        {
+            using var phone = new Phone();
+            var sounds = DependencyService.Get<IMediaPlayers>(DependencyFetchTarget.NewInstance);
+
+            sounds.PlaySound(Media.SoundType.notification);
+            sounds.PlaySound(Media.SoundType.alarm);
+            sounds.PlayUntilStop(Media.SoundType.alarm, 1f);
+            sounds.SetVolume(0.25f);
+
+            Assert.Equal(new[] { 0.25f }, phone.Device.SoundPools.Last().Volumes);
         }
 
         [Fact]

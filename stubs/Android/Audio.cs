@@ -83,7 +83,8 @@ namespace Android.Media
             int min = GetMinBufferSize(sampleRateInHz, channelConfig, audioFormat);
             frameSize = min > 0 ? Channels(channelConfig) * (audioFormat == Encoding.Pcm8bit ? 1 : 2) : 1;
             bool granted = Android.App.Application.Context.CheckSelfPermission(RecordAudio) == Android.Content.PM.Permission.Granted;
-            State = granted && min > 0 && bufferSizeInBytes >= frameSize ? State.Initialized : State.Uninitialized;
+            // A buffer smaller than the minimum size fails initialization, as Android's does.
+            State = granted && min > 0 && bufferSizeInBytes >= min ? State.Initialized : State.Uninitialized;
             RecordingState = RecordState.Stopped;
         }
 

@@ -173,6 +173,8 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset => 0;
         public long Length { get; }
+
+        public void Close() { }
     }
 
     /// <summary>The app's assets: the files under Assets in the output folder.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Media, Android.Net and Android.Provider: URIs, audio
 // attributes, the default ringtone, and a SoundPool that hands out sample ids in load order and
-// stream ids, and keeps what plays, loops and stops.
+// stream ids, and keeps what plays, loops, at what volume, and stops.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,8 +67,8 @@ namespace Android.Media
     {
         readonly int maxStreams;
         readonly List<string> samples = new List<string>();
-        // Stream id → (sample id, loop): what is playing now.
-        readonly Dictionary<int, (int SampleId, int Loop)> playing = new Dictionary<int, (int, int)>();
+        // Stream id → (sample id, loop, volume): what is playing now.
+        readonly Dictionary<int, (int SampleId, int Loop, float Volume)> playing = new Dictionary<int, (int, int, float)>();
         int nextStreamId = 1;
         bool released;
 
@@ -131,7 +131,7 @@ namespace Android.Media
                     playing.Remove(oldest);
                 }
                 int stream = nextStreamId++;
-                playing[stream] = (soundID, loop);
+                playing[stream] = (soundID, loop, leftVolume);
                 Played.Add((Path.GetFileName(samples[soundID - 1]), loop));
                 return stream;
             }
@@ -145,6 +145,15 @@ namespace Android.Media
 
         public void SetVolume(int streamID, float leftVolume, float rightVolume)
         {
+            lock (samples)
+                if (playing.TryGetValue(streamID, out var p))
+                    playing[streamID] = (p.SampleId, p.Loop, leftVolume);
+        }
+
+        /// <summary>The volume of each stream that plays now.</summary>
+        internal float[] Volumes
+        {
+            get { lock (samples) return new List<(int SampleId, int Loop, float Volume)>(playing.Values).ConvertAll(p => p.Volume).ToArray(); }
         }
 
         public void Release()

@@ -45,6 +45,7 @@ namespace EvleNia.android
         int PollSize = Xing.AudioStreamSampleSize;
         private bool IsRecording { get; set; }
         private bool IsMute { get; set; }
+        private float Gain { get; set; } = 1.0f;
         private int _BufferSize { get; set; } = 640;
         private int _SampleRate { get; set; } = 8000;
         private int _ChannelCount { get; set; } = 1;
@@ -73,7 +74,8 @@ namespace EvleNia.android
 
             if (disposing)
             {
-                // Release managed resources
+                // Release managed resources; a running recorder is stopped and released first.
+                Stop();
                 if (audioSource != null)
                 {
                     audioSource.Dispose();
@@ -90,6 +92,7 @@ namespace EvleNia.android
         private ChannelIn[] mChannelIn = new ChannelIn[] { ChannelIn.Mono, ChannelIn.Stereo, ChannelIn.Default };
         public bool IsVoipSupported(int channelCount, int sampleRate, out int bufferSize)
         {
+            ChannelIn previous = channels;
             try
             {
                 // Any count other than 2 is checked as mono, but a successful check still stores
@@ -107,8 +110,7 @@ namespace EvleNia.android
                         break;
                 }
                 // Unsupported combinations give a non-positive size, so settings are stored for
-                // the next Init only on a positive result. The channels field has already changed
-                // even when this returns false.
+                // the next Init only on a positive result; on false the channels are put back.
                 bufferSize = AudioRecord.GetMinBufferSize(sampleRate, channels, audioFormat);
                 if (bufferSize > 0)
                 {
@@ -117,11 +119,13 @@ namespace EvleNia.android
                     _BufferSize = bufferSize;
                     return true;
                 }
+                channels = previous;
                 return false;
             }
             catch 
             {
             }
+            channels = previous;
             bufferSize = 0;
             return false;
         }
@@ -141,6 +145,7 @@ namespace EvleNia.android
             // Bad parameters can leave the recorder uninitialized without throwing, so State is
             // checked.
             if (audioSource.State == Android.Media.State.Initialized) return true;
+            audioSource.Release();
             return false;
         }
 
@@ -156,7 +161,8 @@ namespace EvleNia.android
                 audioSource.StartRecording();
                 OnActiveChanged?.Invoke(this, true);
 
-                Task.Run(() => this.ReadAudio());
+                AudioRecord recorder = audioSource;
+                Task.Run(() => this.ReadAudio(recorder));
                 // Set only after recording and the reader task have started; an exception on the
                 // way leaves it false.
                 isStarted = true;
@@ -204,25 +210,28 @@ namespace EvleNia.android
             return false;
         }
 
-        void ReadAudio(int bufferSize)
+        void ReadAudio(AudioRecord recorder, int bufferSize)
         {
             byte[] buffer = new byte[bufferSize];
             int errCount = 0;
             int ret = 0;
-            // The loop ends once Stop takes the recorder out of the Recording state.
-            while (this.Active)
+            // The loop ends once Stop takes this reader's own recorder out of the Recording state; a
+            // later Start's recorder has a reader of its own.
+            while (recorder.RecordingState == Android.Media.RecordState.Recording)
             {
                 try
                 {
                     // Two failures in a row (errCount reaches 2) end the reader; any positive read
                     // resets the count.
                     if (errCount > 1) { break; }
-                    ret = audioSource.Read(buffer, 0, bufferSize, 0);
+                    ret = recorder.Read(buffer, 0, bufferSize, 0);
                     if (ret > 0)
                     {
                         errCount = 0;
-                        if (IsMute == false && IsRecording == true)
+                        // A read that Stop ended is not broadcast.
+                        if (IsMute == false && IsRecording == true && recorder.RecordingState == Android.Media.RecordState.Recording)
                         {
+                            Amplify(buffer, ret);
                             // The same array is reused for every read and handed over whole,
                             // whatever ret is; a listener that keeps the data must copy it before
                             // the next pass overwrites it.
@@ -233,15 +242,15 @@ namespace EvleNia.android
                     {
                         switch (ret)
                         {
-                            // These three codes continue the while loop directly, so they retry at
-                            // once and never count toward the error limit.
-                            case ((int)TrackStatus.ErrorDeadObject): continue;
+                            // A dead recorder counts toward the error limit. The next two codes
+                            // continue the while loop directly, so they retry at once and never count.
+                            case ((int)TrackStatus.ErrorDeadObject): break;
                             case ((int)TrackStatus.ErrorInvalidOperation): continue;
                             case ((int)TrackStatus.ErrorBadValue): continue;
                             case ((int)TrackStatus.Error): break;
                         }
-                        // Reached for TrackStatus.Error, any other negative code and a zero-byte
-                        // read.
+                        // Reached for TrackStatus.Error, ErrorDeadObject, any other negative code and a
+                        // zero-byte read.
                         errCount++;
                     }
                 }
@@ -263,10 +272,23 @@ namespace EvleNia.android
             IsMute = false;
         }
 
+        /// <summary>
+        /// The factor each broadcast 16-bit sample is multiplied by, clipped at the sample's
+        /// limits: 1 leaves the audio as recorded, 2 doubles it.
+        /// </summary>
         public void SetGain(byte data)
         {
-            float gain = 2.0f;
-            data = (byte)(short)Java.Lang.Math.Min((int)(data * gain), Int16.MaxValue);    
+            Gain = data;
+        }
+
+        private void Amplify(byte[] buffer, int count)
+        {
+            if (Gain == 1.0f || audioFormat != Encoding.Pcm16bit) return;
+            for (int i = 0; i + 1 < count; i += 2)
+            {
+                int value = (int)(BitConverter.ToInt16(buffer, i) * Gain);
+                BitConverter.TryWriteBytes(new Span<byte>(buffer, i, 2), (short)System.Math.Clamp(value, Int16.MinValue, Int16.MaxValue));
+            }
         }
 
         private AudioRecord findAudioRecord()
@@ -301,14 +323,14 @@ namespace EvleNia.android
             return null;
         }
         //value used to estimate audio loudness
-        //255 for 8 bit PCM signed
+        //127 for 8 bit PCM (signed around 0, unsigned around 128)
         //------
         //32767 for 16 bit PCM   signed
         //65535 for 16 bit PCM   non-signed
         //
         //so we have variations based on bits per sample, and ignore whether or not it's signed.
-        private static float MAX_8_BITS_SIGNED = Byte.MaxValue;
-        private static float MAX_8_BITS_UNSIGNED = Byte.MaxValue;
+        private static float MAX_8_BITS_SIGNED = SByte.MaxValue;
+        private static float MAX_8_BITS_UNSIGNED = SByte.MaxValue;
         private static float MAX_16_BITS_SIGNED = Int16.MaxValue;
         private static float MAX_16_BITS_UNSIGNED = UInt16.MaxValue;
 
@@ -363,15 +385,15 @@ namespace EvleNia.android
                     int value = 0;
                     if (signed)
                     {
-                        // A C# byte is already 0 to 255, so both 8-bit branches yield the same
-                        // value. 128 gives 128 / 255 ≈ 0.502.
-                        value = (int)buffer[i];
+                        // A C# byte is 0 to 255: signed 8-bit PCM reads it as sbyte.
+                        value = (sbyte)buffer[i];
                     }
                     else
                     {
                         short tempShort = 0;
                         tempShort |= buffer[i];
-                        value = tempShort;
+                        // Unsigned 8-bit PCM is centred at 128, its silence.
+                        value = tempShort - 128;
                     }
                     max = System.Math.Max(max, value);
                 }
@@ -402,6 +424,6 @@ namespace EvleNia.android
         }
 
         // Task.Run用
-        void ReadAudio() => this.ReadAudio(PollSize);
+        void ReadAudio(AudioRecord recorder) => this.ReadAudio(recorder, PollSize);
     }
 }

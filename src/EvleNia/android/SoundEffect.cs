@@ -99,9 +99,9 @@ namespace EvleNia.android
 
         private void SoundPool_LoadComplete(object sender, SoundPool.LoadCompleteEventArgs e)
         {
-            // The pool is marked loaded only when the sample whose ID equals the enum name count
-            // finishes loading.
-            int soundsCount = Enum.GetNames(typeof(Media.SoundType)).Length;
+            // The pool is marked loaded when the last sample finishes loading: its ID is the enum
+            // name count less none, which has no file.
+            int soundsCount = Enum.GetNames(typeof(Media.SoundType)).Length - 1;
             if (e.SampleId == soundsCount)
             {
                 isSoundPoolLoaded = true;
@@ -125,6 +125,7 @@ namespace EvleNia.android
                     AssetFileDescriptor afd = _Context.Assets.OpenFd(filename);
 
                     soundPool.Load(afd.FileDescriptor, afd.StartOffset, afd.Length, 1);
+                    afd.Close();
                 }
                 catch (Exception)
                 {
@@ -183,13 +184,10 @@ namespace EvleNia.android
 
         public void SetVolume(float volume)
         {
-            int length = Enum.GetNames(typeof(Media.SoundType)).Length;
-            for (int i = 0; i < length; i++)
-            {
-                // SoundPool.SetVolume takes a stream ID; this passes every index from 0 below the
-                // enum name count.
-                soundPool.SetVolume(i, volume, volume);
-            }
+            // SoundPool.SetVolume takes a stream ID: the stream PlayUntilStop started is the one
+            // that keeps playing; a sound played once keeps the volume it was played at.
+            if (CurrentMediaID >= 0)
+                soundPool.SetVolume(CurrentMediaID, volume, volume);
         }
 
 
