@@ -6,6 +6,8 @@ using System.Threading;
 using Android.Content;
 using Android.Media;
 using EvleNia.WebRtc;
+using EvleNia.android;
+using Xam.WebRtc.Android;
 using Xamarin.Forms;
 using Xunit;
 
@@ -46,6 +48,28 @@ namespace Tests
         }
 
         static IWebRtc NewWebRtc() => DependencyService.Get<IWebRtc>(DependencyFetchTarget.NewInstance);
+
+        static object Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        static WebRtcClient Client(IWebRtc webRtc) => (WebRtcClient)Field(webRtc, "_webRtcClient");
+
+        /// <summary>An app's observer of a client: it relays the candidates and keeps the stream messages.</summary>
+        sealed class Observer : IWebRtcObserver
+        {
+            public Action<IceCandidate> Relay = c => { };
+            public readonly List<byte[]> Streams = new List<byte[]>();
+            public void OnGenerateCandiate(IceCandidate iceCandidate) => Relay(iceCandidate);
+            public void OnReceiveStream(byte[] data) { lock (Streams) Streams.Add(data); }
+            public void OnRemoveCandiates(IceCandidate[] iceCandidates) { }
+            public void OnIceConnectionStateChanged(PeerConnection.IceConnectionState iceConnectionState) { }
+            public void OnIceGatheringChange(PeerConnection.IceGatheringState iceGatheringState) { }
+            public void OnConnectionStateChange(PeerConnection.PeerConnectionState newState) { }
+            public void OnOpenDataChannel() { }
+            public void OnReceiveData(byte[] data) { }
+            public void OnReceiveMessage(byte[] bytes) { }
+            public void OnConnectWebRtc() { }
+            public void OnDisconnectWebRtc() { }
+        }
 
         static void WaitUntil(Func<bool> condition)
         {
@@ -122,20 +146,22 @@ namespace Tests
             Assert.Contains("m=audio", callerLog.WaitFor(EventType.CREATED_OFFER).Signal.Sdp);
             WaitUntil(() => audio.Mode == Mode.InCall);
             Assert.Equal(Mode.InCall, audio.Mode);
+            var track = (AudioTrack)Field(Client(caller), "_localAudioTrack");
+            var remote = new MediaStream();
+            remote.AudioTracks.Add(new PeerConnectionFactory().CreateAudioTrack("remote", null));
+            Client(caller).OnAddStream(remote);
             caller.SetSpeakerPhone(true);
             caller.SetTrackMute(true);
             caller.SetTrackVolume(5);
             Assert.True(audio.SpeakerphoneOn && audio.MicrophoneMute);
-            var client = typeof(EvleNia.android.WebRtc).GetField("_webRtcClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(caller);
-            var track = client.GetType().GetField("_localAudioTrack", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
-            Assert.Equal(5.0, track.GetType().GetProperty("Volume", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(track));
+            Assert.Equal(5.0, track.Volume);
             caller.Disconnect();
             WaitUntil(() => audio.Mode == Mode.Normal);
             Assert.Equal(Mode.Normal, audio.Mode);
         }
 
         [Fact]
-        public void ALateSubscriberGetsTheOfferButNotTheCandidates()
+        public void ALateSubscriberGetsTheCandidatesAndHangingUpUnansweredClosesTheConnection()
         {
             using var phone = new Phone();
             var caller = NewWebRtc();
@@ -146,8 +172,56 @@ namespace Tests
             caller.Connect();
 
             log.WaitFor(EventType.CREATED_OFFER);
-            Thread.Sleep(200);
-            Assert.Equal(new[] { EventType.CREATED_OFFER }, log.Types);
+            log.WaitFor(EventType.GENERATED_CANDIDATE);
+            caller.Disconnect();
+            Assert.Equal(PeerConnection.PeerConnectionState.Closed, ((PeerConnection)Field(Client(caller), "_peerConnection")).ConnectionState());
+        }
+
+        [Fact]
+        public void AFailedOrClosedConnectionEndsTheCallAndItsAudioMode()
+        {
+            using var phone = new Phone();
+            var audio = (AudioManager)Android.App.Application.Context.GetSystemService(Context.AudioService);
+            var (caller, callee, callerLog, calleeLog) = Call(isVoiceCall: true);
+            WaitUntil(() => audio.Mode == Mode.InCall);
+
+            Client(callee).OnConnectionChange(PeerConnection.PeerConnectionState.Failed);
+            calleeLog.WaitFor(EventType.DISCONNECTED);
+            WaitUntil(() => audio.Mode == Mode.Normal);
+            Assert.Equal(Mode.Normal, audio.Mode);
+            Assert.False(callee.IsConnected);
+            caller.Disconnect();
+            callerLog.WaitFor(EventType.DISCONNECTED);
+            Assert.False(caller.IsConnected);
+        }
+
+        [Fact]
+        public void MessagesOnTheStreamChannelTheOtherSideOpensReachTheObserver()
+        {
+            using var phone = new Phone();
+            var observer = new Observer();
+            var callee = new WebRtcClient(Android.App.Application.Context, observer);
+            callee.Initialize(new List<RtcServer>(), true, false, false);
+            var caller = NewWebRtc();
+            var log = new Log();
+            caller.OnEvent += (s, e) =>
+            {
+                log.Add(e);
+                if (e.Type == EventType.CREATED_OFFER)
+                    callee.ReceiveOffer(new SessionDescription(SessionDescription.SdpType.Offer, e.Signal.Sdp), (answer, _) => caller.ReceiverAnswer(new SignalingMessage { Sdp = answer.Description }));
+                if (e.Type == EventType.GENERATED_CANDIDATE)
+                    callee.ReceiveCandidate(new IceCandidate(e.Signal.Candidate.SdpMid, e.Signal.Candidate.SdpMLineIndex, e.Signal.Candidate.Sdp));
+            };
+            caller.Initialize(new List<RtcServer>(), true, false, true);
+            caller.Connect();
+            log.WaitFor(EventType.CONNECTED);
+
+            var stream = ((PeerConnection)Field(Client(caller), "_peerConnection")).CreateDataChannel(EvleNia.str.str23, new DataChannel.Init());
+            WaitUntil(() => stream.InvokeState() == DataChannel.State.Open);
+            Assert.True(stream.Send(new DataChannel.Buffer(Java.Nio.ByteBuffer.Wrap(new byte[] { 7, 8 }), true)));
+
+            WaitUntil(() => { lock (observer.Streams) return observer.Streams.Count > 0; });
+            Assert.Equal(new byte[] { 7, 8 }, Assert.Single(observer.Streams));
         }
     }
 }

@@ -39,11 +39,9 @@ namespace EvleNia.android
                 _audioManager = (AudioManager)Android.App.Application.Context.GetSystemService(Context.AudioService);
             }
 
-            // The delegate is copied here, so the forwarder only reaches handlers subscribed to
-            // OnEvent before Initialize runs. Candidate, connection, data and gathering events
-            // miss later subscribers, while offer and answer events read OnEvent directly and
-            // reach them.
-            _webRtcObserver = new ObserverForwarder(_audioManager, OnEvent);
+            // The forwarder raises OnEvent as it is when an event comes, so handlers subscribed
+            // after Initialize get candidate, connection, data and gathering events too.
+            _webRtcObserver = new ObserverForwarder(_audioManager, (sender, e) => OnEvent?.Invoke(sender, e));
             _webRtcClient = new WebRtcClient(Xamarin.Essentials.Platform.AppContext, _webRtcObserver);
 
             _webRtcClient.Initialize(servers, includeTurn, isVoiceCall, isCaller);
@@ -101,8 +99,9 @@ namespace EvleNia.android
 
             public void OnConnectionStateChange(PeerConnection.PeerConnectionState newState)
             {
-                // The state is matched by its upper-cased name. Any name other than these three
-                // falls to default, raises no event and leaves the audio mode as it is.
+                // The state is matched by its upper-cased name. A failed or closed connection ends
+                // the call as a disconnected one does; any other name falls to default, raises no
+                // event and leaves the audio mode as it is.
                 switch (newState.ToString().ToUpper())
                 {
                     case "CONNECTED":
@@ -117,6 +116,8 @@ namespace EvleNia.android
                     case "CONNECTING":
                         OnEventRedirect?.Invoke(this, new Events { Type = EventType.CONNECTING });
                         break;
+                    case "FAILED":
+                    case "CLOSED":
                     case "DISCONNECTED":
                         OnEventRedirect?.Invoke(this, new Events { Type = EventType.DISCONNECTED });
                         if (_audioManager != null)
@@ -232,9 +233,9 @@ namespace EvleNia.android
         {
             try
             {
-                // Disconnect is sent only while connected. Otherwise, and on any exception,
-                // nothing happens.
-                if (IsConnected)
+                // Disconnect is sent whenever there is a client, so a call still being set up ends
+                // too. On any exception nothing happens.
+                if (_webRtcClient != null)
                 {
                     _webRtcClient?.Disconnect();
                 }

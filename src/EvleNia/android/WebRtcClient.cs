@@ -31,7 +31,9 @@ namespace EvleNia.android
         bool _disposed;
 
         AudioTrack _localAudioTrack;
+        AudioSource _localAudioSource;
         RtpSender _localRtpSender;
+        AudioTrack _remoteAudioTrack;
 
         readonly object _connectionLock = new object();
         (PeerConnection, DataChannel[]) _connection
@@ -108,6 +110,7 @@ namespace EvleNia.android
                         }
                         _localAudioTrack?.Dispose();
                         _localAudioTrack = null;
+                        _localAudioSource?.Dispose();
                     }
 
                     if (_dataChannel1 != null)
@@ -136,6 +139,9 @@ namespace EvleNia.android
 
                     if (_peerConnectionFactory != null)
                     {
+                        // The peer connection is disposed before the factory whose threads it runs on.
+                        _peerConnection?.Dispose();
+                        _peerConnectionFactory.Dispose();
                         _peerConnectionFactory = null;
                     }
 
@@ -195,6 +201,7 @@ namespace EvleNia.android
                 .CreatePeerConnectionFactory ();
 
             _dataChannel1Observer = new DataChannelObserver(str.str9, _observer);
+            _dataChannel2Observer = new DataChannelObserver(str.str23, _observer);
 
             // Create PeerConnection
             _peerConnection = generatePeerConnection();
@@ -249,6 +256,7 @@ namespace EvleNia.android
                 _peerConnection.RemoveTrack(_localRtpSender);
                 _localAudioTrack.Dispose();
                 _localAudioTrack = null;
+                _localAudioSource?.Dispose();
             }
         }
 
@@ -257,6 +265,7 @@ namespace EvleNia.android
             var mediaConstraints = new MediaConstraints();
 
             var audioSource = _peerConnectionFactory.CreateAudioSource(mediaConstraints);
+            _localAudioSource = audioSource;
             var audioTrack = _peerConnectionFactory.CreateAudioTrack(str.str26, audioSource);
 
             if (AcousticEchoCanceler.IsAvailable)
@@ -336,7 +345,9 @@ namespace EvleNia.android
 
                         if (_peerConnection != null)
                         {
-                            if (_peerConnection?.ConnectionState() == PeerConnection.PeerConnectionState.Connecting || _peerConnection?.ConnectionState() == PeerConnection.PeerConnectionState.Connected)
+                            // Closed in every state but closed, so a new, disconnected or failed
+                            // connection frees its resources too.
+                            if (_peerConnection?.ConnectionState() != PeerConnection.PeerConnectionState.Closed)
                             {
                                 _peerConnection?.Close();
                             }
@@ -503,7 +514,7 @@ namespace EvleNia.android
                 audioTracks.FirstOrDefault()?.SetVolume(10);
             }
 
-            _localAudioTrack = audioTracks?.FirstOrDefault();
+            _remoteAudioTrack = audioTracks?.FirstOrDefault();
         }
 
         public void OnAddTrack(RtpReceiver p0, MediaStream[] p1)
@@ -611,22 +622,21 @@ namespace EvleNia.android
 
         public void OnConnectionChange(PeerConnection.PeerConnectionState newState)
         {
-            if (newState != PeerConnection.PeerConnectionState.Failed)
+            // A failed or closed connection is over as a disconnected one is, and the observer is
+            // told of every state.
+            if (newState == PeerConnection.PeerConnectionState.Connected)
             {
-                if (newState == PeerConnection.PeerConnectionState.Connected)
-                {
-                    IsConnected = true;
-                }
-                else if (newState == PeerConnection.PeerConnectionState.Disconnected)
-                {
-                    IsConnected = false;
-                }
-
-                _ = Task.Run(() =>
-                {
-                    _observer?.OnConnectionStateChange(newState);
-                });
+                IsConnected = true;
             }
+            else if (newState == PeerConnection.PeerConnectionState.Disconnected || newState == PeerConnection.PeerConnectionState.Failed || newState == PeerConnection.PeerConnectionState.Closed)
+            {
+                IsConnected = false;
+            }
+
+            _ = Task.Run(() =>
+            {
+                _observer?.OnConnectionStateChange(newState);
+            });
         }
 
         public void OnIceConnectionReceivingChange(bool p0)
