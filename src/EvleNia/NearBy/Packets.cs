@@ -204,7 +204,8 @@ namespace EvleNia
         public long TotalFileLength { get; set; }
         public long TransferredBytes { get; set; }
         public Java.IO.File TransferringFile { get; set; }
-        public byte[] Value { get; set; }
+        /// <summary>The packet's content, as the transfer names it: the data sent after the header.</summary>
+        public byte[] Value { get => Data; set => Data = value; }
 
         public string ConvertStringTime(TimeSpan time) => time.ToString(@"hh\:mm\:ss");
 
