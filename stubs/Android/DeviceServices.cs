@@ -32,13 +32,17 @@ namespace Android.OS
 
         public class WakeLock : Java.Lang.Object
         {
-            public bool IsHeld { get; private set; }
+            // Reference counted unless told otherwise: each Acquire then needs its own Release.
+            int holds;
+            bool counted = true;
 
-            public void SetReferenceCounted(bool value) { }
+            public bool IsHeld => holds > 0;
 
-            public void Acquire() => IsHeld = true;
+            public void SetReferenceCounted(bool value) => counted = value;
 
-            public void Release() => IsHeld = false;
+            public void Acquire() => holds = counted ? holds + 1 : 1;
+
+            public void Release() => holds = counted ? System.Math.Max(holds - 1, 0) : 0;
         }
     }
 
