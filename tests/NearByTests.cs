@@ -69,7 +69,12 @@ namespace Tests
         /// <summary>Waits for the endpoint found under the name and gives its id.</summary>
         public string Found(string name) => Events.Wait(e => e.StartsWith("found ") && e.EndsWith(" " + name)).Split(' ')[1];
 
-        public void Dispose() => Client.StopAllEndpoints();
+        /// <summary>Drops its links and stops; what that tells the device is handled before the next test starts.</summary>
+        public void Dispose()
+        {
+            Client.StopAllEndpoints();
+            StandIn.Device.Current.Run(() => { });
+        }
 
         sealed class Lifecycle : ConnectionLifecycleCallback
         {
@@ -193,6 +198,7 @@ namespace Tests
             Assert.Equal(2, server.Where(e => e.EventSource == NearBy.ServerEventSource.NEARBY).Count);
             Assert.True(nearBy.IsInDiscovery);
             nearBy.CancelDiscovery();
+            phone.Device.Run(() => { });
         }
 
         [Fact]
@@ -215,6 +221,7 @@ namespace Tests
             Assert.Equal(Framed(0, PT.JSON, message), other.Payloads.SelectMany(p => p));
             Assert.Contains(server.Where(e => e.EventType == ServerEventTypes.NEARBY_CONNECTED_RESULT), e => (bool)e.Value);
             nearBy.CancelDiscovery();
+            phone.Device.Run(() => { });
         }
 
         [Fact]
@@ -229,7 +236,9 @@ namespace Tests
             Assert.False(await nearBy.SendAsync("me", endpoint, PT.JSON, new byte[70_000]));
 
             Assert.Equal(30_000, Assert.Single(other.Payloads).Length);
+            server.Wait(e => e.EventType == ServerEventTypes.NEARBY_LOST && e.NBID == endpoint);
             nearBy.CancelDiscovery();
+            phone.Device.Run(() => { });
         }
 
         [Fact]
@@ -266,6 +275,7 @@ namespace Tests
             other.Events.Wait(e => e.StartsWith("payload "));
             Assert.Equal(Framed(0, PT.JSON, Encoding.UTF8.GetBytes("{\"a\":1}")), Assert.Single(other.Payloads));
             nearBy.CancelDiscovery();
+            phone.Device.Run(() => { });
         }
 
         [Fact]
@@ -292,6 +302,7 @@ namespace Tests
             Assert.Equal((PT)3, received[1].TypeOfEvent);
             Assert.Equal(new byte[] { 9, 9 }, received[1].PacketObject);
             nearBy.CancelDiscovery();
+            phone.Device.Run(() => { });
         }
 
         [Fact]

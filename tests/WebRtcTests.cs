@@ -184,6 +184,8 @@ namespace Tests
             var audio = (AudioManager)Android.App.Application.Context.GetSystemService(Context.AudioService);
             var (caller, callee, callerLog, calleeLog) = Call(isVoiceCall: true);
             WaitUntil(() => audio.Mode == Mode.InCall);
+            // Both ends share this device's audio, and each says CONNECTED from tasks of its own: let the last one set InCall first.
+            Thread.Sleep(200);
 
             Client(callee).OnConnectionChange(PeerConnection.PeerConnectionState.Failed);
             calleeLog.WaitFor(EventType.DISCONNECTED);
