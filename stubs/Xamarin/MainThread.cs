@@ -39,6 +39,13 @@ namespace Xamarin.Essentials
             });
             return done.Task;
         }
+
+        public static async Task<T> InvokeOnMainThreadAsync<T>(Func<T> func)
+        {
+            T result = default;
+            await InvokeOnMainThreadAsync(() => { result = func(); });
+            return result;
+        }
     }
 
     public static partial class Permissions

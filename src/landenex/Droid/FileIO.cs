@@ -419,7 +419,8 @@ namespace landenex.Droid
 
         public async Task<byte[]> CaptureScreenAsync()
         {
-            return await System.Threading.Tasks.Task.Run<byte[]>(new System.Func<byte[]>(() => {
+            // The window is drawn on the main thread, which owns its views.
+            return await Xamarin.Essentials.MainThread.InvokeOnMainThreadAsync<byte[]>(new System.Func<byte[]>(() => {
                 byte[] retValue = null;
                 //Javaによる取得
                 var activity = Xamarin.Essentials.Platform.CurrentActivity;
