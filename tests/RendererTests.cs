@@ -94,6 +94,9 @@ namespace Tests
             Assert.True(element.IsToggled);
             Assert.Equal(Theme.Itzme.Mist.ToAndroid(), FilterColor(control.ThumbDrawable.ColorFilter));
             Assert.Equal((int)Theme.Itzme.Mist.AddLuminosity(-0.25).ToAndroid(), control.TrackDrawable.Tint);
+            // From Android 10 the thumb takes the blend-mode filter; a renderer with no switch yet disposes cleanly.
+            Assert.IsType<BlendModeColorFilter>(control.ThumbDrawable.ColorFilter);
+            new MyCustomSwitchRenderer(phone.Activity).Dispose();
         }
 
         [Fact]
