@@ -396,7 +396,7 @@ namespace EvleNia.android
                                     if (syncPacket.TransferredBytes == 10)
                                     {
                                       
-                                        if (syncPacket.Value == SYNCFILE_NB.MediaContent)
+                                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.MediaContent))
                                         {
                                             // reset the final transfer
                                             trackingnumber = System.BitConverter.ToInt32(buffer, 0).ToString(); 
@@ -434,7 +434,7 @@ namespace EvleNia.android
 
                                             // Request the local 
                                             syncPacket = A(syncPacket);
-                                            if (syncPacket.Value == SYNCFILE_NB.MediaContent)
+                                            if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.MediaContent))
                                             {
                                                 packet = syncPacket.FileDescriptor;
                                                 syncPacket.ProcessOnServer = false;
@@ -490,7 +490,7 @@ namespace EvleNia.android
                                             }
                                             #endregion
                                         }
-                                        else if (syncPacket.Value == SYNCFILE_NB.MediaStream)
+                                        else if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.MediaStream))
                                         {
                                             #region Get the request file stream
                                             // Begin write to the client file
@@ -550,7 +550,7 @@ namespace EvleNia.android
                                             }
                                             #endregion
                                         }
-                                        else if (syncPacket.Value == SYNCFILE_NB.Backsync)
+                                        else if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.Backsync))
                                         {
                                             A(Xing.RCBSP + remoteAddress + Xing.TOFIL + syncPacket.ToString());
                                         }
