@@ -30,19 +30,8 @@ namespace Android.OS
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 
-        public class WakeLock : Java.Lang.Object
+        public class WakeLock : StandIn.CountedLock
         {
-            // Reference counted unless told otherwise: each Acquire then needs its own Release.
-            int holds;
-            bool counted = true;
-
-            public bool IsHeld => holds > 0;
-
-            public void SetReferenceCounted(bool value) => counted = value;
-
-            public void Acquire() => holds = counted ? holds + 1 : 1;
-
-            public void Release() => holds = counted ? System.Math.Max(holds - 1, 0) : 0;
         }
     }
 

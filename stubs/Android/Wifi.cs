@@ -22,34 +22,12 @@ namespace Android.Net.Wifi
 
         public MulticastLock CreateMulticastLock(string tag) => new MulticastLock();
 
-        public class WifiLock : Java.Lang.Object
+        public class WifiLock : StandIn.CountedLock
         {
-            // Reference counted unless told otherwise: each Acquire then needs its own Release.
-            int holds;
-            bool counted = true;
-
-            public bool IsHeld => holds > 0;
-
-            public void SetReferenceCounted(bool value) => counted = value;
-
-            public void Acquire() => holds = counted ? holds + 1 : 1;
-
-            public void Release() => holds = counted ? System.Math.Max(holds - 1, 0) : 0;
         }
 
-        public class MulticastLock : Java.Lang.Object
+        public class MulticastLock : StandIn.CountedLock
         {
-            // Reference counted unless told otherwise: each Acquire then needs its own Release.
-            int holds;
-            bool counted = true;
-
-            public bool IsHeld => holds > 0;
-
-            public void SetReferenceCounted(bool refCounted) => counted = refCounted;
-
-            public void Acquire() => holds = counted ? holds + 1 : 1;
-
-            public void Release() => holds = counted ? System.Math.Max(holds - 1, 0) : 0;
         }
     }
 }
