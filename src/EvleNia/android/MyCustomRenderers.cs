@@ -163,7 +163,7 @@ namespace EvleNia.android
         /// These three fields are read once, when the renderer is constructed. A theme change later
         /// only affects switches whose renderers are created after it.
         /// </summary>
-        private int version = (int)Build.VERSION.SdkInt;
+        private BuildVersionCodes version = Build.VERSION.SdkInt;
         private Xamarin.Forms.Color offColor = UI.CurrentTheme == UI.UITheme.Itzme ? Theme.Itzme.Dull : Theme.EvleNia.SandDuneFaint;
         private Xamarin.Forms.Color onColor = UI.CurrentTheme == UI.UITheme.Itzme ? Theme.Itzme.Mist : Theme.EvleNia.SandDuneDarker;
 
@@ -191,7 +191,7 @@ namespace EvleNia.android
                 {
                     // BlendModeColorFilter exists only from API 29 (Q). Older devices take the
                     // PorterDuff overload below, which gives the same SrcAtop tint.
-                    if (version >= (int)BuildVersionCodes.Q)
+                    if (version >= BuildVersionCodes.Q)
                     {
                         if (Control.Checked)
                         {
@@ -235,7 +235,7 @@ namespace EvleNia.android
             // the switch before it is recoloured.
             Element.SetValueFromRenderer(Xamarin.Forms.Switch.IsToggledProperty, Control.Checked);
 
-            if (version >= (int)BuildVersionCodes.Q)
+            if (version >= BuildVersionCodes.Q)
             {
                 if (Control.Checked)
                 {
