@@ -285,12 +285,12 @@ namespace EvleNia.android
 
                 // The platform close button is looked up by resource name. GetIdentifier returns 0
                 // when the name is unknown, so the tint is applied only when the id was found.
-                int imid = searchView.Resources.GetIdentifier("android:id/search_close_btn", null, null);
-                if (imid > 0)
+                int closeButtonId = searchView.Resources.GetIdentifier("android:id/search_close_btn", null, null);
+                if (closeButtonId > 0)
                 {
-                    Color id = UI.UIGetColor(UI.UIFamily.IndigoDyeMist).ToAndroid();
-                    var close_search_edit_text = searchView.FindViewById(imid);
-                    (close_search_edit_text as ImageView).SetColorFilter(id, PorterDuff.Mode.SrcIn);
+                    Color closeButtonColor = UI.UIGetColor(UI.UIFamily.IndigoDyeMist).ToAndroid();
+                    var closeButton = searchView.FindViewById(closeButtonId);
+                    (closeButton as ImageView).SetColorFilter(closeButtonColor, PorterDuff.Mode.SrcIn);
                 }
             }
         }
