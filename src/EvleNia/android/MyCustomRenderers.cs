@@ -149,7 +149,7 @@ namespace EvleNia.android
             // renderer.
             if (e.PropertyName == CustomPicker.CustomFontSizeProperty.PropertyName)
             {
-                Control.TextSize = (Element as CustomPicker).CustomFontSize;
+                Control.TextSize = element.CustomFontSize;
             }
         }
     }
@@ -389,7 +389,7 @@ namespace EvleNia.android
             {
                 var element = e.NewElement as CustomEditor;
 
-                Control.TextSize = (Element as CustomEditor).CustomFontSize;
+                Control.TextSize = element.CustomFontSize;
 
                 if (Control.Background != null)
                 {
@@ -422,7 +422,7 @@ namespace EvleNia.android
 
             if (e.PropertyName == CustomEditor.CustomFontSizeProperty.PropertyName)
             {
-                Control.TextSize = (Element as CustomEditor).CustomFontSize;
+                Control.TextSize = element.CustomFontSize;
             }
 
             if (e.PropertyName == CustomEditor.CustomCursorPositionProperty.PropertyName)
@@ -487,7 +487,7 @@ namespace EvleNia.android
             {
                 var element = e.NewElement as CustomNumericEditor;
 
-                Control.TextSize = (Element as CustomNumericEditor).CustomFontSize;
+                Control.TextSize = element.CustomFontSize;
 
                 if (Control.Background != null)
                 {
@@ -519,7 +519,7 @@ namespace EvleNia.android
 
             if (e.PropertyName == CustomNumericEditor.CustomFontSizeProperty.PropertyName)
             {
-                Control.TextSize = (Element as CustomNumericEditor).CustomFontSize;
+                Control.TextSize = element.CustomFontSize;
             }
         }
 
