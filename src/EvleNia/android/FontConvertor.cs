@@ -30,10 +30,10 @@ namespace EvleNia.android
             using (var stream = new MemoryStream())
             {
                 
-                Drawable drawable2 = new FontDrawable(_Context, fontIcon, size, color, trueType==TrueType.Regular
+                Drawable drawable = new FontDrawable(_Context, fontIcon, size, color, trueType==TrueType.Regular
                     ? Localization.StringTable.Text15() : Localization.StringTable.Text12());             
                 // Always a square image of size by size pixels.
-                Bitmap bitmap = createBitmap(drawable2, size, size);
+                Bitmap bitmap = createBitmap(drawable, size, size);
                 // PNG is lossless, so the quality value has no effect.
                 bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
                 return stream.ToArray();

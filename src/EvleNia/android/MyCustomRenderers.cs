@@ -629,8 +629,8 @@ namespace EvleNia.android
                     Control.Settings.AllowFileAccessFromFileURLs = true;
                     // The Uri text is URL-encoded before it is placed into the SVG and page format
                     // strings, so reserved characters survive inside the loaded URL.
-                    string s = string.Format(Strings.Constants.FMT_BLT_SVG, string.Format(Strings.Constants.FMT_SVG, WebUtility.UrlEncode(element.Uri)));
-                    Control.LoadUrl(s);
+                    string svgUrl = string.Format(Strings.Constants.FMT_BLT_SVG, string.Format(Strings.Constants.FMT_SVG, WebUtility.UrlEncode(element.Uri)));
+                    Control.LoadUrl(svgUrl);
                 }
                 else
                 {
