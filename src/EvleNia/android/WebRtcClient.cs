@@ -23,10 +23,10 @@ namespace EvleNia.android
         PeerConnection _peerConnection;
 
         //DataChannel
-        DataChannel _dataChannel1;
-        DataChannel _dataChannel2;
-        DataChannel.IObserver _dataChannel1Observer;
-        DataChannel.IObserver _dataChannel2Observer;
+        DataChannel _messageChannel;
+        DataChannel _streamChannel;
+        DataChannel.IObserver _messageChannelObserver;
+        DataChannel.IObserver _streamChannelObserver;
 
         bool _disposed;
 
@@ -59,7 +59,7 @@ namespace EvleNia.android
                     }
                 }
 
-                return (_peerConnection, new DataChannel[] { _dataChannel1, _dataChannel2 });
+                return (_peerConnection, new DataChannel[] { _messageChannel, _streamChannel });
             }
         }
         public bool IsConnected { get; set; }
@@ -90,14 +90,14 @@ namespace EvleNia.android
                 {
                     _iceServers?.Clear();
 
-                    if (_dataChannel1 != null)
+                    if (_messageChannel != null)
                     {
-                        _dataChannel1?.UnregisterObserver();
+                        _messageChannel?.UnregisterObserver();
                     }
 
-                    if (_dataChannel2 != null)
+                    if (_streamChannel != null)
                     {
-                        _dataChannel2?.UnregisterObserver();
+                        _streamChannel?.UnregisterObserver();
                     }
 
                     Disconnect();
@@ -113,28 +113,28 @@ namespace EvleNia.android
                         _localAudioSource?.Dispose();
                     }
 
-                    if (_dataChannel1 != null)
+                    if (_messageChannel != null)
                     {
-                        _dataChannel1?.Dispose();
-                        _dataChannel1 = null;
+                        _messageChannel?.Dispose();
+                        _messageChannel = null;
                     }
 
-                    if (_dataChannel2 != null)
+                    if (_streamChannel != null)
                     {
-                        _dataChannel2?.Dispose();
-                        _dataChannel2 = null;
+                        _streamChannel?.Dispose();
+                        _streamChannel = null;
                     }
 
-                    if (_dataChannel1Observer != null)
+                    if (_messageChannelObserver != null)
                     {
-                        _dataChannel1Observer?.Dispose();
-                        _dataChannel1Observer = null;
+                        _messageChannelObserver?.Dispose();
+                        _messageChannelObserver = null;
                     }
 
-                    if (_dataChannel2Observer != null)
+                    if (_streamChannelObserver != null)
                     {
-                        _dataChannel2Observer?.Dispose();
-                        _dataChannel2Observer = null;
+                        _streamChannelObserver?.Dispose();
+                        _streamChannelObserver = null;
                     }
 
                     if (_peerConnectionFactory != null)
@@ -200,8 +200,8 @@ namespace EvleNia.android
                 .SetOptions(option)
                 .CreatePeerConnectionFactory ();
 
-            _dataChannel1Observer = new DataChannelObserver(str.str9, _observer);
-            _dataChannel2Observer = new DataChannelObserver(str.str23, _observer);
+            _messageChannelObserver = new DataChannelObserver(str.str9, _observer);
+            _streamChannelObserver = new DataChannelObserver(str.str23, _observer);
 
             // Create PeerConnection
             _peerConnection = generatePeerConnection();
@@ -214,9 +214,9 @@ namespace EvleNia.android
             {
                 if (isCaller)
                 {
-                    if (_dataChannel1Observer != null)
+                    if (_messageChannelObserver != null)
                     {
-                        _dataChannel1 = createDataChannel(1, str.str9, _dataChannel1Observer);
+                        _messageChannel = createDataChannel(1, str.str9, _messageChannelObserver);
                     }
                 }
             }
@@ -327,19 +327,19 @@ namespace EvleNia.android
 
                         }
 
-                        if (_dataChannel1 != null)
+                        if (_messageChannel != null)
                         {
-                            if (_dataChannel1?.InvokeState() != DataChannel.State.Closing && _dataChannel1?.InvokeState() != DataChannel.State.Closed)
+                            if (_messageChannel?.InvokeState() != DataChannel.State.Closing && _messageChannel?.InvokeState() != DataChannel.State.Closed)
                             {
-                                _dataChannel1?.Close();
+                                _messageChannel?.Close();
                             }
                         }
 
-                        if (_dataChannel2 != null)
+                        if (_streamChannel != null)
                         {
-                            if (_dataChannel2?.InvokeState() != DataChannel.State.Closing && _dataChannel2?.InvokeState() != DataChannel.State.Closed)
+                            if (_streamChannel?.InvokeState() != DataChannel.State.Closing && _streamChannel?.InvokeState() != DataChannel.State.Closed)
                             {
-                                _dataChannel2?.Close();
+                                _streamChannel?.Close();
                             }
                         }
 
@@ -526,43 +526,43 @@ namespace EvleNia.android
         {
             if (p0.Label() == str.str9)
             {
-                if (_dataChannel1 != null)
+                if (_messageChannel != null)
                 {
-                    if (_dataChannel1.InvokeState() == DataChannel.State.Closing || _dataChannel1.InvokeState() == DataChannel.State.Closed)
+                    if (_messageChannel.InvokeState() == DataChannel.State.Closing || _messageChannel.InvokeState() == DataChannel.State.Closed)
                     {
-                        _dataChannel1.UnregisterObserver();
-                        _dataChannel1.Dispose();
-                        _dataChannel1 = null;
+                        _messageChannel.UnregisterObserver();
+                        _messageChannel.Dispose();
+                        _messageChannel = null;
 
-                        _dataChannel1 = p0;
-                        _dataChannel1.RegisterObserver(_dataChannel1Observer);
+                        _messageChannel = p0;
+                        _messageChannel.RegisterObserver(_messageChannelObserver);
                     }
                 }
                 else
                 {
-                    _dataChannel1 = p0;
-                    _dataChannel1.RegisterObserver(_dataChannel1Observer);
+                    _messageChannel = p0;
+                    _messageChannel.RegisterObserver(_messageChannelObserver);
                 }
             }
 
             if (p0.Label() == str.str23)
             {
-                if (_dataChannel2 != null)
+                if (_streamChannel != null)
                 {
-                    if (_dataChannel2.InvokeState() == DataChannel.State.Closing || _dataChannel2.InvokeState() == DataChannel.State.Closed)
+                    if (_streamChannel.InvokeState() == DataChannel.State.Closing || _streamChannel.InvokeState() == DataChannel.State.Closed)
                     {
-                        _dataChannel2.UnregisterObserver();
-                        _dataChannel2.Dispose();
-                        _dataChannel2 = null;
+                        _streamChannel.UnregisterObserver();
+                        _streamChannel.Dispose();
+                        _streamChannel = null;
 
-                        _dataChannel2 = p0;
-                        _dataChannel2.RegisterObserver(_dataChannel2Observer);
+                        _streamChannel = p0;
+                        _streamChannel.RegisterObserver(_streamChannelObserver);
                     }
                 }
                 else
                 {
-                    _dataChannel2 = p0;
-                    _dataChannel2.RegisterObserver(_dataChannel2Observer);
+                    _streamChannel = p0;
+                    _streamChannel.RegisterObserver(_streamChannelObserver);
                 }
             }
 
