@@ -504,9 +504,9 @@ namespace EvleNia.android
         #endregion WebRTC
 
         #region Implements PeerConnection.IObserver
-        public void OnAddStream(MediaStream p0)
+        public void OnAddStream(MediaStream stream)
         {
-            var audioTracks = p0?.AudioTracks?.OfType<AudioTrack>();
+            var audioTracks = stream?.AudioTracks?.OfType<AudioTrack>();
             audioTracks?.FirstOrDefault()?.SetEnabled(true);
 
             if (audioTracks != null)
@@ -522,9 +522,9 @@ namespace EvleNia.android
 
         }
 
-        public void OnDataChannel(DataChannel p0)
+        public void OnDataChannel(DataChannel dataChannel)
         {
-            if (p0.Label() == str.str9)
+            if (dataChannel.Label() == str.str9)
             {
                 if (_messageChannel != null)
                 {
@@ -534,18 +534,18 @@ namespace EvleNia.android
                         _messageChannel.Dispose();
                         _messageChannel = null;
 
-                        _messageChannel = p0;
+                        _messageChannel = dataChannel;
                         _messageChannel.RegisterObserver(_messageChannelObserver);
                     }
                 }
                 else
                 {
-                    _messageChannel = p0;
+                    _messageChannel = dataChannel;
                     _messageChannel.RegisterObserver(_messageChannelObserver);
                 }
             }
 
-            if (p0.Label() == str.str23)
+            if (dataChannel.Label() == str.str23)
             {
                 if (_streamChannel != null)
                 {
@@ -555,13 +555,13 @@ namespace EvleNia.android
                         _streamChannel.Dispose();
                         _streamChannel = null;
 
-                        _streamChannel = p0;
+                        _streamChannel = dataChannel;
                         _streamChannel.RegisterObserver(_streamChannelObserver);
                     }
                 }
                 else
                 {
-                    _streamChannel = p0;
+                    _streamChannel = dataChannel;
                     _streamChannel.RegisterObserver(_streamChannelObserver);
                 }
             }
@@ -572,37 +572,37 @@ namespace EvleNia.android
             });
         }
 
-        public void OnIceCandidate(IceCandidate p0)
+        public void OnIceCandidate(IceCandidate candidate)
         {
             _ = Task.Run(() =>
             {
-                _observer?.OnGenerateCandiate(p0);
+                _observer?.OnGenerateCandiate(candidate);
             });
         }
 
-        public void OnIceCandidatesRemoved(IceCandidate[] p0)
+        public void OnIceCandidatesRemoved(IceCandidate[] candidates)
         {
             _ = Task.Run(() =>
             {
-                _observer?.OnRemoveCandiates(p0);
+                _observer?.OnRemoveCandiates(candidates);
             });
         }
 
-        public void OnIceConnectionChange(PeerConnection.IceConnectionState p0)
+        public void OnIceConnectionChange(PeerConnection.IceConnectionState newState)
         {
             _ = Task.Run(() =>
             {
-                _observer?.OnIceConnectionStateChanged(p0);
+                _observer?.OnIceConnectionStateChanged(newState);
             });
 
-            if (p0 == PeerConnection.IceConnectionState.Checking ||
-                p0 == PeerConnection.IceConnectionState.New ||
-                p0 == PeerConnection.IceConnectionState.Completed)
+            if (newState == PeerConnection.IceConnectionState.Checking ||
+                newState == PeerConnection.IceConnectionState.New ||
+                newState == PeerConnection.IceConnectionState.Completed)
             {
                 return;
             }
 
-            if (p0 == PeerConnection.IceConnectionState.Connected)
+            if (newState == PeerConnection.IceConnectionState.Connected)
             {
                 IsConnected = true;
                 _ = Task.Run(() =>
@@ -610,7 +610,7 @@ namespace EvleNia.android
                     _observer?.OnConnectionStateChange(PeerConnection.PeerConnectionState.Connected);
                 });
             }
-            else if (p0 == PeerConnection.IceConnectionState.Disconnected)
+            else if (newState == PeerConnection.IceConnectionState.Disconnected)
             {
                 IsConnected = false;
                 _ = Task.Run(() =>
@@ -643,13 +643,13 @@ namespace EvleNia.android
         {
         }
 
-        public void OnIceGatheringChange(PeerConnection.IceGatheringState p0)
+        public void OnIceGatheringChange(PeerConnection.IceGatheringState newState)
         {
-            if (p0 == PeerConnection.IceGatheringState.Complete)
+            if (newState == PeerConnection.IceGatheringState.Complete)
             {
                 _ = Task.Run(() =>
                 {
-                    _observer?.OnIceGatheringChange(p0);
+                    _observer?.OnIceGatheringChange(newState);
                 });
             }
         }
@@ -694,12 +694,12 @@ namespace EvleNia.android
             {
             }
 
-            public void OnMessage(DataChannel.Buffer p0)
+            public void OnMessage(DataChannel.Buffer buffer)
             {
                 try
                 {
-                    byte[] bytes = new byte[p0.Data.Remaining()];
-                    p0.Data.Get(bytes);
+                    byte[] bytes = new byte[buffer.Data.Remaining()];
+                    buffer.Data.Get(bytes);
 
                     if (Channel == str.str23)
                     {
