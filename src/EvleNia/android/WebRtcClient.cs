@@ -225,9 +225,7 @@ namespace EvleNia.android
         PeerConnection generatePeerConnection()
         {
             var option = new PeerConnection.RTCConfiguration(_iceServers);
-            var peerConnection = _peerConnectionFactory.CreatePeerConnection(option, this);
-
-            return peerConnection;
+            return _peerConnectionFactory.CreatePeerConnection(option, this);
         }
 
         DataChannel createDataChannel(int id, string channel, DataChannel.IObserver observer)
@@ -264,9 +262,8 @@ namespace EvleNia.android
         {
             var mediaConstraints = new MediaConstraints();
 
-            var audioSource = _peerConnectionFactory.CreateAudioSource(mediaConstraints);
-            _localAudioSource = audioSource;
-            var audioTrack = _peerConnectionFactory.CreateAudioTrack(str.str26, audioSource);
+            _localAudioSource = _peerConnectionFactory.CreateAudioSource(mediaConstraints);
+            var audioTrack = _peerConnectionFactory.CreateAudioTrack(str.str26, _localAudioSource);
 
             if (AcousticEchoCanceler.IsAvailable)
             {
