@@ -12,7 +12,7 @@ namespace EvleNia.android
         private event EventHandler<bool> OnActiveChanged;
         private event EventHandler<Exception> OnException;
 
-        private AudioRecord audioSource;
+        private AudioRecord audioRecord;
         private bool _disposed;
         private bool isStarted;
 
@@ -20,8 +20,8 @@ namespace EvleNia.android
             //   8 bits per sample -> unsigned
             //  16 bits per sampel -> signed
             get {
-                // Needs audioSource; any format other than Pcm16bit reports 8.
-                if (audioSource.AudioFormat == Encoding.Pcm16bit) return 16;
+                // Needs audioRecord; any format other than Pcm16bit reports 8.
+                if (audioRecord.AudioFormat == Encoding.Pcm16bit) return 16;
                 else return 8;
             }
         }
@@ -31,9 +31,9 @@ namespace EvleNia.android
             get {
                 // Reads the field once so a concurrent Dispose that nulls it cannot slip in
                 // between the null check and the state read.
-                AudioRecord localAudioSource = this.audioSource;
-                if (localAudioSource == null) return false;
-                return (localAudioSource.RecordingState == Android.Media.RecordState.Recording);
+                AudioRecord localAudioRecord = this.audioRecord;
+                if (localAudioRecord == null) return false;
+                return (localAudioRecord.RecordingState == Android.Media.RecordState.Recording);
             }
         }
 
@@ -76,10 +76,10 @@ namespace EvleNia.android
             {
                 // Release managed resources; a running recorder is stopped and released first.
                 Stop();
-                if (audioSource != null)
+                if (audioRecord != null)
                 {
-                    audioSource.Dispose();
-                    audioSource = null;
+                    audioRecord.Dispose();
+                    audioRecord = null;
                 }
             }
 
@@ -132,11 +132,11 @@ namespace EvleNia.android
 
         private bool Init()
         {
-            if (audioSource != null)
+            if (audioRecord != null)
                 Stop();
 
             //need to store required parameters as some chipset require certain rates
-            audioSource = new AudioRecord(
+            audioRecord = new AudioRecord(
                     AudioSource.VoiceCommunication,
                     _SampleRate,
                     channels,
@@ -144,8 +144,8 @@ namespace EvleNia.android
                     _BufferSize);
             // Bad parameters can leave the recorder uninitialized without throwing, so State is
             // checked.
-            if (audioSource.State == Android.Media.State.Initialized) return true;
-            audioSource.Release();
+            if (audioRecord.State == Android.Media.State.Initialized) return true;
+            audioRecord.Release();
             return false;
         }
 
@@ -158,10 +158,10 @@ namespace EvleNia.android
                 if (this.Init() == false) { return isStarted; }
                 IsRecording = true;
                 IsMute = false;
-                audioSource.StartRecording();
+                audioRecord.StartRecording();
                 OnActiveChanged?.Invoke(this, true);
 
-                AudioRecord recorder = audioSource;
+                AudioRecord recorder = audioRecord;
                 Task.Run(() => this.ReadAudio(recorder));
                 // Set only after recording and the reader task have started; an exception on the
                 // way leaves it false.
@@ -183,15 +183,15 @@ namespace EvleNia.android
                     {
                         // Cleared before stopping so the reader stops broadcasting immediately.
                         this.IsRecording = false;
-                        audioSource.Stop();
-                        audioSource.Release();
+                        audioRecord.Stop();
+                        audioRecord.Release();
                         OnActiveChanged?.Invoke(this, false);
                     }
                     else
                     {
                         // A recorder that is not recording is released without Stop, and no
                         // inactive event is raised.
-                        audioSource.Release();
+                        audioRecord.Release();
                     }
                 }
                 catch {
