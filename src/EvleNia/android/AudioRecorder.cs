@@ -46,7 +46,7 @@ namespace EvleNia.android
         private bool IsRecording { get; set; }
         private bool IsMute { get; set; }
         private float Gain { get; set; } = 1.0f;
-        private int _BufferSize { get; set; } = 640;
+        private int _BufferSize { get; set; } = Xing.AudioStreamSampleSize;
         private int _SampleRate { get; set; } = 8000;
         private int _ChannelCount { get; set; } = 1;
         private ChannelIn channels = ChannelIn.Mono;
@@ -88,7 +88,7 @@ namespace EvleNia.android
 
         private int[] mSampleRates = new int[] { 8000, 11025, 22050, 44100 };
         private int[] mSamplSize = new int[] { 128, 256, 512, 1024, 2048, 4096 };
-        private Encoding[] mBitrate = new Encoding[] { Encoding.Pcm8bit, Encoding.Pcm16bit };
+        private Encoding[] mEncodings = new Encoding[] { Encoding.Pcm8bit, Encoding.Pcm16bit };
         private ChannelIn[] mChannelIn = new ChannelIn[] { ChannelIn.Mono, ChannelIn.Stereo, ChannelIn.Default };
         public bool IsVoipSupported(int channelCount, int sampleRate, out int bufferSize)
         {
@@ -295,7 +295,7 @@ namespace EvleNia.android
         {
             foreach (int sampleRate in mSampleRates)
             {
-                foreach (Encoding format in mBitrate)
+                foreach (Encoding format in mEncodings)
                 {
                     foreach (ChannelIn channelConfig in mChannelIn)
                     {
@@ -402,22 +402,22 @@ namespace EvleNia.android
             {
                 if (use16Bit)
                 {
-                    rms = ((float)max / MAX_16_BITS_SIGNED);
+                    rms = max / MAX_16_BITS_SIGNED;
                 }
                 else
                 {
-                    rms = ((float)max / MAX_8_BITS_SIGNED);
+                    rms = max / MAX_8_BITS_SIGNED;
                 }
             }
             else
             {
                 if (use16Bit)
                 {
-                    rms = ((float)max / MAX_16_BITS_UNSIGNED);
+                    rms = max / MAX_16_BITS_UNSIGNED;
                 }
                 else
                 {
-                    rms = ((float)max / MAX_8_BITS_UNSIGNED);
+                    rms = max / MAX_8_BITS_UNSIGNED;
                 }
             }
             return rms;
