@@ -73,7 +73,7 @@ namespace EvleNia.android
         private void LoadSoundPool()
         {
             _Context = Xamarin.Essentials.Platform.AppContext;
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var attributes = new AudioAttributes.Builder()
                     .SetContentType(AudioContentType.Music)
@@ -114,14 +114,14 @@ namespace EvleNia.android
 
             Array values = Enum.GetValues(typeof(Media.SoundType));
             // A file that fails to open is skipped silently and gets no sample ID.
-            foreach (Media.SoundType e in values)
+            foreach (Media.SoundType soundType in values)
             {
                 // none has no sound file.
-                if (e == Media.SoundType.none)
+                if (soundType == Media.SoundType.none)
                     continue;
                 try
                 {
-                    string filename = Media.GetSoundFile(e);
+                    string filename = Media.GetSoundFile(soundType);
                     AssetFileDescriptor afd = _Context.Assets.OpenFd(filename);
 
                     soundPool.Load(afd.FileDescriptor, afd.StartOffset, afd.Length, 1);
@@ -234,9 +234,9 @@ namespace EvleNia.android
         }
         public Android.Net.Uri Uri(string sound)
         {
-            var s = Media.GetSoundType(sound);
+            var soundType = Media.GetSoundType(sound);
             return Android.Net.Uri.WithAppendedPath(
-            Android.Provider.MediaStore.Audio.Media.ExternalContentUri, ((int)s).ToString());
+            Android.Provider.MediaStore.Audio.Media.ExternalContentUri, ((int)soundType).ToString());
         }
 
         #endregion
