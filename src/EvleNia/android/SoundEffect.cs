@@ -24,7 +24,7 @@ namespace EvleNia.android
 
         #region Constructors
 
-        int CurrentMediaID { get; set; } = -1;
+        int CurrentStreamID { get; set; } = -1;
 
 
         public SoundEffect()
@@ -174,32 +174,32 @@ namespace EvleNia.android
         public void PlayUntilStop(Media.SoundType stype, float volume)
         {
             // A loop of -1 makes SoundPool repeat the sound until StopPlaying stops this stream.
-            CurrentMediaID = Play(stype, volume, loop: -1);
+            CurrentStreamID = Play(stype, volume, loop: -1);
         }
         public void PlayUntilStop(string sname, float volume)
         {
             var stype = Media.GetSoundType(sname);
-            CurrentMediaID = Play(stype, volume, loop: -1);
+            CurrentStreamID = Play(stype, volume, loop: -1);
         }
 
         public void SetVolume(float volume)
         {
             // SoundPool.SetVolume takes a stream ID: the stream PlayUntilStop started is the one
             // that keeps playing; a sound played once keeps the volume it was played at.
-            if (CurrentMediaID >= 0)
-                soundPool.SetVolume(CurrentMediaID, volume, volume);
+            if (CurrentStreamID >= 0)
+                soundPool.SetVolume(CurrentStreamID, volume, volume);
         }
 
 
         public void StopPlaying()
         {
 
-            if (CurrentMediaID >= 0)
+            if (CurrentStreamID >= 0)
             {
-                soundPool.Stop(CurrentMediaID);
+                soundPool.Stop(CurrentStreamID);
 
                 // Reset so that a second StopPlaying call does nothing.
-                CurrentMediaID = -1;
+                CurrentStreamID = -1;
             }
         }
 
