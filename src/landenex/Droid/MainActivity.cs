@@ -60,7 +60,7 @@ namespace landenex.Droid
         bool IsWorkManagerInitialized;
 
 
-        // Set in InitPopupEvent and released in UnSensor from OnDestroy.
+        // Set in InitSensor and released in UnSensor from OnDestroy.
         private SensorManager mSensorManager;
         private Sensor mProximity;
 
@@ -111,10 +111,10 @@ namespace landenex.Droid
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
 
             // Registers the proximity sensor listener that UnSensor removes in OnDestroy.
-            InitPopupEvent();
+            InitSensor();
 
-            GlobalLayoutListener glt = new GlobalLayoutListener(this);
-            glt.StartListening();
+            GlobalLayoutListener layoutListener = new GlobalLayoutListener(this);
+            layoutListener.StartListening();
         }
 
         public Configuration WorkManagerConfiguration
@@ -164,7 +164,7 @@ namespace landenex.Droid
         private void DoNotSleep()
         {
             Window.AddFlags(WindowManagerFlags.KeepScreenOn);
-            if (Build.VERSION.SdkInt >= (BuildVersionCodes)21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.SetStatusBarColor(Android.Graphics.Color.DarkGray);
                 Window.SetNavigationBarColor(Android.Graphics.Color.DarkGray);
@@ -189,7 +189,7 @@ namespace landenex.Droid
             string result = (resultCode == Result.Ok) ? Keys.REQUEST_OK : Keys.REQUEST_NG;
             // Codes must match the ones used when starting each activity; unlisted codes are
             // dropped without a message.
-            switch ((int)requestCode)
+            switch (requestCode)
             {
                 case 7070:    //사진촬영하기
                     Messenger.SendMessage(MessageType.EVENT_HYBRID_CAMERA, Msg.Empty, Msg.Empty, result); // 20221101 camera result 처리
@@ -316,7 +316,7 @@ namespace landenex.Droid
         /// <summary>
         /// 센서 생성
         /// </summary>
-        void InitPopupEvent()
+        void InitSensor()
         {
             // GetDefaultSensor returns null on devices without a proximity sensor. Registration
             // then returns false and no events arrive.
@@ -332,7 +332,7 @@ namespace landenex.Droid
         /// </summary>
         void UnSensor()
         {
-            // Covers the case where InitPopupEvent never ran. UnregisterListener with no sensor
+            // Covers the case where InitSensor never ran. UnregisterListener with no sensor
             // removes this listener from every sensor.
             if (mSensorListener != null)
             {
@@ -376,10 +376,10 @@ namespace landenex.Droid
             private readonly Activity activity;
             private long backPressed = default;
 
-            public BackPressHandler(Activity a)
+            public BackPressHandler(Activity activity)
                 : base(true)
             {
-                activity = a;
+                this.activity = activity;
             }
 
             
