@@ -274,8 +274,7 @@ namespace landenex.Droid
         {
             get
             {
-                bool a = context.CheckSelfPermission(StringTable.Text82()) == Android.Content.PM.Permission.Granted;
-                return a;
+                return context.CheckSelfPermission(StringTable.Text82()) == Android.Content.PM.Permission.Granted;
             }
         }
         public bool RequestReadAndWriteMediaPermission()
@@ -351,11 +350,11 @@ namespace landenex.Droid
             {
                 // At API level 21 and below no check is made and location counts as granted. Above
                 // it, either of the two permissions is enough.
-                if ((int)Build.VERSION.SdkInt > 21) //Android 5.1 Lollipop
+                if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop) //Android 5.1 Lollipop
                 {
-                    bool f = context.CheckSelfPermission(StringTable.Text84()) == Android.Content.PM.Permission.Granted;
-                    bool c = context.CheckSelfPermission(StringTable.Text85()) == Android.Content.PM.Permission.Granted;
-                    return f | c;
+                    bool fineGranted = context.CheckSelfPermission(StringTable.Text84()) == Android.Content.PM.Permission.Granted;
+                    bool coarseGranted = context.CheckSelfPermission(StringTable.Text85()) == Android.Content.PM.Permission.Granted;
+                    return fineGranted | coarseGranted;
                 }
                 return true;
             }
@@ -382,14 +381,14 @@ namespace landenex.Droid
             get
             {
                 // At API level 21 and below this counts as granted without a check.
-                return (int)Build.VERSION.SdkInt <= 21 || context.CheckSelfPermission(StringTable.Text85()) == Android.Content.PM.Permission.Granted;
+                return Build.VERSION.SdkInt <= BuildVersionCodes.Lollipop || context.CheckSelfPermission(StringTable.Text85()) == Android.Content.PM.Permission.Granted;
             }
         }
         bool RequestPermissionCoarseLocation()
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt > 21)
+                if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
                 {
                     if (IsCoarseLocationGranted)
                     {
@@ -410,7 +409,7 @@ namespace landenex.Droid
         {
             get
             {
-                return (int)Build.VERSION.SdkInt <= 21 || context.CheckSelfPermission(StringTable.Text84()) == Android.Content.PM.Permission.Granted;
+                return Build.VERSION.SdkInt <= BuildVersionCodes.Lollipop || context.CheckSelfPermission(StringTable.Text84()) == Android.Content.PM.Permission.Granted;
             }
         }
 
@@ -418,7 +417,7 @@ namespace landenex.Droid
         {
             try
             {
-                if ((int)Build.VERSION.SdkInt > 21)
+                if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
                 {
                     if (IsFineLocationGranted)
                     {
@@ -444,9 +443,9 @@ namespace landenex.Droid
         {
             get
             {
-                var lm = (LocationManager)Application.Context.GetSystemService(StringTable.Text86());
+                var locationManager = (LocationManager)Application.Context.GetSystemService(StringTable.Text86());
                 // LocationManagerCompat gives one answer across API levels.
-                return LocationManagerCompat.IsLocationEnabled(lm);
+                return LocationManagerCompat.IsLocationEnabled(locationManager);
             }
         }
 
@@ -585,14 +584,14 @@ namespace landenex.Droid
         {
             get
             {
-                return (int)Build.VERSION.SdkInt <= 21 || context.CheckSelfPermission(StringTable.Text93()) == Android.Content.PM.Permission.Granted;
+                return Build.VERSION.SdkInt <= BuildVersionCodes.Lollipop || context.CheckSelfPermission(StringTable.Text93()) == Android.Content.PM.Permission.Granted;
             }
         }
 
         bool RequestBluetoothPrivilegedPermissin()
         {
             // At API level 21 and below no request is made and the result is true.
-            if ((int)Build.VERSION.SdkInt > 21)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
             {
                 if (IsBluetoothPrivilegedGranted)
                 {
@@ -619,10 +618,10 @@ namespace landenex.Droid
                 // Before Android 13 this reports granted without checking anything.
                 if (IsBluetoothPermissionRequired)
                 {
-                    bool a = context.CheckSelfPermission(StringTable.Text94()) == Android.Content.PM.Permission.Granted;
-                    bool b = context.CheckSelfPermission(StringTable.Text95()) == Android.Content.PM.Permission.Granted;
-                    bool c = context.CheckSelfPermission(StringTable.Text96()) == Android.Content.PM.Permission.Granted;
-                    return c & b & a;
+                    bool scanGranted = context.CheckSelfPermission(StringTable.Text94()) == Android.Content.PM.Permission.Granted;
+                    bool connectGranted = context.CheckSelfPermission(StringTable.Text95()) == Android.Content.PM.Permission.Granted;
+                    bool advertiseGranted = context.CheckSelfPermission(StringTable.Text96()) == Android.Content.PM.Permission.Granted;
+                    return advertiseGranted & connectGranted & scanGranted;
                 }
                 return true;
             }
@@ -898,16 +897,16 @@ namespace landenex.Droid
         public void RequestIgnoreBatteryPermission()
         {
             // Battery optimisation exemption exists from API 23. Below it, this does nothing.
-            if ((int)Build.VERSION.SdkInt >= 23) // 6.0 Marshmallow及以上
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M) // 6.0 Marshmallow及以上
             {
                 try
                 {
                     var intent = new Intent();
-                    var pminager = (PowerManager)context.GetSystemService(StringTable.Text101());
+                    var powerManager = (PowerManager)context.GetSystemService(StringTable.Text101());
                     // When the app is already exempt, a direct exemption request has nothing to
                     // ask, so the general settings screen is opened instead. Otherwise the request
                     // targets this package, using the same URI prefix as ShowApplicationSettings.
-                    if (pminager.IsIgnoringBatteryOptimizations(context.PackageName))
+                    if (powerManager.IsIgnoringBatteryOptimizations(context.PackageName))
                     {
                         intent.SetAction(StringTable.Text102());
                     }
@@ -926,7 +925,7 @@ namespace landenex.Droid
             get
             {
                 // Below API 23, and also when the check throws, the app is reported as exempt.
-                if ((int)Build.VERSION.SdkInt >= 23) // 6.0 Marshmallow及以上
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M) // 6.0 Marshmallow及以上
                 {
                     try
                     {
@@ -1058,15 +1057,15 @@ namespace landenex.Droid
         }
         bool IsScreenDim = false;
         float LastBrightness = 10;
-        object oDimLock = new object();
+        object dimLock = new object();
         /// <summary>
-        /// Guarded by oDimLock and IsScreenDim, so repeated DimScreen calls do nothing. Without the
+        /// Guarded by dimLock and IsScreenDim, so repeated DimScreen calls do nothing. Without the
         /// flag, a second call would save the already dimmed value as LastBrightness, and
         /// UnDimScreen would then restore darkness.
         /// </summary>
         public void DimScreen()
         {
-            lock (oDimLock)
+            lock (dimLock)
             {
                 try
                 {
@@ -1093,7 +1092,7 @@ namespace landenex.Droid
         /// </summary>
         public void UnDimScreen()
         {
-            lock (oDimLock)
+            lock (dimLock)
             {
                 try
                 {
@@ -1128,15 +1127,14 @@ namespace landenex.Droid
         #endregion SMART WATCH
 
         #region TELEVISION
-        bool IsTVx
+        bool IsTelevisionUiMode
         {
             get
             {
                 try
                 {
-                    var mm = context.GetSystemService(StringTable.Text106()) as UiModeManager;
-                    bool bResult = (mm.CurrentModeType == UiMode.TypeTelevision);
-                    return bResult;
+                    var uiModeManager = context.GetSystemService(StringTable.Text106()) as UiModeManager;
+                    return uiModeManager.CurrentModeType == UiMode.TypeTelevision;
                 }
                 catch
                 {
