@@ -51,8 +51,7 @@ namespace landenex.Droid
             // The Personal folder is also where the picture methods keep their files, so database
             // files and saved pictures share one directory.
             string sPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            string fullFilename = System.IO.Path.Combine(sPath, filename);
-            return fullFilename;
+            return System.IO.Path.Combine(sPath, filename);
         }
 
         private string GetDownloadsDirectory()
@@ -325,9 +324,9 @@ namespace landenex.Droid
                     {
                         destinationDir.Mkdirs();
                     }
-                    var file = System.IO.Path.Combine(directory, fileName);
-                    Java.IO.File mFile = new Java.IO.File(file);
-                    System.IO.File.WriteAllBytes(mFile.Path, bytes);
+                    var filePath = System.IO.Path.Combine(directory, fileName);
+                    Java.IO.File file = new Java.IO.File(filePath);
+                    System.IO.File.WriteAllBytes(file.Path, bytes);
                     return true;
                 }
                 catch (Exception ex)
@@ -346,14 +345,14 @@ namespace landenex.Droid
                 {
                     // Here path is used as given, as an absolute folder. It is not placed under
                     // app storage.
-                    var file = System.IO.Path.Combine(path, fileName);
+                    var filePath = System.IO.Path.Combine(path, fileName);
                     Java.IO.File destinationDir = new Java.IO.File(path);
                     if (!destinationDir.Exists())
                     {
                         destinationDir.Mkdirs();
                     }
-                    Java.IO.File mFile = new Java.IO.File(destinationDir, fileName);
-                    System.IO.File.WriteAllBytes(mFile.Path, bytes);
+                    Java.IO.File file = new Java.IO.File(destinationDir, fileName);
+                    System.IO.File.WriteAllBytes(file.Path, bytes);
                     return true;
                 }
                 catch (Exception ex)
@@ -427,8 +426,8 @@ namespace landenex.Droid
                 if (activity == null) return null;
                 // The decor view is the whole window, including the system bar backgrounds drawn
                 // by the app.
-                var v = activity.Window.DecorView;
-                Android.Graphics.Bitmap bitmap = GetBitmap(v);
+                var decorView = activity.Window.DecorView;
+                Android.Graphics.Bitmap bitmap = GetBitmap(decorView);
                 using (var stream = new MemoryStream())
                 {
                     // Compressed as JPEG at quality 50, so screenshots are lossy and have no
@@ -567,13 +566,11 @@ namespace landenex.Droid
             Bitmap orgBitmap = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
             height = orgBitmap.Height;
             width = orgBitmap.Width;
-            ratio = (float)width / (float)targetWidth;
+            ratio = (float)width / targetWidth;
             targetHeight = (float)height / ratio;
-            float toWidth = (float)targetWidth;
-            float toHeigh = (float)targetHeight;
             // Sizes are truncated to int: a computed height of 199.9 becomes 199. A size that
             // truncates to zero makes CreateScaledBitmap throw.
-            result = Bitmap.CreateScaledBitmap(orgBitmap, (int)toWidth, (int)toHeigh, false);
+            result = Bitmap.CreateScaledBitmap(orgBitmap, (int)targetWidth, (int)targetHeight, false);
             using (var stream = new System.IO.MemoryStream())
             {
                 await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
@@ -600,8 +597,7 @@ namespace landenex.Droid
                 using (var stream = new System.IO.MemoryStream())
                 {
                     await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                    var byte_after = stream.ToArray();
-                    return byte_after;
+                    return stream.ToArray();
                 }
             }
             catch (Exception ex)
@@ -620,8 +616,7 @@ namespace landenex.Droid
             using (var stream = new System.IO.MemoryStream())
             {
                 await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                var byte_after = stream.ToArray();
-                return byte_after;
+                return stream.ToArray();
             }
         }
 
@@ -636,8 +631,7 @@ namespace landenex.Droid
                     await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
                     orgBitmap.Recycle();
                     result.Recycle();
-                    var byte_after = stream.ToArray();
-                    return byte_after;
+                    return stream.ToArray();
                 }
             }
             catch (Exception ex)
@@ -695,8 +689,7 @@ namespace landenex.Droid
                 using (var stream = new System.IO.MemoryStream())
                 {
                     await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                    var byte_after = stream.ToArray();
-                    return byte_after;
+                    return stream.ToArray();
                 }
             }
             catch (Exception ex)
@@ -718,8 +711,7 @@ namespace landenex.Droid
                     using (var bitmap = await handler.LoadImageAsync(source, _Context))
                     {
                         await bitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                        var byte_after = stream.ToArray();
-                        return byte_after;
+                        return stream.ToArray();
                     }
                 }
             }
@@ -782,8 +774,7 @@ namespace landenex.Droid
             using (MemoryStream stream = new System.IO.MemoryStream())
             {
                 await result.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                var byte_after = stream.ToArray();
-                return byte_after;
+                return stream.ToArray();
             }
         }
 
@@ -797,7 +788,7 @@ namespace landenex.Droid
             {
                 // Checked before Task.Run so that empty input does not start a background task.
                 if (image == null || image.Length == 0) return null;
-                var bmp = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     try
                     {
@@ -812,7 +803,6 @@ namespace landenex.Droid
                         return null;
                     }
                 }).ConfigureAwait(false);
-                return bmp;
             }
             catch (Exception ex)
             {
@@ -825,7 +815,7 @@ namespace landenex.Droid
             if (image == null || image.Length == 0) return null;
             try
             {
-                var bmp = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     try
                     {
@@ -854,8 +844,6 @@ namespace landenex.Droid
                     }
 
                 }).ConfigureAwait(false);
-
-                return bmp;
             }
             catch (Exception e)
             {
@@ -880,12 +868,11 @@ namespace landenex.Droid
             int HPixel = (int)(H * heightRate);
             // CreateBitmap throws if the scaled rectangle extends past the bitmap or has zero
             // width or height. Values are truncated, not rounded.
-            Bitmap canvasBitmap = Bitmap.CreateBitmap(myBitmap, XPixel, YPixel, WPixel, HPixel);
+            Bitmap regionBitmap = Bitmap.CreateBitmap(myBitmap, XPixel, YPixel, WPixel, HPixel);
             using (MemoryStream stream = new System.IO.MemoryStream())
             {
-                await canvasBitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
-                var byte_after = stream.ToArray();
-                return byte_after;
+                await regionBitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Jpeg, quality, stream);
+                return stream.ToArray();
             }
         }
     }
