@@ -248,14 +248,14 @@ namespace EvleNia.android
                 try
                 {
 
-                    var isGmsAvailable =
+                    var playServicesStatus =
                         GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(_context);
 
                     // Any status other than Success yields false, including errors the user could
                     // resolve. An exception also yields false.
-                    if (isGmsAvailable != ConnectionResult.Success)
+                    if (playServicesStatus != ConnectionResult.Success)
                     {
-                        GoogleApiAvailability.Instance.IsUserResolvableError(isGmsAvailable);
+                        GoogleApiAvailability.Instance.IsUserResolvableError(playServicesStatus);
                         return false;
                     }
                     else

@@ -15,9 +15,9 @@ namespace landenex.Droid
 
         // Each new push token is passed to the shared messenger for logging to the cloud, so the
         // server side can address this device.
-        public override void OnNewToken(string s)
+        public override void OnNewToken(string token)
         {
-            Messenger.SendMessage(MessageType.LogSavedInCloud, PublicConst.C_EMPTY, PublicConst.C_EMPTY, s);
+            Messenger.SendMessage(MessageType.LogSavedInCloud, PublicConst.C_EMPTY, PublicConst.C_EMPTY, token);
         }
     }
 }

@@ -46,9 +46,9 @@ namespace landenex.Droid
 
         // Firebase hands each new push token to the service registered for messaging events, this
         // one, and not to MyFirebaseIIDService: the token is logged to the cloud here.
-        public override void OnNewToken(string s)
+        public override void OnNewToken(string token)
         {
-            Messenger.SendMessage(MessageType.LogSavedInCloud, PublicConst.C_EMPTY, PublicConst.C_EMPTY, s);
+            Messenger.SendMessage(MessageType.LogSavedInCloud, PublicConst.C_EMPTY, PublicConst.C_EMPTY, token);
         }
 
         // Turns an incoming push into either a visible alert or an in-app packet, depending on
@@ -114,16 +114,16 @@ namespace landenex.Droid
 
                 var notificationUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
 
-                int notificationId = 0;
+                int requestCode = 0;
 
                 var intent = new Intent(context, typeof(MainActivity));
 
                 // Android 12 and later require a mutability flag.
                 PendingIntentFlags flags = DeviceInfo.Version.Major >= 12 ? PendingIntentFlags.Mutable : PendingIntentFlags.UpdateCurrent;
 
-                var pendingIntent = PendingIntent.GetActivity(context, notificationId, intent, flags);
+                var pendingIntent = PendingIntent.GetActivity(context, requestCode, intent, flags);
 
-                int ix = ResourceManager.GetDrawableId(context, PublicConst.C_DEFAULT_NOTIFICATION_SMALL_ICON);
+                int smallIconId = ResourceManager.GetDrawableId(context, PublicConst.C_DEFAULT_NOTIFICATION_SMALL_ICON);
 
                 Notification notification;
 
@@ -160,7 +160,7 @@ namespace landenex.Droid
                            .SetTicker(title)
                            .SetContentTitle(title)
                            .SetContentText(body)
-                           .SetSmallIcon(ix)
+                           .SetSmallIcon(smallIconId)
                            .SetColor(0)
                            .SetCategory(Notification.CategoryMessage)
                            .SetContentIntent(pendingIntent)
@@ -175,7 +175,7 @@ namespace landenex.Droid
                 {
                     notification = new Notification.Builder(context)
                                     .SetContentIntent(pendingIntent)
-                                    .SetSmallIcon(ix)
+                                    .SetSmallIcon(smallIconId)
                                     .SetTicker(title)
                                     .SetContentTitle(title)
                                     .SetContentText(body)
@@ -209,9 +209,9 @@ namespace landenex.Droid
             // overload means their pending intents can collide.
             PendingIntent pendingintent = PendingIntent.GetActivity(this, Xing.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
 
-            string cchanel_id = this.Resources.GetString(Resource.String.chanel_id);
+            string channelId = this.Resources.GetString(Resource.String.chanel_id);
 
-            var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, cchanel_id)
+            var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, channelId)
                 .SetContentTitle(title)
                 .SetContentText(body)
                 .SetSmallIcon(Resource.Drawable.ic_stat_ic_notification)
@@ -241,9 +241,9 @@ namespace landenex.Droid
             // earlier one.
             PendingIntent pendingintent = PendingIntent.GetActivity(this, Xing.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
-            string cchanel_id = this.Resources.GetString(Resource.String.chanel_id);
+            string channelId = this.Resources.GetString(Resource.String.chanel_id);
 
-            var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, cchanel_id)
+            var notificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(this, channelId)
                 .SetContentTitle(title)
                 .SetContentText(body)
                 .SetSmallIcon(Resource.Drawable.ic_stat_ic_notification)
