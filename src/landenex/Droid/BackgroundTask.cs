@@ -32,7 +32,7 @@ namespace landenex.Droid
                     .SetRequiresStorageNotLow(false)
                     .Build();
 
-                long minuteNow = 0L;
+                long initialDelay = 0L;
 
                 // The first run is aligned to the next half-hour mark. At 10:12 the delay is 18
                 // minutes, to 10:30. At 10:45 it is 15 minutes, to 11:00.
@@ -42,7 +42,7 @@ namespace landenex.Droid
 
                     DateTime schedule = new DateTime(now.Year, now.Month, now.Day, now.Hour, 30, 0, 0);
 
-                    minuteNow = (long)((schedule - DateTime.Now).TotalMilliseconds);
+                    initialDelay = (long)((schedule - DateTime.Now).TotalMilliseconds);
                 }
                 else
                 {
@@ -52,13 +52,13 @@ namespace landenex.Droid
 
                     DateTime schedule = new DateTime(nextHour.Year, nextHour.Month, nextHour.Day, nextHour.Hour, 00, 0, 0);
 
-                    minuteNow = (long)((schedule - DateTime.Now).TotalMilliseconds);
+                    initialDelay = (long)((schedule - DateTime.Now).TotalMilliseconds);
                 }
 
                 // Repeats every 30 minutes, with a 30-minute flex window. Any run within the
                 // period is therefore acceptable, so the alignment only affects the first run.
                 PeriodicWorkRequest workRequest = (PeriodicWorkRequest)new PeriodicWorkRequest.Builder(typeof(BackgroundWorker), 30L, TimeUnit.Minutes, 30L, TimeUnit.Minutes)
-                    .SetInitialDelay(minuteNow, TimeUnit.Milliseconds)
+                    .SetInitialDelay(initialDelay, TimeUnit.Milliseconds)
                     .AddTag(PublicConst.ASINC_PERIODIC_TAG)
                     .SetConstraints(constraints)
                     .Build();
