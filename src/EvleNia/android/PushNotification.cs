@@ -141,10 +141,10 @@ namespace EvleNia.android
                         Description = StringTable.Text56(),
                         LockscreenVisibility = NotificationVisibility.Public,
                     };
-                    var audioAttributes = new AudioAttributes.Builder();
-                    audioAttributes.SetContentType(AudioContentType.Sonification);
-                    audioAttributes.SetUsage(AudioUsageKind.Notification);
-                    var audioAttribute = audioAttributes.Build();
+                    var audioAttributesBuilder = new AudioAttributes.Builder();
+                    audioAttributesBuilder.SetContentType(AudioContentType.Sonification);
+                    audioAttributesBuilder.SetUsage(AudioUsageKind.Notification);
+                    var audioAttribute = audioAttributesBuilder.Build();
                     // The default notification sound is used, so soundFile has no effect on the
                     // alert.
                     channel.SetSound(defaultSoundUri, audioAttribute);
