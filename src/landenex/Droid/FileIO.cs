@@ -420,7 +420,6 @@ namespace landenex.Droid
         {
             // The window is drawn on the main thread, which owns its views.
             return await Xamarin.Essentials.MainThread.InvokeOnMainThreadAsync<byte[]>(new System.Func<byte[]>(() => {
-                byte[] retValue = null;
                 //Javaによる取得
                 var activity = Xamarin.Essentials.Platform.CurrentActivity;
                 if (activity == null) return null;
@@ -433,9 +432,8 @@ namespace landenex.Droid
                     // Compressed as JPEG at quality 50, so screenshots are lossy and have no
                     // transparency.
                     bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 50, stream);
-                    retValue = stream.ToArray();
+                    return stream.ToArray();
                 }
-                return retValue;
             }));
         }
 
