@@ -1219,7 +1219,7 @@ namespace landenex.Droid
         }
 
         bool WakeLockIsAcquired { get; set; }
-        void mPowerManagerWakeLockAcquire()
+        void AcquireWakeLock()
         {
             if (!WakeLockIsAcquired)
             {
@@ -1231,7 +1231,7 @@ namespace landenex.Droid
                 catch { }
             }
         }
-        void mPowerManagerLock_Clear()
+        void ReleaseWakeLock()
         {
             if (WakeLockIsAcquired)
             {
