@@ -250,8 +250,7 @@ namespace landenex.Droid
             {
                 return true;
             }
-            // All three Bluetooth permissions must be granted for IsBluetoothPermissionGranted to
-            // be true. They are asked for together in one request.
+            // The user answers later, so this returns the state from before the request.
             activity.RequestPermissions(new String[] { StringTable.Text81() }, 7092);
             return IsPostNotificationPermissionGranted;
         }
