@@ -111,7 +111,7 @@ namespace EvleNia.android
                         {
                             foreach (var socket in IncommingSockets)
                             {
-                                NearBy.A(Xing.INCFS, socket);
+                                NearBy.CloseBT(Xing.INCFS, socket);
                             }
                             IncommingSockets.Clear();
                         }
@@ -120,7 +120,7 @@ namespace EvleNia.android
                             var socket = IncommingSockets.FirstOrDefault(p => p.RemoteDevice.Address == address);
                             if (socket != null)
                             {
-                                NearBy.A(Xing.INCFS, socket);
+                                NearBy.CloseBT(Xing.INCFS, socket);
                                 IncommingSockets.Remove(socket);
                             }
                         }
@@ -174,7 +174,7 @@ namespace EvleNia.android
                         {
                             foreach (var socket in OutgoingSockets)
                             {
-                                NearBy.A(Xing.OGSFS, socket);
+                                NearBy.CloseBT(Xing.OGSFS, socket);
                             }
                             OutgoingSockets.Clear();
                         }
@@ -183,7 +183,7 @@ namespace EvleNia.android
                             var socket = OutgoingSockets.FirstOrDefault(p => p.RemoteDevice.Address == address);
                             if (socket != null)
                             {
-                                NearBy.A(Xing.OGSFS, socket);
+                                NearBy.CloseBT(Xing.OGSFS, socket);
                                 OutgoingSockets.Remove(socket);
                             }
                         }
@@ -246,7 +246,7 @@ namespace EvleNia.android
                         B();
                         A(address: null);
                         // Closing the server socket is what releases a thread blocked in Accept.
-                        NearBy.A(ServerSocket);
+                        NearBy.CloseBTSocket(ServerSocket);
                     }
                     catch (Exception)
                     {
@@ -299,7 +299,7 @@ namespace EvleNia.android
                             }
                             else if (currentsocket != null)
                             {
-                                NearBy.A(Xing.INCFS, currentsocket);
+                                NearBy.CloseBT(Xing.INCFS, currentsocket);
                             }
                         }
                         catch when (!KeepAlive)

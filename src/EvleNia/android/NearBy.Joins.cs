@@ -20,8 +20,6 @@ namespace EvleNia.android
 
         EventHandler<ServerEventArgs> Redirect => ServerEventRedirect;
 
-        static void A(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
-        static void A(BluetoothServerSocket socket) => CloseBTSocket(socket);
         static void DisConnect(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
         static void DisConnect(BluetoothServerSocket socket) => CloseBTSocket(socket);
         static void SafeClose(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
