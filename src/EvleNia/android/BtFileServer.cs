@@ -368,7 +368,7 @@ namespace EvleNia.android
                                 // session ends.
                                 if (syncPacket == null)
                                 {
-                                    A(Xing.BTFLE, remoteAddress);
+                                    Log(Xing.BTFLE, remoteAddress);
                                     break;
                                 }
 
@@ -388,7 +388,7 @@ namespace EvleNia.android
                                     if (syncPacket.TransferredBytes == 9)
                                     {
                                         canMessage = true;
-                                        A(Xing.STFMS +
+                                        Log(Xing.STFMS +
                                             System.BitConverter.ToInt32(buffer, 0) +
                                             Xing.SETOK);
                                     }
@@ -400,7 +400,7 @@ namespace EvleNia.android
                                         {
                                             // reset the final transfer
                                             trackingnumber = System.BitConverter.ToInt32(buffer, 0).ToString(); 
-                                            A(Xing.STAST +
+                                            Log(Xing.STAST +
                                                 remoteAddress +
                                                 Xing.REQNO +
                                                 trackingnumber);
@@ -408,7 +408,7 @@ namespace EvleNia.android
                                             // check if exceeded the total transfers allowed
                                             if (TransferCount(remoteAddress) > SYNCFILE_NB.TotalTransferPerSocket)
                                             {
-                                                A(Xing.ARLFR + remoteAddress);
+                                                Log(Xing.ARLFR + remoteAddress);
 
                                                 if (syncPacket != null)
                                                 {
@@ -443,18 +443,18 @@ namespace EvleNia.android
                                                 syncPacket.FinasReceiver = false;
                                                 syncPacket.MessageSupported = canMessage;
 
-                                                A(Xing.RTSBS + syncPacket.ToString());
+                                                Log(Xing.RTSBS + syncPacket.ToString());
 
                                                 // Streaming is allowed only if opening the file
                                                 // descriptor succeeded.
                                                 canSync = ((int)syncPacket.Logo == (int)ProcessLog.OpenFileDescriptorSucceeded);
                                                 var buff = A(syncPacket, out int Length);
-                                                A(Xing.SBFIL +
+                                                Log(Xing.SBFIL +
                                                     syncPacket.ClientFile +
                                                     Xing.BBFIF +
                                                     buff.Length);
 
-                                                A(Xing.STCSR +
+                                                Log(Xing.STCSR +
                                                     remoteAddress +
                                                     Xing.ATDTC +
                                                     syncPacket.ToString());
@@ -469,7 +469,7 @@ namespace EvleNia.android
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    A(Xing.BTFAE + ex.ToString());
+                                                    Log(Xing.BTFAE + ex.ToString());
                                                     syncPacket.FinasReceiver = false;
                                                     // On a failed send an empty payload is sent,
                                                     // followed by a busy reply, so the client is told
@@ -514,11 +514,11 @@ namespace EvleNia.android
                                                     if (syncPacket != null)
                                                     {
                                                         syncPacket.TransferredBytes = 0;
-                                                        A(Xing.ORITF + syncPacket.ToString());
+                                                        Log(Xing.ORITF + syncPacket.ToString());
                                                     }
                                                     else
                                                     {
-                                                        A(Xing.BTFLE, remoteAddress);
+                                                        Log(Xing.BTFLE, remoteAddress);
                                                     }
                                                                    
                                                     if (canMessage)
@@ -530,7 +530,7 @@ namespace EvleNia.android
                                                 // Failed in ops
                                                 catch (Exception ex)
                                                 {
-                                                    A(Xing.RMFAE + ex.Message + Xing.ETSOC);
+                                                    Log(Xing.RMFAE + ex.Message + Xing.ETSOC);
                                                     syncPacket.ProcessOnServer = false;
                                                     syncPacket.FinasReceiver = false;
                                                     syncPacket.MessageSupported = canMessage;
@@ -552,11 +552,11 @@ namespace EvleNia.android
                                         }
                                         else if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.Backsync))
                                         {
-                                            A(Xing.RCBSP + remoteAddress + Xing.TOFIL + syncPacket.ToString());
+                                            Log(Xing.RCBSP + remoteAddress + Xing.TOFIL + syncPacket.ToString());
                                         }
                                         else // pass for all others such as thumbnail, meta or other parameterd
                                         {
-                                            A(Xing.SYNC_SET + remoteAddress + Xing.NOXCL + syncPacket.ToString());
+                                            Log(Xing.SYNC_SET + remoteAddress + Xing.NOXCL + syncPacket.ToString());
                                         }
 
                                     }
@@ -596,32 +596,32 @@ namespace EvleNia.android
                                                 // example 512 of 2048 bytes gives 25.0.
                                                 uploadProgress = 100.00 * syncPacket.TransferredBytes / SYNCFILE_NB.TotalFileLength;
                                               
-                                                    A(Xing.NSEDN + rd);
+                                                    Log(Xing.NSEDN + rd);
 
                                                 // The last packet is marked once progress reaches
                                                 // 100 so the receiver knows the file is complete.
                                                 syncPacket.FinasReceiver = (uploadProgress >= 100.00);
                                                 byte[] packeted = A(syncPacket, out var tl);
 
-                                                A(uploadProgress + Xing.PRCMP);
+                                                Log(uploadProgress + Xing.PRCMP);
 
-                                                A(Xing.STFSY + syncPacket.TransferredBytes +
+                                                Log(Xing.STFSY + syncPacket.TransferredBytes +
                                                     Xing.STBIS + tl);
 
-                                                A(Xing.STCLP + tl);
+                                                Log(Xing.STCLP + tl);
 
-                                                A(Xing.GSCVL +
+                                                Log(Xing.GSCVL +
                                                     syncPacket.TransferringFile.CanonicalPath + Xing.TSCVL +
                                                     syncPacket.ConvertStringTime(syncPacket.ElapsedTime));
 
-                                                A(Xing.RAP, string.Format(Xing.STSFD, tl, syncPacket.TransferredBytes, uploadProgress));
+                                                Log(Xing.RAP, string.Format(Xing.STSFD, tl, syncPacket.TransferredBytes, uploadProgress));
 
                                                 // Writes the packet in pieces until tl bytes have
                                                 // gone out; rb is never more than what remains.
                                                 while (tl > 0)
                                                 {
                                                     int rb = tl < packeted.Length ? tl : packeted.Length;
-                                                    A(Xing.WSBFC, rb);
+                                                    Log(Xing.WSBFC, rb);
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
 
@@ -636,7 +636,7 @@ namespace EvleNia.android
                                             // break if reach the end
                                             if (uploadProgress >= 100.00)
                                             {
-                                                A(Xing.FSCTF +
+                                                Log(Xing.FSCTF +
                                                     remoteAddress + Xing.AWAIT);
 
                                                 // Waits before leaving so the client has time to
@@ -647,11 +647,11 @@ namespace EvleNia.android
                                         }
                                         else
                                         {
-                                            A(Xing.NSHDT + rd);
+                                            Log(Xing.NSHDT + rd);
                                             break;
                                         }
                                     }
-                                    A(Xing.FSTRN);
+                                    Log(Xing.FSTRN);
 
                                 }
 
@@ -663,13 +663,13 @@ namespace EvleNia.android
                                     A(Xing.DISTC + remoteAddress, socket);
                                 }
 
-                                A(Xing.OMCA);
+                                Log(Xing.OMCA);
                                 mediaStream?.Close();
-                                A(Xing.OPPLC + Xing.TSTLF +
+                                Log(Xing.OPPLC + Xing.TSTLF +
                                 Xing.TLTXF +
                                 SYNCFILE_NB.TotalFileLength);
 
-                                A(Xing.UPLR +
+                                Log(Xing.UPLR +
                                     syncPacket.TransferringFile.CanonicalPath + Xing.EDCA +
                                 Xing.TLTXF +
                                 SYNCFILE_NB.TotalFileLength);
@@ -714,7 +714,7 @@ namespace EvleNia.android
 
                                     // Client notify and server will reset/free the connection
                                     A(quit, out int total_len2);
-                                    A(Xing.FSC + remoteAddress);
+                                    Log(Xing.FSC + remoteAddress);
                                     break;
                                 }
 
@@ -750,7 +750,7 @@ namespace EvleNia.android
 
                         // Any unhandled error ends the session and the socket is passed on with a
                         // null message.
-                        A(ex.Message + Xing.WTONC);
+                        Log(ex.Message + Xing.WTONC);
                         A(null, socket);
                     }
                 });

@@ -150,8 +150,9 @@ namespace EvleNia.android
             void DisConnect(string address) => B(address);
             Task<SyncFilePacket> A(BluetoothSocket socket, int timeout) => ReadPacketAsync(socket, timeout);
             void A(string message, BluetoothSocket socket) => CloseBT(message, socket);
-            void A(string message, string value) => DEBUG.Write(message + " " + value);
-            void A(string message, int value) => DEBUG.Write(message + " " + value);
+            void Log(string message) => DEBUG.Write(message);
+            void Log(string message, string value) => DEBUG.Write(message + " " + value);
+            void Log(string message, int value) => DEBUG.Write(message + " " + value);
 
             /// <summary>Counts the transfers asked of address: 1 for the first.</summary>
             int TransferCount(string address)
