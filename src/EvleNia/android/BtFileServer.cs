@@ -83,7 +83,7 @@ namespace EvleNia.android
             /// Adds the socket only if no socket for the same remote address is already tracked, so
             /// each device appears at most once.
             /// </summary>
-            private void A(BluetoothSocket socket)
+            private void Socket_StartListening(BluetoothSocket socket)
             {
                 lock (oIncommingSockets)
                 {
@@ -101,7 +101,7 @@ namespace EvleNia.android
             /// A null or empty address closes and drops every tracked incoming socket; otherwise
             /// only the socket for that address is removed.
             /// </summary>
-            private void A(string address = null)
+            private void Socket_StopListening(string address = null)
             {
                 lock (oIncommingSockets)
                 {
@@ -129,7 +129,7 @@ namespace EvleNia.android
                 }
             }
 
-            private void a(BluetoothSocket socket)
+            private void ConnectionProcess(BluetoothSocket socket)
             {
                 lock (oOutgoingSockets)
                 {
@@ -147,7 +147,7 @@ namespace EvleNia.android
             /// <summary>
             /// Returns null when no socket for the address is tracked or the lookup throws.
             /// </summary>
-            private BluetoothSocket a(string address)
+            private BluetoothSocket GetSocketByAddress(string address)
             {
                 lock (oOutgoingSockets)
                 {
@@ -164,7 +164,7 @@ namespace EvleNia.android
             /// Same rules as the incoming list: no address clears all outgoing sockets, an address
             /// removes only that one.
             /// </summary>
-            private void B(string address = null)
+            private void DisConnect(string address = null)
             {
                 lock (oOutgoingSockets)
                 {
@@ -243,8 +243,8 @@ namespace EvleNia.android
                     KeepAlive = false;
                     try
                     {
-                        B();
-                        A(address: null);
+                        DisConnect();
+                        Socket_StopListening();
                         // Closing the server socket is what releases a thread blocked in Accept.
                         NearBy.CloseBTSocket(ServerSocket);
                     }

@@ -143,11 +143,6 @@ namespace EvleNia.android
         {
             readonly Dictionary<string, int> transfers = new Dictionary<string, int>();
 
-            BluetoothSocket GetSocketByAddress(string address) => a(address);
-            void ConnectionProcess(BluetoothSocket socket) => a(socket);
-            void Socket_StartListening(BluetoothSocket socket) => A(socket);
-            void Socket_StopListening(string address) => A(address);
-            void DisConnect(string address) => B(address);
             Task<SyncFilePacket> A(BluetoothSocket socket, int timeout) => ReadPacketAsync(socket, timeout);
             void A(string message, BluetoothSocket socket) => CloseBT(message, socket);
             void Log(string message) => DEBUG.Write(message);
