@@ -208,7 +208,7 @@ namespace EvleNia.android
 
                     try
                     {
-                        ServerThread = new Thread(new ThreadStart(A));
+                        ServerThread = new Thread(new ThreadStart(ServerThreadProc));
                         ServerThread.Name = Xing.BTFSE;
                         ServerThread.Start();
                         IsStarted = true;
@@ -278,7 +278,7 @@ namespace EvleNia.android
             /// Accept loop run on its own thread; it blocks in Accept until a client connects or
             /// the socket is closed.
             /// </summary>
-            private void A()
+            private void ServerThreadProc()
             {
                 try
                 {
@@ -293,7 +293,7 @@ namespace EvleNia.android
                             // only from the expected address; any other accepted socket is closed.
                             if ((currentsocket != null) && (IsListening) && (ListenToAddress == currentsocket.RemoteDevice.Address))
                             {
-                                var thread = new Thread(new ParameterizedThreadStart(A));
+                                var thread = new Thread(new ParameterizedThreadStart(ProcessIncomingClient));
                                 thread.Name = Xing.BFSLB + currentsocket.RemoteDevice.Address;
                                 thread.Start(currentsocket);
                             }
@@ -324,7 +324,7 @@ namespace EvleNia.android
             /// Runs one transfer session for a connected socket: read the request, answer with file
             /// details, stream the file in packets, then send a closing packet.
             /// </summary>
-            private void A(object connection)
+            private void ProcessIncomingClient(object connection)
             {
                 System.Threading.Tasks.Task.Run(async () =>
                 {
@@ -361,9 +361,7 @@ namespace EvleNia.android
                             if (IsConnected)
                             {
 
-                                var readTask = A(socket, Hypertext.BT_READ_TIMEOUT);
-                                readTask.ConfigureAwait(false);
-                                SyncFilePacket syncPacket = await readTask;
+                                SyncFilePacket syncPacket = await ReadPacketAsync(socket, Hypertext.BT_READ_TIMEOUT);
                                 // A null packet means the read failed or timed out, and the
                                 // session ends.
                                 if (syncPacket == null)
@@ -381,7 +379,7 @@ namespace EvleNia.android
                                     // Is this  for me?
                                     if (!IsListening || ListenToAddress != remoteAddress)
                                     {
-                                        A(Xing.NONFP + remoteAddress, socket);
+                                        CloseBT(Xing.NONFP + remoteAddress, socket);
                                         continue;
                                     }
 
@@ -508,7 +506,7 @@ namespace EvleNia.android
                                                     {
                                                         // Blocks until the client acknowledges before any
                                                         // data is sent.
-                                                        syncPacket = A(this.A(socket, Hypertext.BT_READ_TIMEOUT).Result);
+                                                        syncPacket = A(ReadPacketAsync(socket, Hypertext.BT_READ_TIMEOUT).Result);
                                                     });
 
                                                     if (syncPacket != null)
@@ -524,7 +522,7 @@ namespace EvleNia.android
                                                     if (canMessage)
                                                     {
                                                         // start the handler to listen
-                                                        A(Xing.STHIN, ref socket, syncPacket);
+                                                        StartReceivingPackets(Xing.STHIN, ref socket, syncPacket);
                                                     }
                                                 }
                                                 // Failed in ops
@@ -660,7 +658,7 @@ namespace EvleNia.android
                                     // On a streaming error progress is forced to 100, so the
                                     // closing packet below is marked final.
                                     uploadProgress = 100.00;
-                                    A(Xing.DISTC + remoteAddress, socket);
+                                    CloseBT(Xing.DISTC + remoteAddress, socket);
                                 }
 
                                 Log(Xing.OMCA);
@@ -721,12 +719,12 @@ namespace EvleNia.android
                                 catch (Exception exSocket)
                                 {
                                     System.Diagnostics.Debug.WriteLine(Xing.RCBSB + exSocket.ToString());
-                                    A(Xing.DISCC + remoteAddress, socket);
+                                    CloseBT(Xing.DISCC + remoteAddress, socket);
                                 }
                                 finally
                                 {
                                     // Tell interpotor to shutdown
-                                    A(Xing.EXTTC, socket);
+                                    CloseBT(Xing.EXTTC, socket);
                                 }
                             }  // fall out when there is no connection
                             else
@@ -751,7 +749,7 @@ namespace EvleNia.android
                         // Any unhandled error ends the session and the socket is passed on with a
                         // null message.
                         Log(ex.Message + Xing.WTONC);
-                        A(null, socket);
+                        CloseBT(null, socket);
                     }
                 });
 

@@ -124,7 +124,7 @@ namespace EvleNia.android
 			NearBy.DisConnect(Messages.s1138, CurrentSocket);
 		}
 
-		async Task ThreadProc_1(object connection) {
+		async Task ReceivePackets(object connection) {
 			using (BluetoothSocket Client = (BluetoothSocket)connection) {
 				var address = Client.RemoteDevice.Address;
 				Socket_StartListening(Client);

@@ -143,8 +143,6 @@ namespace EvleNia.android
         {
             readonly Dictionary<string, int> transfers = new Dictionary<string, int>();
 
-            Task<SyncFilePacket> A(BluetoothSocket socket, int timeout) => ReadPacketAsync(socket, timeout);
-            void A(string message, BluetoothSocket socket) => CloseBT(message, socket);
             void Log(string message) => DEBUG.Write(message);
             void Log(string message, string value) => DEBUG.Write(message + " " + value);
             void Log(string message, int value) => DEBUG.Write(message + " " + value);
@@ -200,7 +198,7 @@ namespace EvleNia.android
             }
 
             /// <summary>Listens on the socket for the packets of the transfer.</summary>
-            void A(string message, ref BluetoothSocket socket, SyncFilePacket packet) => _ = ThreadProc_1(socket);
+            void StartReceivingPackets(string message, ref BluetoothSocket socket, SyncFilePacket packet) => _ = ReceivePackets(socket);
 
             /// <summary>Writes to the connected peer; the number of bytes written, 0 when the write failed.</summary>
             public async Task<int> WriteAsync(byte[] bytes, Xing.SYNC_FILE_PARAMETER parameter)
