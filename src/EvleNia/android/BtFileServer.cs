@@ -412,7 +412,7 @@ namespace EvleNia.android
                                                 {
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
+                                                        socket.Write(BuildReply(Xing.RBUSY, null));
                                                     });
                                                 }
                                                 continue;
@@ -431,7 +431,7 @@ namespace EvleNia.android
                                             };
 
                                             // Request the local 
-                                            syncPacket = A(syncPacket);
+                                            syncPacket = ProcessLocally(syncPacket);
                                             if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.MediaContent))
                                             {
                                                 packet = syncPacket.FileDescriptor;
@@ -446,7 +446,7 @@ namespace EvleNia.android
                                                 // Streaming is allowed only if opening the file
                                                 // descriptor succeeded.
                                                 canSync = ((int)syncPacket.Logo == (int)ProcessLog.OpenFileDescriptorSucceeded);
-                                                var buff = A(syncPacket, out int Length);
+                                                var buff = Serialize(syncPacket, out _);
                                                 Log(Xing.SBFIL +
                                                     syncPacket.ClientFile +
                                                     Xing.BBFIF +
@@ -476,12 +476,12 @@ namespace EvleNia.android
                                                     
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(syncPacket, out int total_len));
+                                                        socket.Write(Serialize(syncPacket, out _));
                                                     });
 
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
+                                                        socket.Write(BuildReply(Xing.RBUSY, null));
                                                     });
                                                     continue;
                                                 }
@@ -506,7 +506,7 @@ namespace EvleNia.android
                                                     {
                                                         // Blocks until the client acknowledges before any
                                                         // data is sent.
-                                                        syncPacket = A(ReadPacketAsync(socket, Hypertext.BT_READ_TIMEOUT).Result);
+                                                        syncPacket = ProcessLocally(ReadPacketAsync(socket, Hypertext.BT_READ_TIMEOUT).Result);
                                                     });
 
                                                     if (syncPacket != null)
@@ -536,12 +536,12 @@ namespace EvleNia.android
                                                     
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(syncPacket, out int total_len));
+                                                        socket.Write(Serialize(syncPacket, out _));
                                                     });
 
                                                     await System.Threading.Tasks.Task.Run(() =>
                                                     {
-                                                        socket.Write(A(Xing.RBUSY, (byte[])null));
+                                                        socket.Write(BuildReply(Xing.RBUSY, null));
                                                     });
                                                     continue;
                                                 }
@@ -599,7 +599,7 @@ namespace EvleNia.android
                                                 // The last packet is marked once progress reaches
                                                 // 100 so the receiver knows the file is complete.
                                                 syncPacket.FinasReceiver = (uploadProgress >= 100.00);
-                                                byte[] packeted = A(syncPacket, out var tl);
+                                                byte[] packeted = Serialize(syncPacket, out var tl);
 
                                                 Log(uploadProgress + Xing.PRCMP);
 
@@ -692,7 +692,7 @@ namespace EvleNia.android
                                     TotalFileLength = SYNCFILE_NB.TotalFileLength
                                 };
 
-                                var quit = A(syncPacket, out int len);
+                                var quit = Serialize(syncPacket, out int len);
                                 // Copies only the len bytes the serializer reports, so the write
                                 // sends no trailing buffer space.
                                 byte[] fileBytes = new byte[len];
@@ -711,7 +711,7 @@ namespace EvleNia.android
                                     });
 
                                     // Client notify and server will reset/free the connection
-                                    A(quit, out int total_len2);
+                                    ParsePacket(quit, out _);
                                     Log(Xing.FSC + remoteAddress);
                                     break;
                                 }

@@ -155,24 +155,24 @@ namespace EvleNia.android
             }
 
             /// <summary>A reply packet: the reply text, then the body.</summary>
-            byte[] A(string reply, byte[] body)
+            byte[] BuildReply(string reply, byte[] body)
             {
                 var text = Encoding.UTF8.GetBytes(reply);
                 var data = new byte[text.Length + (body?.Length ?? 0)];
                 text.CopyTo(data, 0);
                 body?.CopyTo(data, text.Length);
-                return A(new SyncFilePacket { Data = data }, out _);
+                return Serialize(new SyncFilePacket { Data = data }, out _);
             }
 
             /// <summary>Asks the local side for the file details: the sync-file handler fills the packet.</summary>
-            SyncFilePacket A(SyncFilePacket packet)
+            SyncFilePacket ProcessLocally(SyncFilePacket packet)
             {
                 if (packet != null)
                     OnSyncFileEventRedirect?.Invoke(this, new SyncFileEventArgs() { TypeOfEvent = SyncFileEventTypes.SFE_PAKCET_RECEIVED, Address = packet.DownloadUserAddress, Packet = packet });
                 return packet;
             }
 
-            byte[] A(SyncFilePacket packet, out int length)
+            byte[] Serialize(SyncFilePacket packet, out int length)
             {
                 var bytes = packet.ToBytes();
                 length = bytes.Length;
@@ -180,7 +180,7 @@ namespace EvleNia.android
             }
 
             /// <summary>Reads a packet from bytes as ReadPacketAsync reads it from a socket; length is its data length.</summary>
-            SyncFilePacket A(byte[] bytes, out int length)
+            SyncFilePacket ParsePacket(byte[] bytes, out int length)
             {
                 length = 0;
                 if (bytes == null || bytes.Length < SyncFilePacket.HEADER_LENGTH)
