@@ -445,7 +445,7 @@ namespace EvleNia.android
 
                                                 // Streaming is allowed only if opening the file
                                                 // descriptor succeeded.
-                                                canSync = ((int)syncPacket.Logo == (int)ProcessLog.OpenFileDescriptorSucceeded);
+                                                canSync = (syncPacket.Logo == ProcessLog.OpenFileDescriptorSucceeded);
                                                 var buff = Serialize(syncPacket, out _);
                                                 Log(Xing.SBFIL +
                                                     syncPacket.ClientFile +

@@ -176,16 +176,16 @@ namespace EvleNia.android
 			SyncFilePacket packet = new SyncFilePacket();
 			int read = 0;
 			int size = 0;
-			byte[] header = new byte[17];
+			byte[] header = new byte[SyncFilePacket.HEADER_LENGTH];
 			try {
-				read = await socket.InputStream.ReadAsync(header, 0, 17, new CancellationTokenSource(timeout).Token);
+				read = await socket.InputStream.ReadAsync(header, 0, SyncFilePacket.HEADER_LENGTH, new CancellationTokenSource(timeout).Token);
 				// A stream may hand the header over in pieces: read on to its end.
-				while (read > 0 && read < 17) {
-					size = await socket.InputStream.ReadAsync(header, read, 17 - read, new CancellationTokenSource(timeout).Token);
+				while (read > 0 && read < SyncFilePacket.HEADER_LENGTH) {
+					size = await socket.InputStream.ReadAsync(header, read, SyncFilePacket.HEADER_LENGTH - read, new CancellationTokenSource(timeout).Token);
 					if (size <= 0) break;
 					read += size;
 				}
-				if (read <= 0 || read != 17) {
+				if (read <= 0 || read != SyncFilePacket.HEADER_LENGTH) {
 					packet = null;
 				} else {
 					packet.Type = (SyncFilePacketType)header[0];
