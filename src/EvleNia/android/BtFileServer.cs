@@ -346,7 +346,7 @@ namespace EvleNia.android
                     long sentBytes = 0;
                     System.Threading.Tasks.Task task = null;
                   
-                    IDocumentFile packet = null;
+                    IDocumentFile document = null;
 
                     try
                     {
@@ -434,7 +434,7 @@ namespace EvleNia.android
                                             syncPacket = ProcessLocally(syncPacket);
                                             if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(syncPacket.Value, SYNCFILE_NB.MediaContent))
                                             {
-                                                packet = syncPacket.FileDescriptor;
+                                                document = syncPacket.FileDescriptor;
                                                 syncPacket.ProcessOnServer = false;
                                                 
                                                 syncPacket.ApplicationName = fromapp;
@@ -492,14 +492,14 @@ namespace EvleNia.android
                                         {
                                             #region Get the request file stream
                                             // Begin write to the client file
-                                            if (packet != null)
+                                            if (document != null)
                                             {
                                                 try
                                                 {
                                                     // The file is opened from the descriptor stored
                                                     // during the earlier MediaContent request; without
-                                                    // that request packet is null and nothing is opened.
-                                                    mediaStream = Application.Context.ContentResolver.OpenInputStream(packet.Uri);
+                                                    // that request document is null and nothing is opened.
+                                                    mediaStream = Application.Context.ContentResolver.OpenInputStream(document.Uri);
                                                   
                                                     // wait for the bolean value from client
                                                     await System.Threading.Tasks.Task.Run(() =>
@@ -582,7 +582,7 @@ namespace EvleNia.android
                                                 Action = ActionTypes.TransferToOtherApp,
                                                 MediaObject = SYNCFILE_NB.MediaContent,
                                                 MessageSupported = canMessage,
-                                                TransferringFile = new Java.IO.File(packet.Uri.Path)
+                                                TransferringFile = new Java.IO.File(document.Uri.Path)
                                             };
 
                                             // Appenf stream
@@ -683,10 +683,10 @@ namespace EvleNia.android
                                     Action = ActionTypes.SyncFileExit,
                                     ProcessOnServer = false,
                                     ApplicationName = fromapp,
-                                    ClientFile = packet.Name,
-                                    MimeType = packet.Type,
+                                    ClientFile = document.Name,
+                                    MimeType = document.Type,
                                     MetaData = Xing.MTXML+Xing.STRSN+Xing.SPPAD+
-                                    "<filename>"+packet.Name+"</filename>"
+                                    "<filename>"+document.Name+"</filename>"
                                     +Xing.MTXML + Xing.STRSN + Xing.SPPAD,
                                     MessageSupported=canMessage,
                                     TotalFileLength = SYNCFILE_NB.TotalFileLength
