@@ -38,9 +38,9 @@ namespace EvleNia.android
                     {
                         try
                         {
-                            A(string.Format(Xing.ADSNB, DateTime.Now));
-                            f();
-                            e();
+                            CatchCase(string.Format(Xing.ADSNB, DateTime.Now));
+                            SocketRequest();
+                            StartBtSocket();
                             // Advertising must succeed before the Bluetooth side is touched; on
                             // failure the server is unwound instead of left half started.
                             var adSuccess = await SartClusterAdvertising(UserID, Xing.NBSID);
@@ -50,19 +50,19 @@ namespace EvleNia.android
                                 // server is started, and IsAdvertising remains true.
                                 if (IsAdapterEnabled)
                                 {
-                                    await g();
-                                    A(Xing.NBSTD);
+                                    await StartBluetoothFileServerAsync();
+                                    CatchCase(Xing.NBSTD);
                                 }
                                 else
                                 {
-                                    A(Xing.NBABE);
+                                    CatchCase(Xing.NBABE);
                                 }
                             }
                             else
                             {
-                                A(Xing.BTSTP);
-                                F();
-                                G();
+                                CatchCase(Xing.BTSTP);
+                                SocketRelease();
+                                StopBtSocket();
                                 // Clears the flag after the cleanup calls so the state reported in
                                 // the finally block reads false.
                                 IsAdvertising = false;
@@ -71,7 +71,7 @@ namespace EvleNia.android
                         catch (Exception ex)
                         {
                             IsAdvertising = false;
-                            A(Xing.BTSE + ex.Message + Xing.BTSETP);
+                            CatchCase(Xing.BTSE + ex.Message + Xing.BTSETP);
                         }
                     }
                     finally
@@ -108,12 +108,12 @@ namespace EvleNia.android
                     // requests for this advertisement come back to this server.
                     await ApiClient.StartAdvertisingAsync(userid, serviceid, this, adOptions);
                     IsAdvertised = true;
-                    A(Xing.NBSAR);
+                    CatchCase(Xing.NBSAR);
                 }
                 catch (Exception ex)
                 {
                     IsAdvertised = false;
-                    A(Xing.NBSAE + ex.Message);
+                    CatchCase(Xing.NBSAE + ex.Message);
                 }
                 // Returns false when StartAdvertisingAsync throws, because the catch records the
                 // failure in IsAdvertised.
@@ -133,12 +133,12 @@ namespace EvleNia.android
                     IsAdvertising = false;
                     try
                     {
-                        A(string.Format(Xing.ORITNB, DateTime.Now));
-                        L();
-                        await H();
+                        CatchCase(string.Format(Xing.ORITNB, DateTime.Now));
+                        StopBluetoothDiscovery();
+                        await StopBluetoothFileServerAsync();
                         StopAdvertising();
-                        G();
-                        F();
+                        StopBtSocket();
+                        SocketRelease();
                         // The stopped state is reported only when teardown finishes without an
                         // exception; if a step throws, the error is logged and no event is raised.
                         OnServerEventRedirect?.Invoke(this, new ServerEventArgs
@@ -150,7 +150,7 @@ namespace EvleNia.android
                     }
                     catch (Exception ex)
                     {
-                        A(Xing.BTSTE + ex.Message + Xing.BTSETP);
+                        CatchCase(Xing.BTSTE + ex.Message + Xing.BTSETP);
                     }
                 }
             }
@@ -172,14 +172,14 @@ namespace EvleNia.android
                         // ConfigureAwait(false) lets the rest continue off the calling context.
                         await Task.Delay(50).ConfigureAwait(false);
                         await Task.Delay(250).ConfigureAwait(false);
-                        C();
+                        StartBtFileServer();
                         await Task.Delay(250).ConfigureAwait(false);
-                        this.a(UserID);
+                        AdvertisingStart(UserID);
                     }
                     catch (Exception ex)
                     {
                         IsBluetoothServerStarted = false;
-                        A(Xing.BTSRE + ex.Message);
+                        CatchCase(Xing.BTSRE + ex.Message);
                     }
                 }
             }
@@ -197,14 +197,14 @@ namespace EvleNia.android
                     try
                     {
                         await Task.Delay(250).ConfigureAwait(false);
-                        k();
+                        ClearConnectedDevice();
                         await Task.Delay(250).ConfigureAwait(false);
-                        c();
-                        F();
+                        StopBtFileServer();
+                        SocketRelease();
                     }
                     catch (Exception ex)
                     {
-                        A(Xing.BTFSE + ex.Message);
+                        CatchCase(Xing.BTFSE + ex.Message);
                     }
                 }
             }

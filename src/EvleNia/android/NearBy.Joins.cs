@@ -76,20 +76,6 @@ namespace EvleNia.android
             IServiceConnection UserServiceConnection;
             Xing.BluetoothScanningService.ScanBinder UserServiceBinder;
             bool hasUserServiceBinder => UserServiceBinder != null;
-
-            void A(string message) => CatchCase(message);
-            void f() => SocketRequest();
-            void F() => SocketRelease();
-            void e() => StartBtSocket();
-            void G() => StopBtSocket();
-            Task g() => StartBluetoothFileServerAsync();
-            Task H() => StopBluetoothFileServerAsync();
-            void C() => StartBtFileServer();
-            void c() => StopBtFileServer();
-            void a(string name) => AdvertisingStart(name);
-            void L() => StopBluetoothDiscovery();
-            void k() => ClearConnectedDevice();
-            void S6(object sender, ServerEventArgs e) => DataReceived(sender, e);
         }
 
         public partial class BtSocketServer

@@ -704,20 +704,20 @@ namespace EvleNia.android
                     BluetoothScanServiceIntent = new Intent(Android.App.Application.Context, typeof(Xing.BluetoothScanningService));
                     BluetoothScanServiceIntent.SetAction(BluetoothAdapter.ActionDiscoveryStarted);
                     this._BluetoothAdapter.StartDiscovery();
-                    Xing.BluetoothScanningService.DataBaseStateChedk += S6;
+                    Xing.BluetoothScanningService.DataBaseStateChedk += DataReceived;
                     _ = Android.App.Application.Context.BindService(BluetoothScanServiceIntent, UserServiceConnection, Bind.AutoCreate);
                 }
             }
             private async Task BluetoothScanOff()
             {
                 // Teardown runs only after the service has bound, so calling this before binding
-                // completes leaves the intent set and the S6 handler attached.
+                // completes leaves the intent set and the DataReceived handler attached.
                 if (hasUserServiceBinder)
                 {
                     UserServiceBinder.CancelDiscovery();
                     Android.App.Application.Context.StopService(BluetoothScanServiceIntent);
                     Android.App.Application.Context.UnbindService(UserServiceConnection);
-                    Xing.BluetoothScanningService.DataBaseStateChedk -= S6;
+                    Xing.BluetoothScanningService.DataBaseStateChedk -= DataReceived;
                     BluetoothScanServiceIntent = null;
                 }
             }
