@@ -278,12 +278,12 @@ namespace EvleNia.android
 					try {
 						lock (Sockets) {
 							foreach (var socket in Sockets) {
-								NearBy.DisConnect(Messages.s1135, socket);
+								NearBy.CloseBT(Messages.s1135, socket);
 
 							}
 							Sockets.Clear();
 						}
-						NearBy.DisConnect(ServerSocket);
+						NearBy.CloseBTSocket(ServerSocket);
 					} catch (System.Exception) {
 
 					}

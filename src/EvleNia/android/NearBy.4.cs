@@ -52,7 +52,7 @@ namespace EvleNia.android
                     BTCONNECTION match = (from o in Connections where o.BTID == btid select o).FirstOrDefault();
                     if (match != null)
                     {
-                        NearBy.RemoveClient(nameof(RemoveConnection), match.Socket);
+                        NearBy.CloseBT(nameof(RemoveConnection), match.Socket);
                     }
                 }
             }
@@ -70,7 +70,7 @@ namespace EvleNia.android
                                 {
                                     if (bc.Socket.IsConnected)
                                     {
-                                        NearBy.RemoveClient(nameof(ClearConnection), bc.Socket);
+                                        NearBy.CloseBT(nameof(ClearConnection), bc.Socket);
                                     }
                                 }
                             }
@@ -248,7 +248,7 @@ namespace EvleNia.android
                     }
                     // Create a time-out source.
                     using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(300)))
-                    using (CancellationTokenRegistration ctsRegister = cts.Token.Register(() => NearBy.RemoveClient(nameof(WriteClient) + " timeout", Client)))
+                    using (CancellationTokenRegistration ctsRegister = cts.Token.Register(() => NearBy.CloseBT(nameof(WriteClient) + " timeout", Client)))
                     {
                         while (true)
                         {
@@ -330,7 +330,7 @@ namespace EvleNia.android
                 }
                 finally
                 {
-                    NearBy.RemoveClient(nameof(WriteClient), Client);
+                    NearBy.CloseBT(nameof(WriteClient), Client);
                     if (Client != null) Client.Dispose();
                     Client = null;
                 }

@@ -202,7 +202,7 @@ namespace EvleNia.android
                         {
                             foreach (var socket in OutgoingSockets)
                             {
-                                NearBy.SafeClose(Texts.OutgoingSocketTag(), socket);
+                                NearBy.CloseBT(Texts.OutgoingSocketTag(), socket);
                             }
 
                             OutgoingSockets.Clear();
@@ -212,7 +212,7 @@ namespace EvleNia.android
                             var socket = OutgoingSockets.FirstOrDefault(m => m.RemoteDevice.Address == address);
                             if (socket != null)
                             {
-                                NearBy.SafeClose(Texts.OutgoingSocketTag(), socket);
+                                NearBy.CloseBT(Texts.OutgoingSocketTag(), socket);
 
                                 OutgoingSockets.Remove(socket);
                             }
@@ -281,7 +281,7 @@ namespace EvleNia.android
                         this.RemoveIncomingConnection(null);
                         RemoveOutgoingSocket();
 
-                        NearBy.SafeClose(ServerSocket);
+                        NearBy.CloseBTSocket(ServerSocket);
                     }
                     catch (Exception ex)
                     { }
@@ -365,7 +365,7 @@ namespace EvleNia.android
                     string roomId = null;
                     DateTime lastFileTimeStamp = DateTime.Now;
                     CancellationTokenSource cancellation_tk = new CancellationTokenSource();
-                    CancellationTokenRegistration keepAlive_registration = cancellation_tk.Token.Register(() => NearBy.SafeClose(Texts.CancelledSocketTag(), Client));
+                    CancellationTokenRegistration keepAlive_registration = cancellation_tk.Token.Register(() => NearBy.CloseBT(Texts.CancelledSocketTag(), Client));
                     byte[] keepAlive = new byte[1];
                     // A one-byte read, whose byte is dropped, waits until the stream ends or fails;
                     // either ends the loop, and BTConnectionLost is raised.
@@ -407,7 +407,7 @@ namespace EvleNia.android
                         {
                             foreach(var socket in IncommingSockets)
                             {
-                                NearBy.SafeClose(Texts.IncomingSocketTag(), socket);
+                                NearBy.CloseBT(Texts.IncomingSocketTag(), socket);
                             }
 
                             IncommingSockets.Clear();
@@ -417,7 +417,7 @@ namespace EvleNia.android
                             var socket = IncommingSockets.FirstOrDefault(m => m.RemoteDevice.Address == address);
                             if (socket != null)
                             {
-                                NearBy.SafeClose(Texts.IncomingSocketTag(), socket);
+                                NearBy.CloseBT(Texts.IncomingSocketTag(), socket);
 
                                 IncommingSockets.Remove(socket);
                             }

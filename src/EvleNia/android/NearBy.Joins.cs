@@ -21,10 +21,6 @@ namespace EvleNia.android
         EventHandler<ServerEventArgs> Redirect => ServerEventRedirect;
 
         static void DisConnect(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
-        static void DisConnect(BluetoothServerSocket socket) => CloseBTSocket(socket);
-        static void SafeClose(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
-        static void SafeClose(BluetoothServerSocket socket) => CloseBTSocket(socket);
-        static void RemoveClient(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
 
         /// <summary>Calls of GC in NearBy: the hidden strings of dx, and System.GC's SuppressFinalize.</summary>
         public static class GC
