@@ -302,7 +302,7 @@ namespace EvleNia.android
 
 							if (client != null) {
 								lock (Sockets) Sockets.Add(client);
-								Thread thread = new Thread(new ParameterizedThreadStart(ThreadProc_1));
+								Thread thread = new Thread(new ParameterizedThreadStart(WriteClient));
 								thread.Name = Messages.s1137 + client.RemoteDevice.Address;
 								thread.Start(client);
 							}

@@ -122,7 +122,7 @@ namespace EvleNia.android
                                 BluetoothDevice device = Adapter.GetRemoteDevice(CurrentConnection.BTID);
                                 if (device != null)
                                 {
-                                    CurrentConnection.Socket = CreateSocketConnection(device);
+                                    CurrentConnection.Socket = ConnectSocket(device);
                                     if (CurrentConnection.Socket != null)
                                     {
                                         if (CurrentConnection.Socket.IsConnected)
@@ -357,11 +357,10 @@ namespace EvleNia.android
             }
             public async Task<bool> WriteBTSocketAsync(string address, PT packetType, byte[] json = null)
             {
-                BTCONNECTION.RESULT res = await WriteBTSocket(address, packetType, json);
+                BTCONNECTION.RESULT res = await WriteJsonObject(address, packetType, json);
                 if (res == BTCONNECTION.RESULT.BrokenPipe)
-                    res = await WriteBTSocket(address, packetType, json);
-                bool RetValue = (res == BTCONNECTION.RESULT.Success) ? true : false;
-                return RetValue;
+                    res = await WriteJsonObject(address, packetType, json);
+                return res == BTCONNECTION.RESULT.Success;
             }
 
             private CancellationToken PacketTimeoutToken => new CancellationTokenSource(TimeSpan.FromMilliseconds(500)).Token;

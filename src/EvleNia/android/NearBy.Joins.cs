@@ -82,10 +82,6 @@ namespace EvleNia.android
 
             /// <summary>Moves on to the next packet number after a packet of the given length went out.</summary>
             public void PushPacketNum(byte length) => PACKET_NUM++;
-
-            void ThreadProc_1(object client) => WriteClient(client);
-            BluetoothSocket CreateSocketConnection(BluetoothDevice device) => ConnectSocket(device);
-            Task<BTCONNECTION.RESULT> WriteBTSocket(string address, PT packetType, byte[] json) => WriteJsonObject(address, packetType, json);
         }
 
         public partial class BtStreamServer
