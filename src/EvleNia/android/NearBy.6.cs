@@ -543,17 +543,17 @@ namespace EvleNia.android
 
         public partial class BtStreamServer : Java.Lang.Object, IDisposable
         {
-            public async void A(object client)
+            public async void ReceiveStream(object client)
             {
-                var c = (BluetoothSocket)client;
-                var address = c.RemoteDevice.Address;
-                var name = c.RemoteDevice.Name;
-                A(c);
+                var socket = (BluetoothSocket)client;
+                var address = socket.RemoteDevice.Address;
+                var name = socket.RemoteDevice.Name;
+                AddIncomingSocket(socket);
 
                 try
                 {
-                    var st = DateTime.Now.AddSeconds(-10);
-                    while (KeepAlive && c.IsConnected)
+                    var nextSpeakEvent = DateTime.Now.AddSeconds(-10);
+                    while (KeepAlive && socket.IsConnected)
                     {
                         var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1));
                         CancellationTokenRegistration ctr = cts.Token.Register(() => cts.Cancel());
@@ -561,13 +561,13 @@ namespace EvleNia.android
                         try
                         {
                             var cts_read = new System.Threading.CancellationTokenSource(500);
-                            var size = await c.InputStream.ReadAsync(bytes, 0, bytes.Length, cts_read.Token).ConfigureAwait(false);
-                            if (B(c))
+                            var size = await socket.InputStream.ReadAsync(bytes, 0, bytes.Length, cts_read.Token).ConfigureAwait(false);
+                            if (SocketAddressEquals(socket))
                             {
-                                A(address, bytes, size);
-                                if (DateTime.Now > st)
+                                RaiseStreamEvent(address, bytes, size);
+                                if (DateTime.Now > nextSpeakEvent)
                                 {
-                                    st = DateTime.Now.AddSeconds(10);
+                                    nextSpeakEvent = DateTime.Now.AddSeconds(10);
                                     OnServerEventRedirect?.Invoke(this, new ServerEventArgs()
                                     {
                                         EventSource = ServerEventSource.BT_STREAM,
@@ -607,12 +607,12 @@ namespace EvleNia.android
                 }
                 finally
                 {
-                    A(address);
-                    c.Dispose();
-                    c = null;
+                    RemoveIncomingConnection(address);
+                    socket.Dispose();
+                    socket = null;
                 }
             }
-            public async Task A(byte[] bytes, string address)
+            public async Task WriteToOutgoingSocket(byte[] bytes, string address)
             {
                 try
                 {
@@ -638,7 +638,7 @@ namespace EvleNia.android
                             BTID = CurrentAddress,
                             Value = false
                         });
-                        B(address);
+                        RemoveOutgoingSocket(address);
                     }
                 }
             }

@@ -96,12 +96,6 @@ namespace EvleNia.android
                 }
             }
 
-            void A(BluetoothSocket socket) => AddIncomingSocket(socket);
-            bool B(BluetoothSocket socket) => SocketAddressEquals(socket);
-            void A(string address, byte[] packet, int length) => RaiseStreamEvent(address, packet, length);
-            void A(string address) => RemoveIncomingConnection(address);
-            void B(string address) => RemoveOutgoingSocket(address);
-
             async Task<BTCONNECTION.RESULT> Write(BluetoothSocket socket, byte[] data, int index, int length)
             {
                 try
