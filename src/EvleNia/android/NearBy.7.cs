@@ -399,8 +399,8 @@ namespace EvleNia.android
                 {
                     // Cluster strategy with low power disabled, so scanning uses full radio power.
                     var options = new DiscoveryOptions.Builder().SetStrategy(Strategy.P2pCluster).SetLowPower(false).Build();
-                    var connectionLifecycleCallback = new DiscoveryCallback(serviceid, Redirect);
-                    ApiClient.StartDiscovery(serviceid, connectionLifecycleCallback, options);
+                    var discoveryCallback = new DiscoveryCallback(serviceid, ServerEventRedirect);
+                    ApiClient.StartDiscovery(serviceid, discoveryCallback, options);
                     // Set only after StartDiscovery returns without throwing.
                     IsInDiscovery = true;
 

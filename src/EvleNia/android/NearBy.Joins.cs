@@ -18,8 +18,6 @@ namespace EvleNia.android
     {
         static readonly string tag = nameof(NearBy) + ": ";
 
-        EventHandler<ServerEventArgs> Redirect => ServerEventRedirect;
-
         static void DisConnect(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
 
         /// <summary>Calls of GC in NearBy: the hidden strings of dx, and System.GC's SuppressFinalize.</summary>
@@ -53,15 +51,6 @@ namespace EvleNia.android
             NEARBY_CONNECTED,
             NEARBY_CONNECTOR,
             ServerTransfer,
-        }
-
-        /// <summary>Discovery of NearBy's own service id, reporting to the server-event handler.</summary>
-        public class EndpointDiscoveryCallbacks : DiscoveryCallback
-        {
-            public EndpointDiscoveryCallbacks(EventHandler<ServerEventArgs> serverEvent, EventHandler<SocketEventArgs> socketEvent)
-                : base(Xing.NBSID, serverEvent)
-            {
-            }
         }
 
         public partial class Server

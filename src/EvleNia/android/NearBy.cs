@@ -364,7 +364,7 @@ namespace EvleNia.android
                         // P2pPointToPoint matches the strategy used for advertising; discovery and
                         // advertising must use the same strategy to find each other.
                         DiscoveryOptions discoveryOptions = new DiscoveryOptions.Builder().SetStrategy(Strategy.P2pPointToPoint).Build();
-                        var endpointDiscoveryCallback = new EndpointDiscoveryCallbacks(ServerEventRedirect, SocketEventRedirect);
+                        var endpointDiscoveryCallback = new DiscoveryCallback(serviceid, ServerEventRedirect);
                         await ApiClient.StartDiscoveryAsync(serviceid, endpointDiscoveryCallback, discoveryOptions);
                     }
                     catch (Exception e) { IsInDiscovery = false; }
