@@ -166,8 +166,7 @@ namespace EvleNia.android
 
                         if (CurrentConnection.State == BTCONNECTION.STATE.Done || CurrentConnection.State == BTCONNECTION.STATE.Error)
                         {
-                            int res = (CurrentConnection.State == BTCONNECTION.STATE.Done) ? 0 : -2;
-                            RetValue = (BTCONNECTION.RESULT)res;
+                            RetValue = (CurrentConnection.State == BTCONNECTION.STATE.Done) ? BTCONNECTION.RESULT.Success : BTCONNECTION.RESULT.General;
                             break;
                         }
                         timeOut += 5;
@@ -257,40 +256,40 @@ namespace EvleNia.android
                             if (Client.IsConnected != true) break;
 
                             BTPACKET btpacket = new BTPACKET();
-                            byte[] btPacketID = new byte[8];
+                            byte[] header = new byte[BTPACKET.HEADER_LENGTH];
                             int buf_length = 0;
                             // Wait on the  read async code
                             cts.CancelAfter(TimeSpan.FromSeconds(300));
                             try
                             {
-                                buf_length = await Client.InputStream.ReadAsync(btPacketID, 0, 8, cts.Token).ConfigureAwait(false);
+                                buf_length = await Client.InputStream.ReadAsync(header, 0, BTPACKET.HEADER_LENGTH, cts.Token).ConfigureAwait(false);
                                 // A stream may hand the header over in pieces: read on to its end.
-                                while (buf_length > 0 && buf_length < 8)
+                                while (buf_length > 0 && buf_length < BTPACKET.HEADER_LENGTH)
                                 {
-                                    var rest = await Client.InputStream.ReadAsync(btPacketID, buf_length, 8 - buf_length, cts.Token).ConfigureAwait(false);
+                                    var rest = await Client.InputStream.ReadAsync(header, buf_length, BTPACKET.HEADER_LENGTH - buf_length, cts.Token).ConfigureAwait(false);
                                     if (rest <= 0)
                                         throw new System.IO.EndOfStreamException();
                                     buf_length += rest;
                                 }
                                 OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.BtClient, EventType = ServerEventTypes.BtDataReceived, BTID = Client.RemoteDevice.Address });
-                                if (buf_length == 8)
+                                if (buf_length == BTPACKET.HEADER_LENGTH)
                                 {
-                                    btpacket.ID = BitConverter.ToUInt16(btPacketID, 0).ToString();
+                                    btpacket.ID = BitConverter.ToUInt16(header, 0).ToString();
                                     btpacket.Address = Client.RemoteDevice.Address;
-                                    btpacket.Type = (PT)BitConverter.ToUInt16(btPacketID, 2);
-                                    btpacket.Length = BitConverter.ToInt32(btPacketID, 4);
+                                    btpacket.Type = (PT)BitConverter.ToUInt16(header, 2);
+                                    btpacket.Length = BitConverter.ToInt32(header, 4);
                                     if (btpacket.Length > 0)
                                     {
                                         btpacket.Position = 0;
                                         using (var received = new System.IO.MemoryStream())
                                         {
                                             byte[] chunk = new byte[640];
-                                            int buffer = 0;
+                                            int size = 0;
                                             int rLen = 0;
                                             while (btpacket.Position < btpacket.Length)
                                             {
-                                                buffer = Math.Min(btpacket.Length - btpacket.Position, chunk.Length);
-                                                rLen = await Client.InputStream.ReadAsync(chunk, 0, buffer, new CancellationTokenSource(500).Token).ConfigureAwait(false);
+                                                size = Math.Min(btpacket.Length - btpacket.Position, chunk.Length);
+                                                rLen = await Client.InputStream.ReadAsync(chunk, 0, size, new CancellationTokenSource(500).Token).ConfigureAwait(false);
                                                 if (rLen <= 0)
                                                     throw new System.IO.EndOfStreamException();
                                                 received.Write(chunk, 0, rLen);
@@ -318,7 +317,7 @@ namespace EvleNia.android
                             }
                             finally
                             {
-                                btpacket = null; btPacketID = null;
+                                btpacket = null; header = null;
                                 OnServerEventRedirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.BtServer, EventType = ServerEventTypes.BtDeviceWriting, UserID = userid, BTID = btid, Value = false });
                             }
                         }

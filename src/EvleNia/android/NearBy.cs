@@ -235,8 +235,8 @@ namespace EvleNia.android
                         var buffer = new byte[PAYLOAD.HEADER_STUFF + (json?.Length ?? 0)];
                         // The length slot is a single byte, so a payload of 256 bytes or more is
                         // stored modulo 256; 300 bytes records 44.
-                        if (json != null) buffer[(int)PAYLOAD.DATA_LENGTH] = (byte)json?.Length;
-                        buffer[(int)PAYLOAD.PACKET_NUMBER] = BTClient.PACKET_NUM;
+                        if (json != null) buffer[PAYLOAD.DATA_LENGTH] = (byte)json?.Length;
+                        buffer[PAYLOAD.PACKET_NUMBER] = BTClient.PACKET_NUM;
                         buffer[PAYLOAD.COMMAND] = (byte)packetType;
                         // Only JSON packets carry a body. Other packet types that are handed bytes
                         // get the larger buffer with those bytes left as zeros.
@@ -1107,7 +1107,7 @@ namespace EvleNia.android
                 public override void OnPayloadReceived(string p0, Payload p1)
                 {
                     // Only BYTES payloads, type 1, are processed; files and streams are ignored.
-                    if (p1.PayloadType == 1)
+                    if (p1.PayloadType == Payload.Type.Bytes)
                     {
                         // 255 is passed as the fixed second argument for every payload on this
                         // path.
