@@ -243,7 +243,7 @@ namespace EvleNia.android
                         Interval = 30000,                 // milliseconds. ie 30 seconds
                         AutoReset = true
                     };
-                    ExpiryTimer.Elapsed += (c, d) => TimerExpiryCallback(c, d);
+                    ExpiryTimer.Elapsed += (sender, args) => TimerExpiryCallback(sender, args);
                     ExpiryTimer.Enabled = true;
                     ExpiryTimer.Start();
                 }
@@ -463,9 +463,9 @@ namespace EvleNia.android
                     PACKAGE Package;
                     public DateTime LastReceive = DateTime.Now;
 
-                    public PayLoadCallback(EventHandler<ServerEventArgs> c, EventHandler<SocketEventArgs> p)
+                    public PayLoadCallback(EventHandler<ServerEventArgs> serverEvent, EventHandler<SocketEventArgs> socketEvent)
                     {
-                        Package = new PACKAGE(c, p);
+                        Package = new PACKAGE(serverEvent, socketEvent);
                     }
                     public override void OnPayloadReceived(string endpointId, Payload p1)
                     {

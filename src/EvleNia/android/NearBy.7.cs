@@ -24,7 +24,7 @@ namespace EvleNia.android
                 {
                     try
                     {
-                        var bytes = Utility.ByteToHexString(info.GetEndpointInfo());
+                        var hex = Utility.ByteToHexString(info.GetEndpointInfo());
 
                         // Endpoints advertising another service id are ignored.
                         if (info.ServiceId == SID)
@@ -34,7 +34,7 @@ namespace EvleNia.android
                             // taken from the info bytes.
                             if (Xamarin.Forms.Xml.ClientDB.IsValidUserID(info.EndpointName))
                             {
-                                Console.WriteLine(tag + "NearBy.DiscoveryCallback.OnEndpointFound : " + endpointId + " userid=[" + info.EndpointName + "] ServiceId=[" + info.ServiceId + "] " + bytes);
+                                Console.WriteLine(tag + "NearBy.DiscoveryCallback.OnEndpointFound : " + endpointId + " userid=[" + info.EndpointName + "] ServiceId=[" + info.ServiceId + "] " + hex);
                                 Redirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY, EventType = ServerEventTypes.NEARBY_PEER, UserID = info.EndpointName, NBID = endpointId, BTID = string.Empty, SID = info.ServiceId, Value = true });
                             }
                             else
@@ -43,8 +43,8 @@ namespace EvleNia.android
                                 // address. Each byte is two hex characters, so offsets 30 to 41
                                 // are bytes 15 to 20. Info shorter than 21 bytes throws here and
                                 // the catch drops the endpoint.
-                                var btid = bytes.Substring( 30, 2) + ":" + bytes.Substring(32, 2) + ":" + bytes.Substring( 34, 2) + ":" + bytes.Substring( 36, 2) + ":" + bytes.Substring( 38, 2) + ":" + bytes.Substring( 40, 2);
-                                Console.WriteLine(tag + "NearBy.DiscoveryCallback.OnEndpointFound : " + endpointId + " btid=[" + btid + "] ServiceId=[" + info.ServiceId + "] " + bytes);
+                                var btid = hex.Substring( 30, 2) + ":" + hex.Substring(32, 2) + ":" + hex.Substring( 34, 2) + ":" + hex.Substring( 36, 2) + ":" + hex.Substring( 38, 2) + ":" + hex.Substring( 40, 2);
+                                Console.WriteLine(tag + "NearBy.DiscoveryCallback.OnEndpointFound : " + endpointId + " btid=[" + btid + "] ServiceId=[" + info.ServiceId + "] " + hex);
 
                                 Redirect?.Invoke(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY, EventType = ServerEventTypes.NEARBY_PEER, UserID = string.Empty,  NBID = endpointId, BTID = btid, SID = info.ServiceId, Value = true });
                             }
@@ -150,14 +150,14 @@ namespace EvleNia.android
                     // This is the Android release number, not the API level. Release 13 is where
                     // the typed GetParcelableExtra overload is used; older releases fall back to
                     // the untyped call.
-                    var ov = DeviceInfo.Version.Major;
+                    var release = DeviceInfo.Version.Major;
 
                     switch (intent.Action)
                     {
                         case BluetoothDevice.ActionFound:
 
                             BluetoothDevice device = null;
-                            if (ov >= 13)
+                            if (release >= 13)
                             {
                                 device = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice, Java.Lang.Class.FromType(typeof(BluetoothDevice)));
                             }
@@ -218,11 +218,11 @@ namespace EvleNia.android
                                                     // delimiter onward, and stays empty when no
                                                     // delimiter is found.
                                                     bt = Xing.Base64StringToByte(name.Substring(idx + 9));
-                                                    var MMM = System.Text.Encoding.UTF8.GetString(bt, 0, bt.Length);
-                                                    var ddd = MMM.IndexOf(Xing.DATA_DELIMITER);
-                                                    if (ddd >= 0)
+                                                    var text = System.Text.Encoding.UTF8.GetString(bt, 0, bt.Length);
+                                                    var delimiter = text.IndexOf(Xing.DATA_DELIMITER);
+                                                    if (delimiter >= 0)
                                                     {
-                                                        newuserid = MMM.Substring(ddd);
+                                                        newuserid = text.Substring(delimiter);
                                                     }
                                                 }
 
@@ -231,7 +231,7 @@ namespace EvleNia.android
                                                 // by the outer catch.
                                                 if (Xamarin.Forms.Xml.ClientDB.IsValidUserID(newuserid))
                                                 {
-                                                    Redirect((object)this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = newuserid, BTID = device.Address, NBID = id, Value = true });
+                                                    Redirect(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = newuserid, BTID = device.Address, NBID = id, Value = true });
                                                 }
                                             }
                                             catch (System.Exception)
@@ -264,13 +264,13 @@ namespace EvleNia.android
                                             break;
                                         }
 
-                                        Redirect((object)this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = userid, BTID = device.Address, NBID = string.Empty, Value = true });
+                                        Redirect(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = userid, BTID = device.Address, NBID = string.Empty, Value = true });
                                         break;
                                     }
                                     // Reached only when name is empty; a name that is not a valid
                                     // id is reported under the logo placeholder so the device
                                     // still shows up.
-                                    Redirect((object)this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = Xamarin.Forms.Xml.ClientDB.IsValidUserID(name) ? name : Xing.HOSAYOH_LOGO, BTID = device.Address, NBID = string.Empty, Value = true });
+                                    Redirect(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.NEARBY_PEER, UserID = Xamarin.Forms.Xml.ClientDB.IsValidUserID(name) ? name : Xing.HOSAYOH_LOGO, BTID = device.Address, NBID = string.Empty, Value = true });
                                     break;
                             }
                             break;
@@ -278,7 +278,7 @@ namespace EvleNia.android
                         case BluetoothDevice.ActionUuid:
 
                             BluetoothDevice btdevice = null;
-                            if (ov >= 13)
+                            if (release >= 13)
                             {
                                 btdevice = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice, Java.Lang.Class.FromType(typeof(BluetoothDevice)));
                             }
@@ -289,7 +289,7 @@ namespace EvleNia.android
 
 
                             IParcelable[] uuids = null;
-                            if (ov >= 13)
+                            if (release >= 13)
                             {
                                 // Same release split as for the device extra, applied to the UUID
                                 // array: the typed call takes the class of an element.
@@ -316,7 +316,7 @@ namespace EvleNia.android
                                 // marker more than once is reported more than once.
                                 if (uuid.Contains(Xing.HOSAYOH_ADVERTISE_RADIO))
                                 {
-                                    Redirect((object)this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.UUID, BTID = btdevice.Address, SID = uuid });
+                                    Redirect(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.UUID, BTID = btdevice.Address, SID = uuid });
                                 }
                             }
 
@@ -345,7 +345,7 @@ namespace EvleNia.android
                                     toggle = false;
                                     break;
                             }
-                            Redirect((object)this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.BT_STATE, Value = toggle });
+                            Redirect(this, new ServerEventArgs() { EventSource = ServerEventSource.NEARBY_BLUETOOTH_CLASSIC, EventType = ServerEventTypes.BT_STATE, Value = toggle });
                             break;
                     }
 
@@ -442,7 +442,7 @@ namespace EvleNia.android
                     result = await NBServer.BTStream.Connect(address);
                 }
 
-                return (result == BTCONNECTION.RESULT.Success) ? true : false;
+                return result == BTCONNECTION.RESULT.Success;
 
             }
             catch (Android.OS.OperationCanceledException ex)
@@ -474,7 +474,7 @@ namespace EvleNia.android
                     result = await NBServer.BtFile.Connect(address);
                 }
 
-                return (result == BTCONNECTION.RESULT.Success) ? true : false;
+                return result == BTCONNECTION.RESULT.Success;
 
             }
             catch (System.Exception ex)
