@@ -320,8 +320,8 @@ namespace EvleNia.android
 			{
 				if (DeviceInfo.Version.Major >= 10) {
 					try {
-						var m = ((Java.Lang.Object)device).Class.GetMethod(Messages.s1140, new[] { ((Java.Lang.Object)BTSID).Class });
-						return (BluetoothSocket)m.Invoke(device, BTSID);
+						var method = device.Class.GetMethod(Messages.s1140, new[] { BTSID.Class });
+						return (BluetoothSocket)method.Invoke(device, BTSID);
 					} catch { }
 				}
 				return device.CreateInsecureRfcommSocketToServiceRecord(BTSID);
