@@ -112,7 +112,7 @@ namespace EvleNia.android
                 BTCONNECTION.RESULT RetValue = BTCONNECTION.RESULT.General;
                 try
                 {
-                    double timeOut = 0;
+                    double elapsed = 0;
                     while (true)
                     {
                         switch (CurrentConnection.State)
@@ -131,7 +131,7 @@ namespace EvleNia.android
                                         }
                                         else
                                         {
-                                            timeOut = 0;
+                                            elapsed = 0;
                                             try
                                             {
                                                 await CurrentConnection.Socket.ConnectAsync();
@@ -169,8 +169,8 @@ namespace EvleNia.android
                             RetValue = (CurrentConnection.State == BTCONNECTION.STATE.Done) ? BTCONNECTION.RESULT.Success : BTCONNECTION.RESULT.General;
                             break;
                         }
-                        timeOut += 5;
-                        if (timeOut >= timeout)
+                        elapsed += 5;
+                        if (elapsed >= timeout)
                         {
                             RetValue = BTCONNECTION.RESULT.Timeout;
                             break;
