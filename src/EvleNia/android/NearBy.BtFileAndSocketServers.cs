@@ -121,7 +121,7 @@ namespace EvleNia.android
 		}
 
 		private void CloseCurrentSocket() {
-			NearBy.DisConnect(Messages.s1138, CurrentSocket);
+			NearBy.CloseBT(Messages.s1138, CurrentSocket);
 		}
 
 		async Task ReceivePackets(object connection) {
@@ -135,7 +135,7 @@ namespace EvleNia.android
 						while (KeepAlive && IsListening && Client.IsConnected) {
 							//클라이언트 소켓 생성
 							using (CancellationTokenSource timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1)))
-							using (timeout.Token.Register(() => NearBy.DisConnect(Messages.s1139, Client))) {
+							using (timeout.Token.Register(() => NearBy.CloseBT(Messages.s1139, Client))) {
 								//스트림 1바이트씩 읽기 {timeout}초 이상의 패킷은 반환하지 않음
 								SyncFilePacket p = await ReadPacketAsync(Client, SYNCFILE_NB.PACKET_TIMEOUT).ConfigureAwait(false);
 								try {

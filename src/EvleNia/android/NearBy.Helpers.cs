@@ -12,13 +12,10 @@ using Xamarin.Forms;
 
 namespace EvleNia.android
 {
-    // The members the pieces of NearBy call under other names, joined to the members that do the
-    // work, and the few the pieces use that none of them declares.
+    // The members the pieces of NearBy use that none of them declares.
     public partial class NearBy
     {
         static readonly string tag = nameof(NearBy) + ": ";
-
-        static void DisConnect(string tag, BluetoothSocket socket) => CloseBT(tag, socket);
 
         /// <summary>Calls of GC in NearBy: the hidden strings of dx, and System.GC's SuppressFinalize.</summary>
         public static class GC
