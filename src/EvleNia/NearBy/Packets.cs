@@ -241,6 +241,6 @@ namespace EvleNia
         public static string ByteToHexString(byte[] bytes) => Convert.ToHexString(bytes);
 
         /// <summary>The bytes as UTF-8 text, for the log.</summary>
-        public static string pb(this byte[] bytes) => System.Text.Encoding.UTF8.GetString(bytes);
+        public static string ToUtf8String(this byte[] bytes) => System.Text.Encoding.UTF8.GetString(bytes);
     }
 }

@@ -242,7 +242,7 @@ namespace EvleNia.android
                         // get the larger buffer with those bytes left as zeros.
                         if (packetType == PT.JSON) Buffer.BlockCopy(json, 0, buffer, PAYLOAD.DATA, json.Length);
 
-                        if (json != null) DEBUG.Write($"{address} -> {ca.dx.iO(json.pb())}");
+                        if (json != null) DEBUG.Write($"{address} -> {ca.dx.iO(json.ToUtf8String())}");
                         var written = 0;
                         if (client.Socket != null)
                         {
